@@ -1,0 +1,13 @@
+using Union.Common;
+
+namespace Bs
+{
+    public class BsPlatformGlobals : PlatformGlobals
+    {
+        public float OptimalFontSize;
+
+        public BsPlatformGlobals()
+        {
+        }
+    }
+}

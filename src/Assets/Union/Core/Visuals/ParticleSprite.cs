@@ -1,0 +1,95 @@
+using UnityEngine;
+
+namespace Union.Visuals
+{
+  [AddComponentMenu("Union/Sprites/Particle Sprite")]
+  public class ParticleSprite : AnySprite
+  {
+    public ParticleSprite.TransparencyConnections TransparencyConnection;
+    private ParticleSystem mParticle;
+    private float emissionRate;
+    private UnityEngine.Color startColor = UnityEngine.Color.white;
+
+    public ParticleSprite()
+    {
+    }
+
+    public ParticleSystem Particle
+    {
+      get
+      {
+        if ((UnityEngine.Object) this.mParticle == (UnityEngine.Object) null)
+          this.mParticle = this.GetComponent<ParticleSystem>();
+        return this.mParticle;
+      }
+    }
+
+    private void LoadParticle()
+    {
+      if ((UnityEngine.Object) this.Particle == (UnityEngine.Object) null)
+        return;
+      if (this.Particle.main.startColor.mode == ParticleSystemGradientMode.Color)
+      {
+        this.startColor = this.Particle.main.startColor.color;
+      }
+      else if (this.Particle.main.startColor.mode == ParticleSystemGradientMode.TwoColors)
+      {
+        this.startColor = this.Particle.main.startColor.colorMin;
+      }
+      if (this.Particle.emission.rateOverTime.mode == ParticleSystemCurveMode.Constant)
+        this.emissionRate = this.Particle.emission.rateOverTime.constant;
+      else if (this.Particle.emission.rateOverTime.mode == ParticleSystemCurveMode.TwoConstants)
+        this.emissionRate = (this.Particle.emission.rateOverTime.constantMin + this.Particle.emission.rateOverTime.constantMax) / 2f;
+    }
+
+    public override void OnAnySpriteIsChangedTransparency()
+    {
+      base.OnAnySpriteIsChangedTransparency();
+      if ((UnityEngine.Object) this.Particle == (UnityEngine.Object) null || this.TransparencyConnection == ParticleSprite.TransparencyConnections.Nothing)
+        return;
+      if ((this.TransparencyConnection & ParticleSprite.TransparencyConnections.StartColorAndTransparency) != ParticleSprite.TransparencyConnections.Nothing)
+      {
+        UnityEngine.Color white = UnityEngine.Color.white;
+        if ((this.TransparencyConnection & ParticleSprite.TransparencyConnections.StartColor) != ParticleSprite.TransparencyConnections.Nothing)
+        {
+          UnityEngine.Color color = UnityEngine.Color.Lerp(this.startColor, this.Color, this.Transparency);
+          white.r = color.r;
+          white.g = color.g;
+          white.b = color.b;
+        }
+        else
+        {
+          white.r = this.startColor.r;
+          white.g = this.startColor.g;
+          white.b = this.startColor.b;
+        }
+        if ((this.TransparencyConnection & ParticleSprite.TransparencyConnections.StartTransparency) != ParticleSprite.TransparencyConnections.Nothing)
+          white.a = this.startColor.a * this.Transparency;
+        else
+          white.a = this.startColor.a;
+        ParticleSystem.MainModule main = this.Particle.main;
+        main.startColor = new ParticleSystem.MinMaxGradient(white);
+      }
+      if ((this.TransparencyConnection & ParticleSprite.TransparencyConnections.EmissionRate) == ParticleSprite.TransparencyConnections.Nothing)
+        return;
+      ParticleSystem.EmissionModule emission = this.Particle.emission;
+      emission.rateOverTime = new ParticleSystem.MinMaxCurve(this.emissionRate * this.Transparency);
+    }
+
+    protected override void OnComponentIsLoading()
+    {
+      this.LoadParticle();
+      base.OnComponentIsLoading();
+    }
+
+    public enum TransparencyConnections
+    {
+      Nothing = 0,
+      StartColor = 1,
+      StartTransparency = 2,
+      EmissionRate = 4,
+      StartColorAndTransparency = StartColor | StartTransparency,
+      All = StartColor | StartTransparency | EmissionRate,
+    }
+  }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+using UnityEngine.UI;
+namespace Assets.__Union.Scripts.Common
+{
+    class PlatformMirror
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Union.Effects.Movers {
+	public class MoverAssistant: EffectAssistant {
+		public MoverAssistant() {
+		}
+	}
+
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class EasyMobileInitializer : MonoBehaviour
+{
+    void Awake()
+    {
+    }
+}

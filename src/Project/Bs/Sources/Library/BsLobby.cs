@@ -1,0 +1,9 @@
+using Union.Common;
+using Union.Visuals;
+
+namespace Bs
+{
+	public class BsLobby : LoadableComponent
+	{
+	}
+}

@@ -1,0 +1,6 @@
+using Bs;
+
+public class SROptions
+{
+    public BsGame Game;
+}

@@ -1,0 +1,82 @@
+using UnityEngine;
+using Union.Common;
+using Union.Visuals;
+
+namespace Bs
+{
+	public class BsGameProperties : LoadableComponent
+	{
+		public BsFrameCanvas Canvas;
+		public AnySprite TutorialHandSprite;
+		public AnySprite TutorialTouchSprite;
+		public AnySprite TutorialSideArrowsSprite;
+		public AnySprite ControlSlidingSprite;
+		public Vector2 ControlSlidingTutorialPos = Vector2.zero;
+		public float ControlSlidingTutorialMoveWidth = 1f;
+		public AnySprite ControlMultiLayerYLockedSprite;
+		public Vector2 ControlMLYTutorialPos = Vector2.zero;
+		public Vector2 ControlMLYTutorialSideArrowsPos = Vector2.zero;
+		public float ControlMLYTutorialMoveWidth = 1f;
+		public BsFrameTransform ClearLayerLeftSide;
+		public BsFrameTransform ClearLayerRightSide;
+		public ParticleSprite CompletePx;
+		public ParticleSprite CompleteWhitePx;
+		public AnySprite FinishedMapBGSprite;
+		public BsTextButton TopText;
+		public BsImageButton NextLevel;
+		public BsImageButton BackToLobby;
+		public BsImageButton ShareLobby;
+		public AnySprite ShareGameLogo;
+		public AnySprite ShareMGLogo;
+		public BsImageButton HintButton;
+		public BsTextButton HintHelpButton;
+		public BsCheckboxButton TapFreeButton;
+		public BsImageButton StopButton;
+		public AnySprite StopButtonLayer;
+		public BsImageButton Sliding360Button;
+		public BsTextButton TutorialPlayButton;
+		public BsImageButton TapFreeSelectPhone;
+		public AnySprite TapFreeSelectPhoneContainer;
+		public BsTextButton TapFreeSelectText;
+		public BsTextButton TapFreeSelectYesText;
+		public BsTextButton TapFreeSelectNoText;
+		public BsTextButton TapFreeBottomText;
+		public AnySprite HiderBG;
+		public BsBlobMesh DefaultMapMeshSource;
+		public AnySprite DefaultMapClearLayer;
+		public Material DefaultMapClearLayerMaterial;
+		public Material DefaultMapClearLayerMaterialForClearFlagsImageEffect;
+		public Material DefaultMapClearMaskedLayerMaterial;
+		public Material DefaultMapClearMaskedLayerMaterialForClearFlagsImageEffect;
+		public BsMapLayer DefaultMapLayer0;
+		public Material DefaultMapMaterial;
+		public AnySprite BorderShaderSprite;
+		public float BorderShaderX0 = 100f;
+		public float BorderShaderMaximumSize = 1f;
+		public float BorderShaderStepZ = 0.1f;
+		public AnySprite BorderStretchSprite;
+		public AnySprite BorderHiderSprite;
+		public float BorderHiderZ = 0.1f;
+		public AnySprite ArrowsSprite;
+		public AnySprite ArrowsContainerSprite;
+		public Vector3 ArrowsContainerOffsetOnMLY = Vector3.zero;
+		public float ArrowsContainerScaleOnMLY = 1f;
+		public AnySprite ArrowsCenterSprite;
+		public AnySprite ArrowsCenterShadowSprite;
+		public AnySprite ArrowsRightSprite;
+		public AnySprite ArrowsRightShadowSprite;
+		public AnySprite ArrowsLeftSprite;
+		public AnySprite ArrowsLeftShadowSprite;
+		public AnySprite ArrowsUpSprite;
+		public AnySprite ArrowsUpShadowSprite;
+		public AnySprite ArrowsDownSprite;
+		public AnySprite ArrowsDownShadowSprite;
+		public float ArrowsCenterRadius = 1f;
+		public float ArrowsForceRadius = 1f;
+		public float ArrowsRadius = 2f;
+		public float ArrowsInactiveTransparency = 0.25f;
+		public float ArrowsNormalTransparency = 0.5f;
+		public float ArrowsOverTransparency = 1f;
+		public float ArrowsPulseTransparency = 0.75f;
+	}
+}

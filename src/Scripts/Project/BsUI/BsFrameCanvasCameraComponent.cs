@@ -1,0 +1,44 @@
+using Union.Common;
+using Union.Enums;
+using Union.Internal;
+using Union.Visuals;
+
+namespace Melvania
+{
+    public class BsFrameCanvasCameraComponent : PureCameraComponent
+    {
+        BsFrameCanvas mCanvas;
+        public BsFrameCanvas Canvas
+        {
+            get
+            {
+                if (mCanvas == null)
+                {
+                    this.LoadComponent<BsFrameCanvas>();
+                }
+                return mCanvas;
+            }
+        }
+
+        public virtual void OnCanvasIsLoadedAndUseThisComponent(BsFrameCanvas newCanvas)
+        {
+            mCanvas = newCanvas;
+        }
+
+        protected override void OnCameraIsLoaded()
+        {
+            base.OnCameraIsLoaded();
+
+            RefreshOnLateUpdate();
+        }
+
+        public override void OnCameraIsLateUpdating()
+        {
+            if (mCanvas != null)
+            {
+                mCanvas.OnCameraCompenentIsLateUpdated();
+            }
+            RefreshOnLateUpdate();
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using UnityEngine;
+using Union.Common;
+using Union.Internal;
+using Union.Visuals;
+
+namespace Melvania
+{
+    public abstract class BsFrameItem : LoadableComponent
+    {
+        BsFrameTransform mTransform;
+        public BsFrameTransform Transform
+        {
+            get
+            {
+                if (mTransform == null)
+                {
+                    mTransform = this.LoadComponent<BsFrameTransform>();
+                }
+                return mTransform;
+            }
+        }
+    }
+}

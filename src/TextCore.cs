@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace TMPro.SpriteAssetUtilities
+{
+    public enum SpriteAssetImportFormats { None, TexturePacker };
+}
