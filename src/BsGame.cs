@@ -1,5 +1,4 @@
 using System;
-using Ookii.Dialogs;
 using System.IO;
 using System.IO.Compression;
 using System.Collections.Generic;
@@ -207,7 +206,7 @@ namespace Bs
                     if (level.MapPrefab == null) { level.MapPrefab = Toolkit.InstantiateAndLoad<BsMap>(Lobby.MyPhotosMapPrefab, level.transform); }
                     if (level.MapPrefab.Colors == null)
                     {
-                        level.MapPrefab.Colors = Toolkit.CreateObject<PureSprite>("colors", level.MapPrefab.transform);
+                        level.MapPrefab.Colors = Toolkit.CreateObject<AnySprite>("colors", level.MapPrefab.transform);
                         level.MapPrefab.AddOneComponent<SpriteRenderer>();
                     }
                     Texture2D thumb = this.LoadThumbImageForMyPhotosMap(i);
@@ -777,7 +776,8 @@ namespace Bs
             {
                 NotSelected,
                 Sliding,
-                MultiLayerYLocked
+                MultiLayerYLocked,
+                FreeSliding
             }
             public enum LobbyActions
             {
@@ -798,13 +798,6 @@ namespace Bs
                 MyPhotosSelecting,
                 MyPhotosInserting,
                 MyPhotosEnd
-            }
-            private enum LobbyFinishings
-            {
-                NotSelected,
-                LevelToPlay,
-                Settings,
-                Trophies
             }
             private enum MusicActions
             {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Union;
 using Union.Common;
-using Union.Common.Logic;
 
 namespace Bs
 {

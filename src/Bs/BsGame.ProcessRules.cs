@@ -1,11 +1,9 @@
 using UnityEngine;
 using Union.Common;
-using Union.Physics;
 using Union.Visuals;
 using System;
 
 using UnityEngine.UIElements;
-using Union.UIElements;
 
 namespace Bs
 {
@@ -417,7 +415,7 @@ namespace Bs
         }
         private bool IsTrophiesVisible()
         {
-            if (trophiesAction == TrophiesActions.None
+            if (trophiesAction == TrophiesActions.Loading
                 || trophiesAction == TrophiesActions.Off
                 || trophiesAction == TrophiesActions.Reloading
                 || trophiesAction == TrophiesActions.ChilloutFadeIn
@@ -515,7 +513,7 @@ namespace Bs
             {
                 if (xPlace.ContainerSprite)
                 {
-                    xPlace.ContainerSprite = xPlace.ContainerSprite.Destroy<AnySprite>();
+                    xPlace.ContainerSprite = Toolkit.Destroy<AnySprite>(xPlace.ContainerSprite);
 
                     xPlace.BaseSprite = null;
                     xPlace.ShadowSprite = null;
@@ -535,7 +533,7 @@ namespace Bs
             Trophies.ContainerSprite.gameObject.SetActive(IsTrophiesVisible());
 
             if (trophiesAction == TrophiesActions.Off
-                || trophiesAction == TrophiesActions.None)
+                || trophiesAction == TrophiesActions.Loading)
             {
                 return;
             }
@@ -762,7 +760,7 @@ namespace Bs
 
             if (!button) return;
 
-            if (button.Action != BsButton.Actions.None) return;
+            if (button.Action != BsButton.Actions.NotUI) return;
 
             button.LoadComponent();
 
@@ -777,7 +775,7 @@ namespace Bs
                 AddButtonToUI(button.InfoText);
             }
 
-            if (button.ActionFirst != BsButton.Actions.None)
+            if (button.ActionFirst != BsButton.Actions.NotUI)
             {
                 ProcessButton(button, button.ActionFirst);
             }
@@ -800,7 +798,7 @@ namespace Bs
 
             if (button.Action == BsButton.Actions.Off
                 || button.Action == BsButton.Actions.Disappearing
-                || button.Action == BsButton.Actions.None
+                || button.Action == BsButton.Actions.NotUI
                 || button.Action == BsButton.Actions.Appearing
                 ) return false;
 

@@ -10,28 +10,21 @@
 using System;
 using System.IO;
 using UnityEngine;
-using MathU = Union.Math.MathU;
 using Random = UnityEngine.Random;
 using Application = UnityEngine.Application;
 
 using Union.Common;
 #if Union_Addin_Team && (Union_Addin_Brick_Texts || Union_Addin_Brick_Motion)
-using Union.Addins.Team;
 #endif
 #if Union_Addin_Brick_Texts
-using Union.Addins.Brick.Texts;
 #endif
 #if Union_Addin_Brick_Motion
-using Union.Addins.Brick.Sensing;
 #endif
 #if Union_Addin_Weather || Union_Addin_Stage_Places
-using Union.Addins.Weather;
 #endif
 #if Union_Addin_OfflineStages
-using Union.Addins.OfflineStages;
 #endif
 #if Union_Addin_Story
-using Union.Addins.Story;
 #endif
 
 namespace Bs

@@ -4,13 +4,8 @@ using UnityEngine.Rendering;
 using UnityEngine.EventSystems;
 
 using System;
-using Ookii.Dialogs;
 
 using Union.Services;
-using Union.Visions;
-using Union.Sounds;
-using Union.Camera;
-using Union.Externals;
 using Union.Visuals;
 using Union.Common;
 
@@ -272,7 +267,7 @@ namespace Bs
 
                             ShowText(Settings.MessageTitle, GameInfo.TextShopWaitingTitle);
                         }
-                        ProcessPurchaseEventsAndErrors(forced: true);
+                        ProcessPurchaseEventsAndErrors(true);
                         switch (shopPurchasingLastEvent)
                         {
                             case Union.Services.Purchaser.PurchaseEvents.PurchaserIsNotInited:
@@ -334,7 +329,7 @@ namespace Bs
                         if (settingsActionTimer >= GameInfo.ShopRestorePurchasesAdditionalWaitingTime)
                         {
                             LobbyInfo.RefreshByUserPrefs();
-                            LobbyInfo.RefreshCurrentLevelsInPackages(forcedAsNotPlayed: true, fullReset: true);
+                            LobbyInfo.RefreshCurrentLevelsInPackages(true, true);
                             BsPersistenceGlobals.CurrentPrefs.Save();
                             settingsFinishing = SettingsFinishings.Lobby;
                             settingsAction = SettingsActions.Finishing;

@@ -3,7 +3,7 @@ using UnityEngine;
 namespace Union.Visuals
 {
 	[AddComponentMenu("Union/Sprites/Imported Sprite")]
-	public class ImportedSprite : PureSprite
+	public class ImportedSprite : AnySprite
 	{
 		private ImportedCommands mCommands;
 

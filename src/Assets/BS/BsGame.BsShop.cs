@@ -602,7 +602,7 @@ namespace Bs
 
                 if (   (packageInfo.Type == BsPackageInfo.Types.Trophy)
                     || (packageInfo.Type == BsPackageInfo.Types.Free)
-                    || (packageInfo.Type == BsPackageInfo.Types.NotSet)
+                    || (packageInfo.Type == BsPackageInfo.Types.TutorialFree)
                     || (packageInfo.Type == BsPackageInfo.Types.NotLoaded))
                 {
                     break;
@@ -707,7 +707,7 @@ namespace Bs
                         continue;
                     }
 
-                    if (product.Type == BsPersistencePurchaserProduct.ItemTypes.Single)
+                    if (product.Type == BsPersistencePurchaserProduct.ItemTypes.OneCollection)
                     {
                         if ((packageInfo.State == BsPackageInfo.States.Locked) || (packageInfo.State == BsPackageInfo.States.LockedNew))
                         {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Union;
+using Common = Union.Common;
 using Union.Visuals;
 using Union.Common;
 

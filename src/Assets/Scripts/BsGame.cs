@@ -1,18 +1,7 @@
 using UnityEngine;
 using System;
-using Algo;
 using Union;
-using Union.Engine;
 using Union.Common;
-using Union.Analytics;
-using Union.Messaging;
-using Union.Input;
-using Union.LanguageManagement;
-using Union.StringUtilities;
-using Union.Save;
-using Union.Logging;
-using Union.Network;
-using View = Union.Common.View;
 
 namespace Bs
 {
@@ -85,7 +74,7 @@ namespace Bs
                             controlTutorialHandAnimationCounter = 100;
                             controlTutorialSideArrowsTransparency = 0;
 
-                            if (Game.TutorialHandSprite != null) { var p = Game.ControlSlidingTutorialPos; p.z = Game.TutorialHandSprite.gameObject.transform.localPosition.z; Game.TutorialHandSprite.gameObject.transform.localPosition = p; }
+                            if (Game.TutorialHandSprite != null) { var p = (Vector3)Game.ControlSlidingTutorialPos; p.z = Game.TutorialHandSprite.gameObject.transform.localPosition.z; Game.TutorialHandSprite.gameObject.transform.localPosition = p; }
                         }
 
                         if (controlTutorialHandTransparency > 0 || controlTutorialTimer > GameInfo.TutorialWaitBeforeShow)
@@ -107,7 +96,7 @@ namespace Bs
                             var handValueX = controlTutorialHandAnimationValue >= 1 ? Toolkit.GetLoopRatio(controlTutorialHandAnimationValue % 1, 1, 0, true) : 0;
                             var handValueY = controlTutorialHandAnimationValue < 1 ? Toolkit.GetLoopRatio(controlTutorialHandAnimationValue % 1, 1, 0, true) : 0;
 
-                            if (Game.TutorialHandSprite != null) { var p = Game.ControlSlidingTutorialPos + new Vector3(handValueX, handValueY, 0) * Game.ControlSlidingTutorialMoveWidth; p.z = Game.TutorialHandSprite.gameObject.transform.localPosition.z; Game.TutorialHandSprite.gameObject.transform.localPosition = p; }
+                            if (Game.TutorialHandSprite != null) { var p = (Vector3)Game.ControlSlidingTutorialPos + new Vector3(handValueX, handValueY, 0) * Game.ControlSlidingTutorialMoveWidth; p.z = Game.TutorialHandSprite.gameObject.transform.localPosition.z; Game.TutorialHandSprite.gameObject.transform.localPosition = p; }
                         }
                         break;
 
@@ -120,8 +109,8 @@ namespace Bs
                             controlTutorialHandAnimationCounter = 100;
                             controlTutorialSideArrowsTransparency = 0.5f;
 
-                            if (Game.TutorialHandSprite != null) { var p = Game.ControlMLYTutorialPos; p.z = Game.TutorialHandSprite.gameObject.transform.localPosition.z; Game.TutorialHandSprite.gameObject.transform.localPosition = p; }
-                            if (Game.TutorialSideArrowsSprite != null) { var p = Game.ControlMLYTutorialSideArrowsPos; p.z = Game.TutorialSideArrowsSprite.gameObject.transform.localPosition.z; Game.TutorialSideArrowsSprite.gameObject.transform.localPosition = p; }
+                            if (Game.TutorialHandSprite != null) { var p = (Vector3)Game.ControlMLYTutorialPos; p.z = Game.TutorialHandSprite.gameObject.transform.localPosition.z; Game.TutorialHandSprite.gameObject.transform.localPosition = p; }
+                            if (Game.TutorialSideArrowsSprite != null) { var p = (Vector3)Game.ControlMLYTutorialSideArrowsPos; p.z = Game.TutorialSideArrowsSprite.gameObject.transform.localPosition.z; Game.TutorialSideArrowsSprite.gameObject.transform.localPosition = p; }
                         }
 
                         if (controlTutorialHandTransparency > 0 || controlTutorialTimer > GameInfo.TutorialWaitBeforeShow)
@@ -142,7 +131,7 @@ namespace Bs
                             controlTutorialHandAnimationValue = handAnimationValue;
                             var handValueX = Toolkit.GetLoopRatio(controlTutorialHandAnimationValue % 1, 1, 0, true);
 
-                            if (Game.TutorialHandSprite != null) { var p = Game.ControlMLYTutorialPos + new Vector3(handValueX, 0, 0) * Game.ControlMLYTutorialMoveWidth; p.z = Game.TutorialHandSprite.gameObject.transform.localPosition.z; Game.TutorialHandSprite.gameObject.transform.localPosition = p; }
+                            if (Game.TutorialHandSprite != null) { var p = (Vector3)Game.ControlMLYTutorialPos + new Vector3(handValueX, 0, 0) * Game.ControlMLYTutorialMoveWidth; p.z = Game.TutorialHandSprite.gameObject.transform.localPosition.z; Game.TutorialHandSprite.gameObject.transform.localPosition = p; }
                             controlTutorialSideArrowsTransparency = 1f - Mathf.Abs(handValueX - 0.5f);
                         }
                         break;
@@ -406,7 +395,7 @@ namespace Bs
 
                         var anyIsHelp = GameInfo.IsHelp(BsGameInfo.HelpMasks.ControlSlidingTutorial);
                         var anyIsPack = false;
-                        if (CurrentLevel != null && CurrentLevel.Package.Type == LevelPackageTypes.Normal) anyIsPack = true;
+                        if (CurrentLevel != null && CurrentLevel.Package.Type == BsPackageInfo.Types.TutorialFree) anyIsPack = true;
 
                         if (controlHintAction == ControlHintActions.HintCharged)
                         {
@@ -475,7 +464,7 @@ namespace Bs
                         {
                             var anyIsHelp2 = GameInfo.IsHelp(BsGameInfo.HelpMasks.ControlOneLayerYLockedTutorial);
                             var anyIsPack2 = false;
-                            if (CurrentLevel != null && CurrentLevel.Package.Type == LevelPackageTypes.Normal) anyIsPack2 = true;
+                            if (CurrentLevel != null && CurrentLevel.Package.Type == BsPackageInfo.Types.TutorialFree) anyIsPack2 = true;
 
                             if (controlHintAction == ControlHintActions.HintCharged)
                             {
@@ -541,7 +530,7 @@ namespace Bs
                         {
                             var anyIsHelp3 = GameInfo.IsHelp(BsGameInfo.HelpMasks.ControlMultiLayerYLockedTutorial);
                             var anyIsPack3 = false;
-                            if (CurrentLevel != null && CurrentLevel.Package.Type == LevelPackageTypes.Normal) anyIsPack3 = true;
+                            if (CurrentLevel != null && CurrentLevel.Package.Type == BsPackageInfo.Types.TutorialFree) anyIsPack3 = true;
 
                             var anyWaitTime3 = 0f;
                             if (controlTutorialMovement == ControlTutorialMovements.First) anyWaitTime3 = anyIsHelp3 ? GameInfo.ControlSpinTutorialWaitFirstOnHelp : anyIsPack3 ? GameInfo.ControlSpinTutorialWaitFirstOnTutorial : GameInfo.ControlSpinTutorialWaitFirst;

@@ -306,7 +306,7 @@ namespace Union.Menu.Proto
 
         public virtual void OnFBEvent(Union.Services.FBManager.Results result, string friendId = null)
         {
-            if (result == Union.Services.FBManager.Results.LoginProcessing)
+            if (result == Union.Services.FBManager.Results.LoginIsProcessing)
             {
                 OnFBLoginIsProcessing();
             }

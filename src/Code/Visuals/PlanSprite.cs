@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Union.UnityForm;
 
 namespace Union.Visuals
 {

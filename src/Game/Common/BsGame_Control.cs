@@ -17,7 +17,7 @@ namespace Bs
 			int maxIndex = -1;
 			BsGameLayerSelector maxSelector = null;
 
-			if (ControlType == ControlTypes.None)
+			if (ControlType == ControlTypes.NotSelected)
 			{
 			}
 			else if (ControlType == ControlTypes.Sliding)

@@ -3,7 +3,6 @@ using Union.Visuals;
 using Union.Common;
 using UnityEngine;
 using UnityEngine.UI;
-using Ookii.Dialogs;
 
 namespace Bs {
 
@@ -174,7 +173,7 @@ public partial class BsGame {
             Lobby.Sources.gameObject.SetActive(true);
 
         Lobby.ContainerSprite.gameObject.SetActive(true);
-        lobbyPackagesSprite = Toolkit.CreateObject<PureSprite>("Packages", Lobby.ContainerSprite.transform);
+        lobbyPackagesSprite = Toolkit.CreateObject<AnySprite>("Packages", Lobby.ContainerSprite.transform);
         lobbyPackagesSprite.transform.localPosition = Vector3.zero;
 
         this.lobbyPackagesOffsetMinX = 0.0f;
@@ -219,7 +218,7 @@ public partial class BsGame {
             package.PackageInfo = packageInfo;
             BsPackageInfo.States packageDisplayedState = package.PackageInfo.DisplayedState;
             package.PackageInfo.DisplayedState = package.PackageInfo.State;
-            package.Sprite = Toolkit.CreateObject<PureSprite>(packageInfo.PackageID, lobbyPackagesSprite.transform);
+            package.Sprite = Toolkit.CreateObject<AnySprite>(packageInfo.PackageID, lobbyPackagesSprite.transform);
             package.Sprite.gameObject.SetActive(true);
             package.PosInLobby = Lobby.PackagesOffsetInLobby + position;
             package.Sprite.transform.localPosition = package.PosInLobby;
@@ -237,7 +236,7 @@ public partial class BsGame {
             }
 
             
-            package.IconSprite = Toolkit.CreateObject<PureSprite>("Icons", package.Sprite.transform);
+            package.IconSprite = Toolkit.CreateObject<AnySprite>("Icons", package.Sprite.transform);
             package.IconSprite.transform.localPosition = Lobby.PackageIconOffset;
             package.IconSprite.transform.localScale = Vector3.one * GameInfo.LobbyPackageIconNormalScale;
             package.IconSprite.gameObject.SetActive(true);
@@ -621,7 +620,7 @@ public partial class BsGame {
             }
 
             SetFaderColorByBG();
-            LobbyInfo.StoreContinue(level.Package == lobbyZoomedPackage ? BsLobbyInfo.ContinueSelections.LevelFromZoomedPackage : BsLobbyInfo.ContinueSelections.Level, level.LevelInfo);
+            LobbyInfo.StoreContinue(level.Package == lobbyZoomedPackage ? BsLobbyInfo.ContinueSelections.LobbyZoomed : BsLobbyInfo.ContinueSelections.Level, level.LevelInfo);
             LobbyInfo.Save();
         }
     }

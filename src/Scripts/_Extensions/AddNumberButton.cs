@@ -1,7 +1,5 @@
 using Union.Common;
-using Union.Common.Globals;
 using Union.Visuals;
-using Union.Services.Advertiser;
 using UnityEngine;
 
 namespace Union.Menu.Proto

@@ -1,6 +1,5 @@
 using Union.Common;
-using Union.Common.Globals;
-using Union.Services.Advertiser;
+using Union.Services;
 
 namespace Union.Menu.Proto
 {
@@ -57,7 +56,7 @@ public class AdvertisingMenu : ServiceMenu
 	{
 		base.OnAdvertisingEvent(showResult);
 
-		if (showResult == Advertiser.ShowResults.Failed || showResult == Advertiser.ShowResults.Skipped || showResult == Advertiser.ShowResults.NotShownYet) {
+		if (showResult == Advertiser.ShowResults.Failed || showResult == Advertiser.ShowResults.Skipped || showResult == Advertiser.ShowResults.NotReady) {
 			isAdvertisingStarted = false;
 			CloseNow();
 		}else if (showResult == Advertiser.ShowResults.Finished) {

@@ -1,7 +1,6 @@
 using System;
 
 using Union.Common;
-using Union.Common.Globals;
 using Union.Visuals;
 
 using UnityEngine;
@@ -11,6 +10,7 @@ using UnityEngine;
 
 namespace Union.Visuals
 {
+    using static Union.Common.Globals;
     [AddComponentMenu("Union/Sprites/Alpha JPG Sprite")]
     public class AlphaJPGSprite : MonoBehaviour
     {

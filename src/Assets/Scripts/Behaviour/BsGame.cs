@@ -1,9 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Union.Common;
-using Union.Common.UI;
-using Union.Common.Unity;
-using Union.Common.UI.Unity;
 
 namespace Bs {
 	public partial class BsGame : LoadableComponent, BsPerformanceListener {

@@ -1,9 +1,5 @@
-using Ookii.Dialogs;
 using Union;
 using Union.Common;
-using Union.Common.Framework;
-using Union.Common.Network;
-using Union.Common.Persistence;
 using Union.Visuals;
 using UnityEngine;
 using UnityEngine.Events;
@@ -174,7 +170,7 @@ namespace Bs
                                 {
                                     ClearButtonInteractedOnce(Lobby.PackageComplete.PlayButton);
 
-                                    if (completePackage.Type == BsPackageInfo.Types.EasyLevels)
+                                    if (completePackage.Type == BsPackageInfo.Types.TutorialFree)
                                     {
                                         var packageInLobby = GetPackageInLobby(LobbyInfo.NextPackage(completePackage.PackageID));
                                         if (packageInLobby != null)
@@ -413,7 +409,7 @@ namespace Bs
                 SetButtonText(Lobby.PackageComplete.Title, Random.Range(GameInfo.TextPackageCompleted));
             }
 
-            if (completePackage.Type == BsPackageInfo.Types.EasyLevels)
+            if (completePackage.Type == BsPackageInfo.Types.TutorialFree)
             {
                 if (Lobby.PackageComplete.Desc != null)
                 {

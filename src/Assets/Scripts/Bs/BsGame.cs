@@ -1,16 +1,9 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Ookii.Dialogs;
 using System;
 
 using Union.Common;
 using Union.Visuals;
-using Union.Maths;
-using Union.Audio;
-using Union.Input;
-using Bs.Cmds;
-using Bs.Data;
-using Bs.Debug;
 
 namespace Bs
 {
@@ -108,7 +101,7 @@ namespace Bs
 			// Container
 			Lobby.ContainerSprite.gameObject.SetActive(IsLobbyVisible());
 			if (lobbyAction == LobbyActions.Off ||
-				lobbyAction == LobbyActions.Initialized)
+				lobbyAction == LobbyActions.Loading)
 				return;
 
 			// Calculate

@@ -4,7 +4,7 @@ using Union.Common;
 using Union.Menu;
 using Union.Visuals;
 
-namespace Melvania
+namespace Bs
 {
 	public partial class BsGame : LoadableComponent, BsPerformanceListener
 	{

@@ -141,7 +141,7 @@ namespace Union.Scatter
             size = ConvertPlaneOffsetToWorld(sizeOnPlane, 0f);
 			
 			map = new ScMap(this);
-			map.SetByRect(offsetOnPlane + sizeOnPlane * 0.5f, sizeOnPlane);
+			map.SetByRect(offsetOnPlane + sizeOnPlane * 0.5f, sizeOnPlane, 0f, 0f, false, null, new Rect(), false, null, 0, 0, 0);
 		}
 		
 		public Vector2 ConvertWorldOffsetToPlane(Vector3 worldOffset) {
@@ -501,7 +501,7 @@ namespace Union.Scatter
 				}
 			}
 			
-			filterColorTexture = Visuals.TextureX.CreateTexture2D(filterColorTexture.width, filterColorTexture.height);
+			filterColorTexture = Visuals.TextureX.CreateTexture2D(filterColorTexture.width, filterColorTexture.height, true, false);
 			filterColorTexture.SetPixels(filterColorMap);
 			filterColorTexture.Apply();
 			

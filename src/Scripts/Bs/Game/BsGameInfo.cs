@@ -1058,6 +1058,8 @@ namespace Bs
 		public int ShareCalreRenLogoY = -5;
 		public int ShareGameLogoX = 5;
 		public int ShareGameLogoY = 5;
+		public int ShareNorronoGamesLogoX = -5;
+		public int ShareNorronoGamesLogoY = -5;
 
 
 		#endregion

@@ -1,6 +1,5 @@
 using Union.Visuals;
 using Union.Common;
-using Union.Common.Globals;
 using UnityEngine;
 
 namespace Union.Menu

@@ -1,7 +1,5 @@
 using Union.Visuals;
 using Union.Common;
-using Union.Common.Globals;
-using Union.Services.Advertiser;
 using UnityEngine;
 
 namespace Union.Menu.Proto

@@ -1,11 +1,10 @@
 using Union.Visuals;
 using Union.Common;
-using Union.Common.Globals;
-using Union.Services.Advertiser;
 using UnityEngine;
 
 namespace Union.Menu.Proto
 {
+using static Union.Common.Globals;
 public class AchivementsMenu : ServiceMenu
 {
   public AnySprite HomeButtonSprite;

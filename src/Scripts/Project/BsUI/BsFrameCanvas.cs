@@ -1,10 +1,8 @@
-using Melvania;
 using UnityEngine;
 using Union.Common;
-using Union.Internal;
 using Union.Visuals;
 
-namespace Melvania
+namespace Bs
 {
     //命名規則:{自己定義的標籤}{自己定義的類別名稱}
     public class BsFrameCanvas : BsFrameItem

@@ -1,9 +1,7 @@
 using Union.Common;
-using Union.Enums;
-using Union.Internal;
 using Union.Visuals;
 
-namespace Melvania
+namespace Bs
 {
     public class BsFrameCanvasCameraComponent : PureCameraComponent
     {

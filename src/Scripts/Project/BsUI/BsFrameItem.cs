@@ -1,9 +1,8 @@
 using UnityEngine;
 using Union.Common;
-using Union.Internal;
 using Union.Visuals;
 
-namespace Melvania
+namespace Bs
 {
     public abstract class BsFrameItem : LoadableComponent
     {

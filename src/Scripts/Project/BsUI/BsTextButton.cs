@@ -1,9 +1,8 @@
 using System.Linq;
 using UnityEngine;
-using Union.Internal;
 using Union.Visuals;
 
-namespace Melvania
+namespace Bs
 {
     //命名規則：{自己定義的標籤}{以英文寫出的類別名稱}
     public class BsTextButton : BsButton

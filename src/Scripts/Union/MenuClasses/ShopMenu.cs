@@ -3,12 +3,11 @@ using UnityEngine;
 
 using Union.Common;
 using Union.Visuals;
-using Union.Utils;
-using Union.Common.Globals;
 using Union.Services;
 
 namespace Union.Menu.Proto
 {
+    using static Union.Common.Globals;
     public class ShopMenu : ServiceMenu, ShopOperator
     {
 
@@ -163,7 +162,7 @@ namespace Union.Menu.Proto
                         break;
                     }
 
-                    if (item.Type == ShopItem.Types.Purchaser)
+                    if (item.Type == ShopItem.Types.PurchaserProduct)
                     {
                         if (string.IsNullOrEmpty(item.PurchaserName))
                         {
@@ -381,7 +380,7 @@ namespace Union.Menu.Proto
 
         public virtual void PurchaseItem(ShopItem item)
         {
-            if (item.Type == ShopItem.Types.Purchaser)
+            if (item.Type == ShopItem.Types.PurchaserProduct)
             {
                 PersistenceGlobals.PurchaseItem(item.PurchaserName);
             }

@@ -3,13 +3,12 @@ using System;
 using UnityEngine;
 
 using Union.Common;
-using Union.Common.Globals;
 using Union.Visuals;
-using Union.Utils;
 using Union.Services;
 
 namespace Union.Menu.Proto
 {
+    using static Union.Common.Globals;
     public class ShopMessageBox : MessageBox, ShopOperator
     {
 
@@ -186,7 +185,7 @@ namespace Union.Menu.Proto
                         break;
                     }
 
-                    if (item.Type == ShopItem.Types.Purchaser)
+                    if (item.Type == ShopItem.Types.PurchaserProduct)
                     {
                         if (string.IsNullOrEmpty(item.PurchaserName))
                         {
@@ -397,7 +396,7 @@ namespace Union.Menu.Proto
 
         public virtual void PurchaseItem(ShopItem item)
         {
-            if (item.Type == ShopItem.Types.Purchaser)
+            if (item.Type == ShopItem.Types.PurchaserProduct)
             {
                 PersistenceGlobals.PurchaseItem(item.PurchaserName);
             }

@@ -4,7 +4,6 @@ using UnityEngine;
 
 using Union.Common;
 using Union.Services;
-using Union.Utils;
 using Union.Visuals;
 
 namespace Union.Menu.Proto

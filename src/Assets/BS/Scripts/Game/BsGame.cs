@@ -329,7 +329,7 @@ namespace Bs {
 
             var camera = BsGlobals.Current.GlobalCamera as OrthoCamera;
             if (camera == null) return;
-            if (GameInfo.MapClearType == BsGameInfo.MapClearTypes.ClearFlags ||
+            if (GameInfo.MapClearType == BsGameInfo.MapClearTypes.None ||
                 ((GameInfo.MapClearType == BsGameInfo.MapClearTypes.DepthOnlyOnSolid || GameInfo.MapClearType == BsGameInfo.MapClearTypes.ClearFlagsImageEffect) && !isClearLayerSolid)) {
                 if (camera.Camera.clearFlags != CameraClearFlags.SolidColor || color != camera.Camera.backgroundColor) {
                     camera.Camera.backgroundColor = color;
@@ -485,7 +485,7 @@ namespace Bs {
                 }
             }
 
-            var result = TextureX.CreateTexture2D(width, height);
+            var result = TextureX.CreateTexture2D(width, height, true, false);
             result.SetPixels32(pixels);
             result.Apply();
 

@@ -186,7 +186,7 @@ namespace Union.Common
             SceneManager.sceneLoaded -= this.OnLevelFinishedLoading;
         }
 
-        public virtual void OnLevelFinishedLoading(Scene scene, LoadSceneMode mode)
+        public virtual void OnLevelFinishedLoading(UnityEngine.SceneManagement.Scene scene, LoadSceneMode mode)
         {
             this.RefreshSceneLoading();
         }
@@ -370,7 +370,7 @@ namespace Union.Common
                 return;
             }
 
-            Scene activeScene = SceneManager.GetActiveScene();
+            UnityEngine.SceneManagement.Scene activeScene = SceneManager.GetActiveScene();
 
             if (this.NextScene == activeScene.name)
             {

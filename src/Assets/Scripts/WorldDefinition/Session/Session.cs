@@ -728,7 +728,7 @@ namespace Union.Session
 
                     existingItemThatMakeSnapshot = true;
                 }
-                else if (inspectionResult == SessionItem.InspectingToMakeSnapshotResults.DoesntMake_TargetIsCompleted)
+                else if (inspectionResult == SessionItem.InspectingToMakeSnapshotResults.Locked)
                 {
                     if (xLogSnapshot)
                     {

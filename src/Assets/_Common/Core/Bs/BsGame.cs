@@ -1,17 +1,7 @@
 using UnityEngine;
 using Union.Common;
-using Union.Localization;
 using Union.Visuals;
-using Union.Music;
-using Union.Maps;
-using Union.Rules;
-using Union.Players;
-using Union.Videos;
-using Union.GameResults;
-using Ookii.Dialogs;
-using Union.GoogleAnalytics;
 using System;
-using Union.GoogleYouTube;
 
 
 namespace Bs {
@@ -672,7 +662,7 @@ public partial class BsGame : LoadableComponent, BsPerformanceListener {
 		return false;
 	}
 	
-	public bool IsControlReady(bool isReadyAndHidden) {
+	public bool IsControlReady(bool isReadyAndHidden = false) {
 		if (ControlType == ControlTypes.NotSelected) return false;
 		
 		if (ControlType == ControlTypes.Sliding) {

@@ -1,11 +1,9 @@
 using System;
 using System.Linq;
-using Ookii.Dialogs;
 using UnityEngine;
 using UnityEngine.Profiling;
 using Union.Common;
 using Union.Visuals;
-using Union.Scripted;
 
 namespace Bs
 {
@@ -97,7 +95,7 @@ namespace Bs
                             LobbyInfo.Save();
                         }
                         SetupMyPhotos();
-                        LobbyInfo.RefreshCurrentLevelsInPackages();
+                        LobbyInfo.RefreshCurrentLevelsInPackages(true);
                         LobbyInfo.RefreshCurrentPackage();
                         LobbyInfo.SetDisplayState();
                         RefreshBGColor();
@@ -233,7 +231,7 @@ namespace Bs
                         {
                             xPrintLog(xLogs.Action, "ProcessAction").xPrintLog("Continue on").xPrintLog(LobbyInfo.ContinueSelection).xPrintLn();
                         }
-                        if (LobbyInfo.ContinueSelection == BsLobbyInfo.ContinueSelections.First || LobbyInfo.ContinueSelection == BsLobbyInfo.ContinueSelections.Level)
+                        if (LobbyInfo.ContinueSelection == BsLobbyInfo.ContinueSelections.FirstStart || LobbyInfo.ContinueSelection == BsLobbyInfo.ContinueSelections.Level)
                         {
                             Action = Actions.BeginOnSelectedLevel;
                         }
@@ -945,7 +943,7 @@ namespace Bs
                         else
                         {
                             PlayNextGameMusicIfCurrentIsFinished();
-                            if (IsControlEnd() || (ControlType == ControlTypes.Nothing))
+                            if (IsControlEnd() || (ControlType == ControlTypes.NotSelected))
                             {
                                 if (CurrentMap != null)
                                 {
@@ -1049,7 +1047,7 @@ namespace Bs
                             {
                                 bool isPackageTracking = false;
                                 int levelIndexInPackage = CurrentPackage.GetLevelIndex(CurrentLevel.LevelID);
-                                if (CurrentPackage.Type == BsPackageInfo.Types.Standard)
+                                if (CurrentPackage.Type == BsPackageInfo.Types.TutorialFree)
                                 {
                                     if (levelIndexInPackage == 0 || levelIndexInPackage == 2 || levelIndexInPackage == 5 || levelIndexInPackage == 15)
                                     {

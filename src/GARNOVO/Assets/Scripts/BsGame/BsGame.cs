@@ -1,16 +1,11 @@
 using System.Collections.Generic;
-using Ookii.Dialogs;
 using System.Text;
 using System;
 using System.Diagnostics;
-using System.Windows.Forms;
 using UnityEngine;
 using UnityEngine.UI;
 using Union.Common;
-using Union.Services.AnalyticsManager;
-using Union.Services.Files;
-using Union.Services.Purchaser;
-using Union.Services.Sharer;
+using static Union.Services.Purchaser;
 using Union.Visuals;
 
 namespace Bs {

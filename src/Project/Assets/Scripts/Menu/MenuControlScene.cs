@@ -3,13 +3,13 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Union.Common;
-using Union.Common.Globals;
 
 namespace Union.Menu {
+	using static Union.Common.Globals;
 	/// <summary>
 	/// 	Scene which contains many menus, and supports the transitions between menu.
 	/// </summary>
-	public class MenuControlScene : Scene
+	public class MenuControlScene : Union.Common.Scene
 	{
 		/// <summary>
 		/// 	The default transition.

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Union.Common;
-using Union.Common.Globals;
 
 namespace Union.Menu
 {

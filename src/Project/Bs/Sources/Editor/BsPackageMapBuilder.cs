@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Ookii.Dialogs;
 
 using Union.Visuals;
 using Union.Common;

@@ -1,11 +1,9 @@
 using UnityEngine;
 using Union.Common;
-using Union.Common.Globals;
-using Union.Common.Popup;
-using PersistenceGlobals = Union.Common.Globals.PersistenceGlobals;
 
 namespace Union.Services
 {
+    using static Union.Common.Globals;
     public class ReviewManager : MonoBehaviour
     {
         public enum Results

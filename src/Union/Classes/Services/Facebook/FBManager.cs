@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Union.Common;
-using Union.Common.Globals;
-using Union.Common.Net;
 
 namespace Union.Services
 {

@@ -179,7 +179,7 @@ namespace Union.Common
         /// <returns>Found component type component.</returns>
         /// <typeparam name="T">The component type to be getted.</typeparam>
         /// <param name="target">The target Component.</param>
-        public static T GetAnyParent<T>(Component target) where T : Component
+        public static T GetAnyParent<T>(this Component target) where T : Component
         {
             if (target == null)
                 return null;
@@ -516,7 +516,7 @@ namespace Union.Common
         /// <param name="parent">Parent.</param>
         /// <param name="path">Path of searching child.</param>
         /// <param name="isPathPrefix">If set to <c>true</c>,path string will be prefix. Otherwise it is exact name.</param>
-        public static T FindChild<T>(Transform parent, string path, bool includeInactives = true, bool isPathPrefix = false) where T : Component
+        public static T FindChild<T>(this Transform parent, string path, bool includeInactives = true, bool isPathPrefix = false) where T : Component
         {
             Transform childT = FindChild(parent, path, includeInactives, isPathPrefix);
             if (childT == null)
@@ -679,7 +679,7 @@ namespace Union.Common
         #endregion
 
         #region Unity Independent
-        public static T AddOneComponent<T>(GameObject destObject) where T : Component
+        public static T AddOneComponent<T>(this GameObject destObject) where T : Component
         {
             if (destObject == null)
                 return null;
@@ -691,7 +691,7 @@ namespace Union.Common
             return dest;
         }
 
-        public static T AddOneComponent<T>(Component other) where T : Component
+        public static T AddOneComponent<T>(this Component other) where T : Component
         {
             if (other == null)
                 return null;
@@ -1004,7 +1004,7 @@ namespace Union.Common
         /// <param name="isKeepingWorldPos">Transform will be moved by keeping world position or not.</param>
         /// <param name="isKeepingName">GameObject name will be used. Otherwise it gets a new name.</param>
         /// <param name="nameIndexing">Optional new name extra value.</param>
-        public static T InstantiateAndLoad<T>(T comp, Transform parentT = null, bool isKeepingWorldPos = false, bool isKeepingName = false, string nameIndexing = null) where T : LoadableComponent
+        public static T InstantiateAndLoad<T>(this T comp, Transform parentT = null, bool isKeepingWorldPos = false, bool isKeepingName = false, string nameIndexing = null) where T : LoadableComponent
         {
             if (comp == null)
                 return null;
@@ -1242,7 +1242,7 @@ namespace Union.Common
         /// <returns>Always null.</returns>
         /// <typeparam name="T">Any loadable component.</typeparam>
         /// <param name="c">Loadable component.</param>
-        public static T DestroyLoadableComponent<T>(T c) where T : LoadableComponent
+        public static T DestroyLoadableComponent<T>(this T c) where T : LoadableComponent
         {
             if (c == null)
                 return null;
@@ -1785,7 +1785,7 @@ namespace Union.Common
         /// </summary>
         /// <returns>The smooth ratio.</returns>
         /// <param name="value">Value.</param>
-        public static float GetSmoothExpRatio(float value, float expRatio)
+        public static float GetSmoothExpRatio(float value, float expRatio = 1f)
         {
             value = Mathf.Clamp01(value);
             float minSmooth = Mathf.Clamp01(ExpRatio(value, expRatio));

@@ -3,7 +3,6 @@ using System;
 using Union.Common;
 
 namespace Union.Visuals {
-public delegate void TextureXDrawFunction(float x);
 
 #region Texture class extension in Unity
 public static class TextureX {
@@ -402,6 +401,50 @@ public static class TextureX {
 		newTexture.Apply();
 
 		return newTexture;
+	}
+
+	public static TextureXBitmap DividePixels(out Rect sourceRectOnResized, TextureXBitmap source, int divider, int border = 0) {
+		if (divider < 1) {
+			divider = 1;
+		}
+		if (border < 0) {
+			border = 0;
+		}
+		sourceRectOnResized = new Rect(border, border, (float)source.Width/divider, (float)source.Height/divider);
+		if (source.Width <= 0 || source.Height <= 0 || source.Pixels == null) {
+			return source;
+		}
+
+		// divided size (a partial block at the right or top still makes a pixel) and the border around it
+		var dividedWidth = (source.Width + divider - 1)/divider;
+		var dividedHeight = (source.Height + divider - 1)/divider;
+		var target = new TextureXBitmap(dividedWidth + border*2, dividedHeight + border*2, source.HasAlpha);
+
+		for (int ty = 0; ty < target.Height; ty++) {
+			// the border repeats the nearest edge block
+			var sy0 = Math.Min(Math.Max(ty - border, 0), dividedHeight - 1)*divider;
+			var sy1 = Math.Min(sy0 + divider, source.Height);
+			for (int tx = 0; tx < target.Width; tx++) {
+				var sx0 = Math.Min(Math.Max(tx - border, 0), dividedWidth - 1)*divider;
+				var sx1 = Math.Min(sx0 + divider, source.Width);
+
+				// average of the block
+				int r = 0, g = 0, b = 0, a = 0;
+				for (int sy = sy0; sy < sy1; sy++) {
+					for (int sx = sx0; sx < sx1; sx++) {
+						var c = source.Pixels[sx + sy*source.Width];
+						r += c.r;
+						g += c.g;
+						b += c.b;
+						a += c.a;
+					}
+				}
+				var n = (sx1 - sx0)*(sy1 - sy0);
+				target.Pixels[tx + ty*target.Width] = new Color32((byte)(r/n), (byte)(g/n), (byte)(b/n), (byte)(a/n));
+			}
+		}
+
+		return target;
 	}
 
 	private static int ScaleInpixelStep = 10;

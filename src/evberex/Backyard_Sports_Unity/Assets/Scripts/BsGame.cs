@@ -90,6 +90,7 @@ namespace Bs
 		[Flags]
 		public enum xLogs
 		{
+			None = 0,
 			Exception = 1,
 			Action = 2,
 			Map = 4,

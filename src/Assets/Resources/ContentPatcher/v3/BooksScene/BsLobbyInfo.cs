@@ -129,7 +129,7 @@ namespace Bs
                 for (int i = 0; i < Packages.Length; i++)
                 {
                     BsPackageInfo package = Packages[i];
-                    if (package.State == BsPackageInfo.States.Nonexistent)
+                    if (package.State == BsPackageInfo.States.NotLoaded)
                         continue;
 
                     // Since My Photos has index 0 (zero), have to exclude it from set and testing conditions
@@ -185,7 +185,7 @@ namespace Bs
                     // Ignoring error situation when user prefs are undefined
                     continue;
 
-                if (userPackageInfo.State == BsPackageInfo.States.Nonexistent)
+                if (userPackageInfo.State == BsPackageInfo.States.NotLoaded)
                 {
                     userPackageInfo.State = packageInfo.State;
                     userPackageInfo.LastLevelID = packageInfo.CurrentLevelID;
@@ -234,7 +234,7 @@ namespace Bs
                 if (userLevelInfo == null)
                     continue;
 
-                if (userLevelInfo.State == BsLevelInfo.States.Nonexistent)
+                if (userLevelInfo.State == BsLevelInfo.States.NotLoaded)
                 {
                     userLevelInfo.State = levelInfo.State;
                     currentPrefs.SetDirty();
@@ -373,7 +373,7 @@ namespace Bs
 				{
                     var level = package.Levels[levelIndex];
 
-					if (level.State == BsLevelInfo.States.Nonexistent)
+					if (level.State == BsLevelInfo.States.NotLoaded)
 						continue;
 
                     // So that all levels would be completed for the completed packages
@@ -475,7 +475,7 @@ namespace Bs
             levelInfo.State = newState;
 
             // To indicate the levels state actual change
-            if ((oldState == BsLevelInfo.States.Locked) && (levelInfo.State != BsLevelInfo.States.Locked) && (levelInfo.State != BsLevelInfo.States.Nonexistent))
+            if ((oldState == BsLevelInfo.States.Locked) && (levelInfo.State != BsLevelInfo.States.Locked) && (levelInfo.State != BsLevelInfo.States.NotLoaded))
                 mNewlyUnlockedLevels.Add(levelInfo);
 
             // To write a player prefs immediately after unlock
@@ -559,9 +559,9 @@ namespace Bs
             BsPersistenceGlobals.CurrentPrefs.SetDirty();
         }
 
-        public void Save(bool isForced = false)
+        public void Save(bool forced = false)
         {
-			if (isForced)
+			if (forced)
                 BsPersistenceGlobals.CurrentPrefs.SaveForced();
             else
 				BsPersistenceGlobals.CurrentPrefs.Save();

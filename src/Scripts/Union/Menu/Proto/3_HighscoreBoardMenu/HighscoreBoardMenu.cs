@@ -2,13 +2,12 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Union.Common;
-using Union.Common.Globals;
 using Union.Visuals;
 using Union.Services;
-using PersistenceGlobals = Union.Common.Globals.PersistenceGlobals;
 
 namespace Union.Menu.Proto
 {
+	using static Union.Common.Globals;
 	public class HighscoreBoardMenu : ServiceMenu
 	{
 		#region Definitions

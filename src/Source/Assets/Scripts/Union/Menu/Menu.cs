@@ -410,7 +410,7 @@ namespace Union.Menu
 			if (string.IsNullOrEmpty(targetName))
 				return;
 
-			if (Union.Common.Toolkit.SplitTextAndTildedNumber(targetName, out nextMenuName, out nextTransitionTime) &&
+			if (Union.Common.Toolkit.SplitTextAndTildedNumber(targetName, out nextMenuName, out nextTransitionTime, -1f) &&
 				nextTransitionTime > 0f && !string.IsNullOrEmpty(nextMenuName))
 				TransitionWaitingTo(nextMenuName, nextTransitionTime);
 			else if (Scene.TransitionTo(targetName))

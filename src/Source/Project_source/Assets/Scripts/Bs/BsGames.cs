@@ -5,8 +5,6 @@ using System;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
-using Ookii.Dialogs;
-using System.Windows.Forms;
 
 namespace Bs
 {

@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using Union.Common;
 using Union.Visuals;
 
-namespace Melvania
+namespace Bs
 {
     /// <summary> BS GameSetup </summary>
     public partial class BsGame : LoadableComponent, BsPerformanceListener

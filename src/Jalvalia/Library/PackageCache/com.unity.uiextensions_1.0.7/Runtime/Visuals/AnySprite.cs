@@ -1241,7 +1241,7 @@ namespace Union.Visuals {
                 }
                 if (mParentT != null && mParentT == transform.parent) return mParent;
                 mParentT = transform.parent;
-                mParent = mParentT.LoadComponent<AnySprite>();
+                mParent = LoadComponent<AnySprite>(mParentT);
                 return mParent;
             }
         }
@@ -1265,7 +1265,7 @@ namespace Union.Visuals {
                     Transform childT = transform.GetChild(i);
                     mChildrenT.Add(childT);
 
-                    AnySprite child = childT.LoadComponent<AnySprite>();
+                    AnySprite child = LoadComponent<AnySprite>(childT);
                     mChildren.Add(child);
                 }
                 return mChildren;
