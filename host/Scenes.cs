@@ -262,6 +262,8 @@ namespace Bs.Host
 			properties.Sliding360Button = Button<BsImageButton>("Sliding360Button", ui, new Vector3(-2f, -3.3f, -2f), BsButton.Types.GameButton);
 			properties.TutorialPlayButton = Button<BsTextButton>("TutorialPlayButton", ui, new Vector3(0f, -3.3f, -2f), BsButton.Types.GameButton);
 
+			////-- the tutorial's hand, which the layer tutorial puts on a layer selector
+			properties.TutorialHandSprite = Picture("TutorialHand", ui, new Vector3(0f, 0f, -2.5f), Disc("tutorial-hand", 40, Color.white));
 			properties.ControlMultiLayerYLockedSprite = BuildLayerSelectors(ui);
 			properties.DefaultMapMeshSource = mBlobMeshPrefab;
 			return properties;

@@ -126,6 +126,8 @@ namespace UnityEngine
 			Time.Reset();
 			SetScreen(1280, 720);
 			Screen.fullScreen = false;
+			QualitySettings.vSyncCount = 1;
+			Application.targetFrameRate = -1;
 			Platform = RuntimePlatform.WindowsPlayer;
 			OpenedUrls.Clear();
 			QuitRequested = false;

@@ -16,7 +16,6 @@ namespace Bs.Tests
     {
         readonly List<string> mLog = new List<string>();
         GameObject mGlobals, mPersistence;
-        BsGameInfo mGameInfo;
         BsLobbyInfo mLobby;
 
         public LobbyTests()
@@ -38,7 +37,7 @@ namespace Bs.Tests
             mPersistence = Node("PersistenceGlobals", null);
             mPersistence.tag = "PersistenceGlobals";
             var persistence = mPersistence.AddComponent<BsPersistenceGlobals>();
-            persistence.GameInfo = mGameInfo = Node("GameInfo", mPersistence.transform).AddComponent<BsGameInfo>();
+            persistence.GameInfo = Node("GameInfo", mPersistence.transform).AddComponent<BsGameInfo>();
             persistence.LobbyInfo = mLobby = Node("LobbyInfo", mPersistence.transform).AddComponent<BsLobbyInfo>();
         }
 

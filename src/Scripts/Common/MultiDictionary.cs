@@ -14,7 +14,7 @@ namespace Union.Common
     {
       get
       {
-        return mCount;
+        return valuesByKey.Count;
       }
     }
 

@@ -735,7 +735,7 @@ public static class TextureX {
 		// wrap pixels and new image
 		var sourceResized = new TextureXBitmap(rawColor, sourceOriginalTexture.width, sourceOriginalTexture.height, sourceHasAlpha);
 
-		var resizedTexture = new TextureXBitmap();
+		var resizedTexture = new TextureXBitmap(targetWidth, targetHeight);
 		resizedTexture = ScalePixels(resizedTexture, scaledWidth, scaledHeight, sourceResized, expRatio);
 
 		// make new texture

@@ -146,7 +146,7 @@ namespace Union.Session
         public List<SessionItem> ItemsCreated => GetItemsCreated(null, null);
 
         public bool IsCreatingItem =>
-            ItemsNumber <= 0 ? true : mItemsCounter > ItemsNumber ? false : true;
+            ItemsNumber <= 0 ? true : mItemsCounter >= ItemsNumber ? false : true;
 
         public bool IsFirstItemCreated(SessionItem item)
         {

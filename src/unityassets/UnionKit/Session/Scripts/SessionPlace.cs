@@ -32,7 +32,7 @@ namespace Union.Session
                     return transform.position;
                 }
 
-                return cam.WorldToViewPoint(transform.position);
+                return transform.position;
             }
         }
 
