@@ -76,8 +76,9 @@ namespace Bs.Tests
         }
 
         // Drags the picture in play into place: all layers together (Sliding), or each layer chosen by its number key
-        // and turned (MultiLayerYLocked). The look's three decimals are coarser than the fit (0.0005), so the slidings
-        // are read from the map; a drag of a pixel slides 0.000228 (Sliding) or turns -0.000186 (a layer).
+        // and turned (MultiLayerYLocked), until it snaps in. The look's three decimals are coarser than the snap
+        // (0.0005 on Sliding), so the slidings are read from the map; a pixel of drag slides 0.000228 (Sliding) or
+        // turns -0.000186 (a layer); no drag starts while the layer snaps in, or it would choose another layer.
         void Solve()
         {
             BsGame game = UnityEngine.Object.FindObjectOfType<BsGame>();
@@ -89,20 +90,15 @@ namespace Bs.Tests
                     Run("key Alpha" + (layer + 1));
                 }
                 BsMapLayer mapLayer = game.CurrentMap.Layers[layer];
-                for (int i = 0; i < 8 && game.Action == BsGame.Actions.GamePlay && !mapLayer.IsFitting && !mapLayer.IsLerpingToFit; i++)
+                for (int i = 0; i < 12 && game.Action == BsGame.Actions.GamePlay && !mapLayer.IsFitting && !mapLayer.IsLerpingToFit; i++)
                 {
                     Vector2 offset = Offset(mapLayer.Sliding);
                     Vector2 drag = isSliding ? -offset / 0.000228f : new Vector2(offset.x / 0.000186f, 0f);
-                    while (drag.magnitude > 0.01f)
-                    {
-                        var stroke = new Vector2(Mathf.Clamp(drag.x, -800f, 800f), Mathf.Clamp(drag.y, -400f, 400f));
-                        Stroke(stroke.x, stroke.y);
-                        drag -= stroke;
-                    }
+                    Stroke(Mathf.Clamp(drag.x, -800f, 800f), Mathf.Clamp(drag.y, -400f, 400f));
                     Run("frames 10");
                 }
-                // a layer snapping in is let go, and a drag would pick the next one; once snapped it is held again:
-                // wait for that before the next layer is chosen, or both would turn together
+                // a layer snapping in flashes, then is held again; a number key pressed during the flash does not let
+                // it go, and the two layers would then turn together: wait for the flash to end
                 Run("frames 60");
             }
         }
@@ -219,7 +215,7 @@ namespace Bs.Tests
         }
 
         [Fact]
-        public void SettingsKeepSoundAndMusicOffAndTheCheatCompletesEveryLevel()
+        public void SettingsKeepSoundAndMusicOffAndTheCheatResetsTheGame()
         {
             StartInLobby();
             Run("tap 64 672");
@@ -231,8 +227,16 @@ namespace Bs.Tests
             Assert.Contains("SettingsProperties/SoundButton off", look);
             Assert.Contains("SettingsProperties/MusicButton off", look);
             Assert.DoesNotContain("input  ", look);
+            Run("tap 64 672");
+            Run("until LobbyPlay");
+            string prefs = Prefs();
+            Assert.Contains("User.0.SoundVolume\t0", prefs);
+            Assert.Contains("User.0.MusicVolume\t0", prefs);
 
-            // Sound x4, Music x4, ECO x4 open the cheat input; 23xend completes every level
+            Run("tap 64 672");
+            Run("until Settings");
+            Run("frames 30");
+            // Sound x4, Music x4, ECO x4 open the cheat input; 23xreset wipes the game's data and quits
             foreach (string button in new[] { "640 520", "640 440", "640 280" })
             {
                 for (int i = 0; i < 4; i++)
@@ -242,20 +246,9 @@ namespace Bs.Tests
             }
             Assert.Contains("settings: Cheat", Run("frames 10"));
             Assert.Contains("input  SettingsProperties/CheatInput", Run("look"));
-            Assert.Contains("settings: Standby", Run("type 23xend"));
-
-            Run("tap 64 672");
-            Run("until LobbyPlay");
-            Run("frames 60");
-            look = Run("look");
-            Assert.Contains("level  first-2 Completed", look);
-            Assert.Contains("level  garden-6 Completed", look);
-            Assert.DoesNotContain("NotPlayed", look);
-            string prefs = Prefs();
-            Assert.Contains("User.0.SoundVolume\t0", prefs);
-            Assert.Contains("User.0.MusicVolume\t0", prefs);
-            Assert.Contains("[myphotos-1,Completed][myphotos-2,Completed]", prefs);
-            Assert.Contains("[city-4,Completed]", prefs);
+            Run("type 23xreset");
+            Assert.True(EngineHost.QuitRequested);
+            Assert.DoesNotContain("User.0.", Prefs());
         }
 
         [Fact]
