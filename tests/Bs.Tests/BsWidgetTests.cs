@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Generic;
 using Bs;
-using Bs.Host;
 using UnityEngine;
 using Union.Common;
 using Union.Visuals;
@@ -11,53 +9,23 @@ namespace Bs.Tests
 {
     /// <summary>The Bs UI widgets (F5): the buttons as the game runs them, the frame layout against the camera's view, and
     /// the fader (F4).</summary>
-    public class BsWidgetTests : Engine
+    public class BsWidgetTests : HostEngine
     {
-        readonly List<string> mLog = new List<string>();
-
-        public BsWidgetTests()
-        {
-            EngineHost.Log = mLog.Add;
-        }
-
         // Switches the object on and runs its first frame, as a scene starts it.
         void Run(Component root)
         {
             root.gameObject.SetActive(true);
             EngineHost.Step(0.02f);
-            Assert.DoesNotContain(mLog, line => line.StartsWith("Exception"));
+            Assert.DoesNotContain(Logged, line => line.StartsWith("Exception"));
         }
 
         // Globals with the desktop platform, its orthographic main camera (16 by 9 units of view at 1280 by 720) and the
-        // event system.
+        // event system, run.
         OrthoCamera Camera()
         {
-            EngineHost.DefineTags("Globals", "PersistenceGlobals");
-            var globals = Node("Globals", null);
-            globals.tag = "Globals";
-            Add<UnityEngine.EventSystems.EventSystem>("EventSystem", globals.transform);
-            var cameraObject = Node("Camera", globals.transform);
-            cameraObject.tag = "MainCamera";
-            cameraObject.transform.localPosition = new Vector3(0f, 0f, -10f);
-            cameraObject.AddComponent<Camera>().orthographic = true;
-            var camera = cameraObject.AddComponent<OrthoCamera>();
-            camera.ViewDesignSize = camera.ViewCoreSize = new Vector2(16f, 9f);
-            var platform = Add<BsPlatformGlobals>("Desktop", globals.transform);
-            platform.Platform = Globals.Platforms.Desktop;
-            platform.MainCamera = camera;
-            globals.AddComponent<BsGlobals>().GlobalCamera = camera;
-            Run(globals.transform);
+            var camera = CameraGlobals<BsGlobals, BsPlatformGlobals>();
+            Run(camera.transform.parent);
             return camera;
-        }
-
-        static GameObject Node(string name, Transform parent)
-        {
-            var node = new GameObject(name);
-            if (parent == null)
-                node.SetActive(false);
-            else
-                node.transform.SetParent(parent, false);
-            return node;
         }
 
         static T Add<T>(string name, Transform parent) where T : Component
@@ -66,29 +34,6 @@ namespace Bs.Tests
         }
 
         #region buttons in the game
-
-        GameHost mHost;
-
-        // The game started by the host and run until the condition holds (a minute of frames at most).
-        BsGame RunGame(Func<BsGame, bool> until)
-        {
-            if (mHost == null)
-            {
-                mHost = new GameHost();
-                mHost.Start(DataPath);
-            }
-            for (int frame = 0; frame < 3600; frame++)
-            {
-                var game = UnityEngine.Object.FindObjectOfType<BsGame>();
-                if (game != null && until(game))
-                {
-                    Assert.DoesNotContain(mLog, line => line.StartsWith("Exception"));
-                    return game;
-                }
-                mHost.Execute("frames 1");
-            }
-            throw new Xunit.Sdk.XunitException("The game did not get there");
-        }
 
         // The first level's tutorial, whose OK button closes it.
         BsButton TutorialButton()
@@ -101,7 +46,7 @@ namespace Bs.Tests
         {
             var camera = (OrthoCamera)BsGlobals.Current.MainCamera;
             EngineHost.SetMouse(camera.ViewToScreenPoint(camera.WorldToViewPoint(worldPoint)), isDown);
-            mHost.Execute("frames 1");
+            Host.Execute("frames 1");
         }
 
         [Fact]
@@ -132,10 +77,10 @@ namespace Bs.Tests
 
             button.key = KeyCode.Alpha6;
             EngineHost.SetKey(KeyCode.Alpha6, true);
-            mHost.Execute("frames 1");
+            Host.Execute("frames 1");
             Assert.Equal(BsButton.Actions.PressedByKey, button.Action);
             EngineHost.SetKey(KeyCode.Alpha6, false);
-            mHost.Execute("frames 1");
+            Host.Execute("frames 1");
             Assert.Equal(BsButton.Actions.Disappearing, button.Action);
         }
 

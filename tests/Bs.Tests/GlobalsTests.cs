@@ -20,34 +20,6 @@ namespace Bs.Tests
             EngineHost.Log = Logged.Add;
         }
 
-        // An inactive BsGlobals tagged "Globals", with a BsPlatformGlobals child for each platform.
-        protected static BsGlobals NewGlobals(params Platforms[] platforms)
-        {
-            var globals = NewRoot("Globals").AddComponent<BsGlobals>();
-            foreach (var platform in platforms)
-            {
-                var child = new GameObject(platform.ToString());
-                child.transform.SetParent(globals.transform, false);
-                child.AddComponent<BsPlatformGlobals>().Platform = platform;
-            }
-            return globals;
-        }
-
-        // An inactive BsPersistenceGlobals tagged "PersistenceGlobals".
-        protected static BsPersistenceGlobals NewPersistence()
-        {
-            return NewRoot("PersistenceGlobals").AddComponent<BsPersistenceGlobals>();
-        }
-
-        static GameObject NewRoot(string tag)
-        {
-            EngineHost.DefineTags("Globals", "PersistenceGlobals");
-            var root = new GameObject(tag);
-            root.SetActive(false);
-            root.tag = tag;
-            return root;
-        }
-
         // The scene's first frame: Globals starts, picks its platform and loads the persistence.
         protected static BsPersistenceGlobals Boot(BsGlobals globals, BsPersistenceGlobals persistence)
         {

@@ -28,27 +28,12 @@ namespace Bs.Tests
         // PersistenceGlobals with the game info and an empty lobby.
         void Scene()
         {
-            EngineHost.DefineTags("Globals", "PersistenceGlobals");
-            mGlobals = Node("Globals", null);
-            mGlobals.tag = "Globals";
-            mGlobals.AddComponent<BsGlobals>();
-            Node("Desktop", mGlobals.transform).AddComponent<BsPlatformGlobals>().Platform = Globals.Platforms.Desktop;
+            mGlobals = NewGlobals(Globals.Platforms.Desktop).gameObject;
 
-            mPersistence = Node("PersistenceGlobals", null);
-            mPersistence.tag = "PersistenceGlobals";
-            var persistence = mPersistence.AddComponent<BsPersistenceGlobals>();
+            var persistence = NewPersistence();
+            mPersistence = persistence.gameObject;
             persistence.GameInfo = Node("GameInfo", mPersistence.transform).AddComponent<BsGameInfo>();
             persistence.LobbyInfo = mLobby = Node("LobbyInfo", mPersistence.transform).AddComponent<BsLobbyInfo>();
-        }
-
-        static GameObject Node(string name, Transform parent)
-        {
-            var node = new GameObject(name);
-            if (parent == null)
-                node.SetActive(false);
-            else
-                node.transform.SetParent(parent, false);
-            return node;
         }
 
         // A package of locked levels "<id>-1".."<id>-<levels>" in the lobby.

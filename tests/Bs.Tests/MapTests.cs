@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Bs;
-using Bs.Host;
 using UnityEngine;
 using Union.Common;
 using Xunit;
@@ -10,43 +8,15 @@ using Xunit;
 namespace Bs.Tests
 {
     /// <summary>The puzzle map (F3) in the game the host builds, with its level prefabs drawn in code.</summary>
-    public class MapTests : Engine
+    public class MapTests : HostEngine
     {
-        GameHost mHost;
         BsGame mGame;
-        readonly List<string> mLog = new List<string>();
-
-        public MapTests()
-        {
-            EngineHost.Log = mLog.Add;
-        }
-
-        // The game started by the host and run until the condition holds (a minute of frames at most).
-        BsGame RunGame(Func<BsGame, bool> until)
-        {
-            if (mHost == null)
-            {
-                mHost = new GameHost();
-                mHost.Start(DataPath);
-            }
-            for (int frame = 0; frame < 3600; frame++)
-            {
-                mGame = UnityEngine.Object.FindObjectOfType<BsGame>();
-                if (mGame != null && until(mGame))
-                {
-                    Assert.DoesNotContain(mLog, line => line.StartsWith("Exception"));
-                    return mGame;
-                }
-                mHost.Execute("frames 1");
-            }
-            throw new Xunit.Sdk.XunitException("The game did not get there: " + (mGame == null ? "no game" : mGame.Action.ToString()));
-        }
 
         // A map of a catalogue level, made as BsGame.LoadCurrentMap makes it, beside the loaded game; change comes before
         // its load. It is built as BsGame builds it: BuildBegin, then the map's control each frame. Gives the frames taken.
         BsMap Map(Func<BsMap, bool> which, Action<BsMap> change, out int frames)
         {
-            RunGame(game => game.GameInfo != null);
+            mGame = RunGame(game => game.GameInfo != null);
             var prefab = BsGlobals.LobbyInfo.Levels.Select(level => level.MapPrefab).First(map => map != null && which(map));
             var map = prefab.InstantiateAndLoad(mGame.transform, false, false, null);
             map.gameObject.SetActive(true);
@@ -72,7 +42,7 @@ namespace Bs.Tests
         // A frame of the game, then the map's, as BsGame.UpdateCurrentMap runs it.
         void Frame(BsMap map)
         {
-            mHost.Execute("frames 1");
+            Host.Execute("frames 1");
             map.UpdateControl();
             map.UpdateMap();
         }

@@ -28,24 +28,14 @@ namespace Bs.Tests
         protected MenuWorld()
         {
             EngineHost.Log = Log.Add;
-            EngineHost.DefineTags("Globals", "PersistenceGlobals");
-            Globals = BuildGlobals();
+            Globals = NewGlobals(Globals.Platforms.Desktop);
             GlobalsObject = Globals.gameObject;
 
-            PersistenceObject = Node("PersistenceGlobals", null);
-            PersistenceObject.tag = "PersistenceGlobals";
-            Persistence = PersistenceObject.AddComponent<BsPersistenceGlobals>();
+            Persistence = NewPersistence();
+            PersistenceObject = Persistence.gameObject;
 
             Control = BuildMenus(out Fade);
             MenusObject = Control.gameObject;
-        }
-
-        protected static Globals BuildGlobals()
-        {
-            var globals = Node("Globals", null);
-            globals.tag = "Globals";
-            Node("Desktop", globals.transform).AddComponent<BsPlatformGlobals>().Platform = Globals.Platforms.Desktop;
-            return globals.AddComponent<BsGlobals>();
         }
 
         protected static MenuControlScene BuildMenus(out MenuTransition fade)
@@ -55,16 +45,6 @@ namespace Bs.Tests
             control.DefaultTransition = fade;
             control.Targets = new MenuTarget[0];
             return control;
-        }
-
-        protected static GameObject Node(string name, Transform parent)
-        {
-            var node = new GameObject(name);
-            if (parent == null)
-                node.SetActive(false);
-            else
-                node.transform.SetParent(parent, false);
-            return node;
         }
 
         protected T Add<T>(string name, Transform parent = null) where T : Component
@@ -214,7 +194,7 @@ namespace Bs.Tests
             Menu hud = null;
             EngineHost.RegisterScene("game", () =>
             {
-                var globals = BuildGlobals();
+                var globals = NewGlobals(Globals.Platforms.Desktop);
                 MenuTransition fade;
                 game = BuildMenus(out fade);
                 game.FirstMenu = Add<Menu>("Start", game.transform);

@@ -24,8 +24,7 @@ namespace Bs.Tests
             EngineHost.DefineTags("Globals", "PersistenceGlobals", "SceneLoader");
             EngineHost.RegisterScene("main.v04.1", () => TitleGlobals().SetActive(true));
             var globals = TitleGlobals();
-            var title = new GameObject("Title");
-            title.SetActive(false);
+            var title = Node("Title", null);
             title.tag = "SceneLoader";
             mTitle = title.AddComponent<BsTitle>();
             title.AddComponent<RandomList>();
@@ -38,8 +37,7 @@ namespace Bs.Tests
         // Globals with the desktop platform, its orthographic main camera and the event system.
         static GameObject TitleGlobals()
         {
-            var globals = new GameObject("Globals");
-            globals.SetActive(false);
+            var globals = Node("Globals", null);
             globals.tag = "Globals";
             var bsGlobals = globals.AddComponent<BsGlobals>();
             var camera = Child<Camera>("Camera", globals.transform);
@@ -56,9 +54,7 @@ namespace Bs.Tests
 
         static T Child<T>(string name, Transform parent) where T : Component
         {
-            var child = new GameObject(name);
-            child.transform.SetParent(parent, false);
-            return child.AddComponent<T>();
+            return Node(name, parent).AddComponent<T>();
         }
 
         // Runs frames of 0.05 s until the main scene is the active one, a tap held from tapTime on; the time it took.

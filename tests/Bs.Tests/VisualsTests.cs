@@ -3,7 +3,6 @@ using System.Linq;
 using Union.Common;
 using Union.Visuals;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 using Result = Union.Visuals.PureCameraInteractor.ProcessingResult;
 
@@ -15,39 +14,24 @@ namespace Bs.Tests
     {
         public static OrthoCamera Globals(DropShadowLight shadowerLight = null)
         {
-            EngineHost.DefineTags("Globals", "PersistenceGlobals");
-            var root = new GameObject("Globals");
-            root.SetActive(false);
-            root.tag = "Globals";
-            var globals = root.AddComponent<Globals>();
-            var cameraObject = Node("Main Camera", root.transform);
-            cameraObject.tag = "MainCamera";
-            cameraObject.transform.position = new Vector3(0f, 0f, -10f);
-            cameraObject.AddComponent<Camera>().orthographic = true;
-            var camera = cameraObject.AddComponent<OrthoCamera>();
-            camera.ViewDesignSize = camera.ViewCoreSize = new Vector2(16f, 9f);
-            var platform = Node("Desktop", root.transform).AddComponent<PlatformGlobals>();
-            platform.Platform = Union.Common.Globals.Platforms.Desktop;
-            platform.MainCamera = camera;
-            root.AddComponent<EventSystem>();
-            globals.GlobalCamera = camera;
-            globals.GlobalShadowerLight = shadowerLight;
-            root.SetActive(true);
+            var camera = Engine.CameraGlobals<Globals, PlatformGlobals>(shadowerLight);
+            camera.transform.parent.gameObject.SetActive(true);
             return camera;
         }
 
         // PersistenceGlobals (tag "PersistenceGlobals") of the game, with its prefs; Globals loads it when first asked
         public static Bs.BsPersistenceGlobals Persistence()
         {
-            var node = new GameObject("PersistenceGlobals");
-            node.tag = "PersistenceGlobals";
-            return node.AddComponent<Bs.BsPersistenceGlobals>();
+            var persistence = Engine.NewPersistence();
+            persistence.gameObject.SetActive(true);
+            return persistence;
         }
 
+        // A live object under the parent, or at the root when there is none.
         public static GameObject Node(string name, Transform parent)
         {
-            var node = new GameObject(name);
-            node.transform.SetParent(parent, false);
+            var node = Engine.Node(name, parent);
+            node.SetActive(true);
             return node;
         }
 
