@@ -18,12 +18,14 @@ namespace Bs.Tests
     public abstract class Engine : IDisposable
     {
         protected readonly string DataPath = Path.Combine(Path.GetTempPath(), "bs-tests-" + Guid.NewGuid().ToString("N"));
+        /// <summary>The engine's log lines of this test.</summary>
+        protected readonly List<string> Logged = new List<string>();
 
         protected Engine()
         {
             Directory.CreateDirectory(DataPath);
             EngineHost.PersistentDataPath = DataPath;
-            EngineHost.Log = line => { };
+            EngineHost.Log = Logged.Add;
             EngineHost.Reset();
         }
 
@@ -104,13 +106,7 @@ namespace Bs.Tests
     /// <summary>The game the host builds, started on the first run and played frame by frame, with the engine's log.</summary>
     public abstract class HostEngine : Engine
     {
-        protected readonly List<string> Logged = new List<string>();
         protected GameHost Host;
-
-        protected HostEngine()
-        {
-            EngineHost.Log = Logged.Add;
-        }
 
         /// <summary>The game started by the host and run until the condition holds (a minute of frames at most).</summary>
         protected BsGame RunGame(Func<BsGame, bool> until)

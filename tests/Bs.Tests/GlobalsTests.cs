@@ -13,12 +13,6 @@ namespace Bs.Tests
     public abstract class GlobalsEngine : Engine
     {
         protected const float Frame = 0.05f;
-        protected readonly List<string> Logged = new List<string>();
-
-        protected GlobalsEngine()
-        {
-            EngineHost.Log = Logged.Add;
-        }
 
         // The scene's first frame: Globals starts, picks its platform and loads the persistence.
         protected static BsPersistenceGlobals Boot(BsGlobals globals, BsPersistenceGlobals persistence)

@@ -14,13 +14,11 @@ namespace Bs.Tests
     /// <summary>The game's data as BsPersistenceGlobals holds it: the game info (F1) and the lobby catalogue (F2).</summary>
     public class LobbyTests : Engine
     {
-        readonly List<string> mLog = new List<string>();
         GameObject mGlobals, mPersistence;
         BsLobbyInfo mLobby;
 
         public LobbyTests()
         {
-            EngineHost.Log = mLog.Add;
             Scene();
         }
 
@@ -58,7 +56,7 @@ namespace Bs.Tests
             mGlobals.SetActive(true);
             mPersistence.SetActive(true);
             EngineHost.Step(0.02f);
-            Assert.DoesNotContain(mLog, line => line.StartsWith("Exception"));
+            Assert.DoesNotContain(Logged, line => line.StartsWith("Exception"));
             return mLobby;
         }
 
@@ -66,7 +64,7 @@ namespace Bs.Tests
         void NextRun()
         {
             EngineHost.Reset();
-            mLog.Clear();
+            Logged.Clear();
             Scene();
         }
 

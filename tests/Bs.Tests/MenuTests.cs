@@ -18,7 +18,6 @@ namespace Bs.Tests
     /// </summary>
     public abstract class MenuWorld : Engine
     {
-        protected readonly List<string> Log = new List<string>();
         protected GameObject GlobalsObject, PersistenceObject, MenusObject;
         protected Globals Globals;
         protected BsPersistenceGlobals Persistence;
@@ -27,7 +26,6 @@ namespace Bs.Tests
 
         protected MenuWorld()
         {
-            EngineHost.Log = Log.Add;
             Globals = NewGlobals(Globals.Platforms.Desktop);
             GlobalsObject = Globals.gameObject;
 
@@ -97,7 +95,7 @@ namespace Bs.Tests
 
         protected void AssertNoException()
         {
-            Assert.Null(Log.Find(line => line.StartsWith("Exception")));
+            Assert.Null(Logged.Find(line => line.StartsWith("Exception")));
         }
 
         /// <summary>Ends the running transition (a plain one waits for it) and runs the frame that opens the next menu.</summary>
@@ -248,7 +246,7 @@ namespace Bs.Tests
             Control.DefaultTransition = null;
             Control.FirstMenu = Add<Menu>("Main");
             Run();
-            Assert.Contains(Log, line => line.StartsWith("Exception") && line.Contains("Default transition must have been defined"));
+            Assert.Contains(Logged, line => line.StartsWith("Exception") && line.Contains("Default transition must have been defined"));
             Assert.Null(Control.ActiveMenu);
         }
 

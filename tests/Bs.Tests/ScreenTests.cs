@@ -15,12 +15,10 @@ namespace Bs.Tests
     /// <summary>The title (E1): BsTitle loads "main.v04.1" in the background and lets it in when its show is over.</summary>
     public class TitleTests : Engine
     {
-        readonly List<string> mLog = new List<string>();
         BsTitle mTitle;
 
         public TitleTests()
         {
-            EngineHost.Log = mLog.Add;
             EngineHost.DefineTags("Globals", "PersistenceGlobals", "SceneLoader");
             EngineHost.RegisterScene("main.v04.1", () => TitleGlobals().SetActive(true));
             var globals = TitleGlobals();
@@ -68,7 +66,7 @@ namespace Bs.Tests
                 EngineHost.Step(0.05f);
                 time += 0.05f;
             }
-            Assert.Null(mLog.Find(line => line.StartsWith("Exception")));
+            Assert.Null(Logged.Find(line => line.StartsWith("Exception")));
             return time;
         }
 
@@ -76,10 +74,10 @@ namespace Bs.Tests
         public void TitleActivatesTheLoadedMainSceneWhenItsShowIsOverAndStaysAlive()
         {
             EngineHost.Step(0.05f);
-            Assert.Contains("Title action:Appearing", mLog);
+            Assert.Contains("Title action:Appearing", Logged);
             float time = LoadMain();
             Assert.InRange(time, 8.5f, 11f);
-            Assert.Contains("Title action:GameLoadingWaiting", mLog);
+            Assert.Contains("Title action:GameLoadingWaiting", Logged);
             Assert.True(mTitle != null);
             Assert.Same(mTitle.gameObject, GameObject.FindGameObjectWithTag("SceneLoader"));
             Assert.True(mTitle.LogoSprite.gameObject.activeSelf);

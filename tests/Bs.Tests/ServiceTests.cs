@@ -128,10 +128,10 @@ namespace Bs.Tests
             Persistence.HighscoreManager = highscores;
             Run();
             highscores.InitAndLoad();
-            Assert.DoesNotContain(Log, line => line.StartsWith("HIGHSCORE"));
+            Assert.DoesNotContain(Logged, line => line.StartsWith("HIGHSCORE"));
             highscores.xLogging = true;
             highscores.InitAndLoad();
-            Assert.Contains("HIGHSCORE: InitAndLoad(): The Union_Highscore defined is missing!", Log);
+            Assert.Contains("HIGHSCORE: InitAndLoad(): The Union_Highscore defined is missing!", Logged);
 
             Assert.False(HighscoreManager.IsHighscoreSupported);
             Assert.False(highscores.IsHighscoreAvailable);
@@ -153,9 +153,9 @@ namespace Bs.Tests
             Persistence.ShowRating(true);
             Persistence.GoRating();
             Persistence.UserDidSignificantEventForRating(true);
-            Assert.Contains("ReviewManager: ShowRating:True", Log);
-            Assert.Contains("ReviewManager: GoRating:False", Log);
-            Assert.Contains("ReviewManager: UserDidSignificantEvent:True", Log);
+            Assert.Contains("ReviewManager: ShowRating:True", Logged);
+            Assert.Contains("ReviewManager: GoRating:False", Logged);
+            Assert.Contains("ReviewManager: UserDidSignificantEvent:True", Logged);
 
             review.OnDisplayAlert();
             Assert.Equal(1, Persistence.ReviewRequestCounter);
@@ -165,9 +165,9 @@ namespace Bs.Tests
             Assert.False(User.IsReviewing);
 
             // a user who declined is not asked again
-            Log.Clear();
+            Logged.Clear();
             Persistence.UserDidSignificantEventForRating(true);
-            Assert.DoesNotContain(Log, line => line.StartsWith("ReviewManager"));
+            Assert.DoesNotContain(Logged, line => line.StartsWith("ReviewManager"));
             AssertNoException();
         }
 
