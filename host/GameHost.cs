@@ -24,7 +24,7 @@ namespace Bs.Host
 			"press X Y           press the mouse at X,Y and run a frame\n" +
 			"release [X Y]       release the mouse (at X,Y) and run a frame\n" +
 			"drag X1 Y1 X2 Y2 [N]  press at X1,Y1, move to X2,Y2 in N frames (10 by default), release\n" +
-			"key NAME [N]        hold a key (KeyCode name, e.g. Return, LeftArrow, S) for N frames (1 by default), then release\n" +
+			"key NAME [N]        hold a key (KeyCode name, e.g. LeftArrow, Alpha1) for N frames (1 by default), then release\n" +
 			"type TEXT           put TEXT into the input field on the screen and end its editing\n" +
 			"pick PATH           the file that the file picker returns next (a picture for my photos)\n" +
 			"look                print the game's action and the buttons, texts and sprites on the screen\n" +
@@ -41,8 +41,8 @@ namespace Bs.Host
 		#region start
 
 		////-- builds the title and main scenes on a fresh engine and starts with the title scene, keeping the game's files
-		//// (PlayerPrefs, my photos) in persistentDataPath
-		public void Start(string persistentDataPath)
+		//// (PlayerPrefs, my photos) in persistentDataPath; the option is the program's third argument
+		public void Start(string persistentDataPath, string option = null)
 		{
 			Directory.CreateDirectory(persistentDataPath);
 			EngineHost.PersistentDataPath = persistentDataPath;

@@ -7,7 +7,7 @@ namespace Bs.Host
 	////
 	//// purpose: starts the game and runs the typed commands, from standard input or from the file named by the first
 	//// argument ("-" for standard input); the game's files go to the folder named by a second argument, by default the
-	//// engine's (the user's local application data, "Bs")
+	//// engine's (the user's local application data, "Bs"); a third argument is a start option
 	public static class Program
 	{
 		public static int Main(string[] args)
@@ -16,7 +16,7 @@ namespace Bs.Host
 			TextReader input = args.Length > 0 && args[0] != "-" ? new StreamReader(args[0]) : Console.In;
 
 			var host = new GameHost();
-			host.Start(dataPath);
+			host.Start(dataPath, args.Length > 2 ? args[2] : null);
 			Console.WriteLine("Bs started, game files in " + dataPath + "; type help for the commands");
 
 			string line;
