@@ -98,7 +98,7 @@ namespace Union.Effects.Movers {
 
 		protected void RefreshHy() {
 			if (transform.parent != null) {
-				tpParent = Toolkit.GetAnyParent<JointRotator>(transform.parent);
+				tpParent = Toolkit.GetAnyParent<JointRotator>(transform);
 			}
 			if (tpParent == null) {
 				tpParent = this;

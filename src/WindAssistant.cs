@@ -40,7 +40,7 @@ namespace Union.Effects.Movers {
 			base.OnComponentIsLoading();
 
 			if (Wind==null && transform.parent!=null) {
-				Wind = Toolkit.GetAnyParent<WindGenerator>(transform.parent);
+				Wind = Toolkit.GetAnyParent<WindGenerator>(transform);
 			}
 		}
 	}

@@ -57,8 +57,8 @@ namespace Union.Scatter
           numArray[index] = 0;
           pixelDensityMinForSize1 *= PixelDensityStepForSize;
         }
-        numArray1[length1] = PixelDensityMaxForSize * 100f;
       }
+      numArray1[length1] = PixelDensityMaxForSize * 100f;
       ScUnit[] componentsInChildren = GetComponentsInChildren<ScUnit>(true);
       foreach (ScUnit scUnit in componentsInChildren)
       {

@@ -1,5 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine): ParticleSystem. No particles are simulated; the modules keep their values
 // in the system (as in Unity, a module is a handle: setting through a copy changes the system) and Play/Stop keep the state.
+// As Unity's, a system that does not loop stops by itself once its duration and its particles' start lifetime have passed
+// on the game clock (Unity's defaults: looping, 5 s, 5 s).
 namespace UnityEngine
 {
 	public enum ParticleSystemShapeType
@@ -30,6 +32,10 @@ namespace UnityEngine
 	public sealed class ParticleSystem : Component
 	{
 		private bool mIsPlaying;
+		private float mStartTime;
+		private bool mLoop = true;
+		private float mDuration = 5f;
+		private MinMaxCurve mStartLifetime = new MinMaxCurve(5f);
 		private MinMaxGradient mStartColor = new MinMaxGradient(Color.white);
 		private MinMaxCurve mRateOverTime = new MinMaxCurve(10f);
 		private ParticleSystemShapeType mShapeType = ParticleSystemShapeType.Cone;
@@ -43,12 +49,27 @@ namespace UnityEngine
 		public ShapeModule shape { get { return new ShapeModule(this); } }
 		public ColorBySpeedModule colorBySpeed { get { return new ColorBySpeedModule(this); } }
 
-		public bool isPlaying { get { return mIsPlaying; } }
+		////-- the longest lifetime of a particle born at the end of the duration
+		private float LongestLifetime
+		{
+			get { return mStartLifetime.mode == ParticleSystemCurveMode.TwoConstants ? mStartLifetime.constantMax : mStartLifetime.constant; }
+		}
 
-		public void Play() { mIsPlaying = true; }
+		public bool isPlaying
+		{
+			get { return mIsPlaying && (mLoop || Time.time - mStartTime < mDuration + LongestLifetime); }
+		}
+
+		////-- as Unity's, Play goes on with a system that is playing and starts one that is not
+		public void Play()
+		{
+			if (!isPlaying) { mStartTime = Time.time; }
+			mIsPlaying = true;
+		}
+
 		public void Stop() { mIsPlaying = false; }
 		public void Clear() { }
-		public bool IsAlive() { return mIsPlaying; }
+		public bool IsAlive() { return isPlaying; }
 
 		#region Modules
 		public struct MainModule
@@ -60,6 +81,24 @@ namespace UnityEngine
 			{
 				get { return mSystem.mStartColor; }
 				set { mSystem.mStartColor = value; }
+			}
+
+			public bool loop
+			{
+				get { return mSystem.mLoop; }
+				set { mSystem.mLoop = value; }
+			}
+
+			public float duration
+			{
+				get { return mSystem.mDuration; }
+				set { mSystem.mDuration = value; }
+			}
+
+			public MinMaxCurve startLifetime
+			{
+				get { return mSystem.mStartLifetime; }
+				set { mSystem.mStartLifetime = value; }
 			}
 		}
 

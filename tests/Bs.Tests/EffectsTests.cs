@@ -78,22 +78,24 @@ namespace Bs.Tests
         }
 
         [Fact]
-        public void WindRotatorLeansWithTheGustsOfItsWind()
+        public void WindRotatorLeansWithTheGustsOfTheWindAboveAndSwingsTheJointUnderIt()
         {
             var wind = Make<WindGenerator>("wind");
             wind.Speed = new MinMaxRange(0f, 4f);
             wind.LoopTime = new MinMaxRange(1f, 1f);
             wind.LowTime = new MinMaxRange(0.5f, 0.5f);
             var rotator = World.Child<WindRotator>(wind.transform, "rotator");
-            rotator.GetComponent<WindAssistant>().Wind = wind;
+            var tip = World.Child<JointRotator>(rotator.transform, "tip");
             rotator.AngleAtWindMin = 0f;
             rotator.AngleAtWindMax = 40f;
             rotator.MarginAngle = new MinMaxRange(-30f, 30f);
             var angles = new List<float>();
+            var tipAngles = new List<float>();
             for (int i = 0; i < 200; i++)
             {
                 EngineHost.Step(0.02f);
                 angles.Add(rotator.AdditionalAngle);
+                tipAngles.Add(Toolkit.GetAngle180(tip.transform.localEulerAngles.z));
                 Assert.InRange(rotator.JointAngle, -30f, 30f);
                 Assert.Equal(rotator.JointAngle, Toolkit.GetAngle180(rotator.transform.localEulerAngles.z), 2);
             }
@@ -101,6 +103,9 @@ namespace Bs.Tests
             Assert.All(angles, a => Assert.InRange(a, 0f, 30f));
             Assert.Contains(angles, a => a > 1f);
             Assert.Contains(angles.Skip(1), a => a < angles.Max() - 1f);
+            // the joint under the rotator lags behind its turns
+            Assert.All(tipAngles, a => Assert.InRange(a, -15f, 15f));
+            Assert.Contains(tipAngles, a => a < -1f);
         }
 
         [Fact]
@@ -296,6 +301,10 @@ namespace Bs.Tests
             pool.SetActive(false);
             var particles = pool.AddComponent<ParticlePool>();
             particles.SourcePx = new GameObject("sparks").AddComponent<ParticleSystem>();
+            var main = particles.SourcePx.main;
+            main.loop = false;
+            main.duration = 1f;
+            main.startLifetime = new ParticleSystem.MinMaxCurve(0.5f);
             particles.Number = 2;
             particles.Offset = new Vector3(0f, 1f, 0f);
             pool.SetActive(true);
@@ -316,6 +325,12 @@ namespace Bs.Tests
             EngineHost.Step(0.02f);
             Assert.Same(first, particles.NewPx(Vector3.zero));
             Assert.Null(particles.NewPx(Vector3.zero));
+
+            // a flashed system comes back once its duration and its particles' lifetime are over
+            EngineHost.Step(1.4f);
+            Assert.Null(particles.NewPx(Vector3.zero));
+            EngineHost.Step(0.2f);
+            Assert.NotNull(particles.NewPx(Vector3.zero));
         }
 
         [Fact]
@@ -366,14 +381,16 @@ namespace Bs.Tests
             Assert.Equal(new[] { "created", "recycled", "reused" }, first.GetComponent<Listener>().Messages);
             Assert.True(first.gameObject.activeSelf);
 
-            // without recycling an instance is simply destroyed
-            var plainObject = new GameObject("plain");
-            plainObject.SetActive(false);
-            var plain = plainObject.AddComponent<Recycler>();
+            // without recycling an instance is simply destroyed, taken out of where it was
+            var holder = Node("holder", null).transform;
+            var plain = Node("plain", holder).AddComponent<Recycler>();
             plain.IsRecyclingStart = false;
-            plainObject.SetActive(true);
+            holder.gameObject.SetActive(true);
             var once = plain.ReuseInstance();
-            once.RecycleIt();
+            once.transform.SetParent(holder);
+            plain.RecycleInstance(once);
+            Assert.Null(once.transform.parent);
+            Assert.Same(holder, plain.transform.parent);
             EngineHost.Step(0.02f);
             Assert.True(once == null);
         }
@@ -422,6 +439,17 @@ namespace Bs.Tests
             scatter.Clear();
             Assert.True(scatter.TryPlace(b));
             Assert.False(scatter.TryPlace(a));
+        }
+
+        [Fact]
+        public void ScUnitStatsCountsTheUnitsInTheSizeRangesItIsGiven()
+        {
+            var stats = Node("scatter", null).AddComponent<ScUnitStats>();
+            stats.PixelDensityForSize = new[] { 16f };
+            foreach (int size in new[] { 8, 20, 30 })
+                Node("unit", stats.transform).AddComponent<ScUnit>().AlphaMapWidth = size;
+            stats.PrintStats();
+            Assert.Equal(new[] { "Size ranges of units:3", "S:0 - 16: 1 > 33%", "S:16 - 102400: 2 > 66%" }, Logged);
         }
 
         #endregion

@@ -150,7 +150,7 @@ namespace Bs.Tests
             var branches = Toolkit.LoadExportData(
                 "[@image=\"sky [blue]\"\n" +
                 "  [width=64] ; a comment [ignored]\n" +
-                "  [images [layer=front] [@back=far]]\n" +
+                "  [images [layer=front] [@back=far  blue hills]]\n" +
                 "]");
             var root = branches[Toolkit.ExportData_Branch_Root];
             Assert.Same(branches["@image"], root);
@@ -159,9 +159,26 @@ namespace Bs.Tests
             var images = root.ChildrenByName[Toolkit.ExportData_Branch_SubBranches];
             Assert.Equal(new[] { "layer", "@back" }, images.Children.Select(b => b.Name));
             Assert.Same(images, branches["@back"].Parent);
-            Assert.Equal("far", branches["@back"].Text.Trim());
+            Assert.Equal("far blue hills", branches["@back"].Text.Trim());
             Assert.Equal(2, root.Children.Count);
             Assert.Null(Toolkit.LoadExportData(""));
+        }
+
+        [Fact]
+        public void MultiDictionaryRemovesAKeyWithAllItsValues()
+        {
+            // the class is internal to the game's assembly
+            var type = typeof(Toolkit).Assembly.GetType("Union.Common.MultiDictionary`2").MakeGenericType(typeof(string), typeof(string));
+            object names = Activator.CreateInstance(type);
+            object Call(string method, params string[] args) => type.GetMethod(method, args.Select(a => a.GetType()).ToArray()).Invoke(names, args);
+            Call("Add", "sky", "blue");
+            Call("Add", "sky", "grey");
+            Call("Add", "sea", "green");
+            Assert.Equal(new[] { "blue", "grey" }, Call("GetValues", "sky"));
+            Assert.True((bool)Call("Remove", "sky"));
+            Assert.False((bool)Call("ContainsKey", "sky"));
+            Assert.Null(Call("GetValue", "sky"));
+            Assert.Equal("green", Call("GetValue", "sea"));
         }
 
         class Tile : GridItem

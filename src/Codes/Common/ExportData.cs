@@ -190,6 +190,8 @@ namespace Union.Common
                         continue;
                     beforeChar = c;
                 }
+                else
+                    beforeChar = Toolkit.ExportData_CharEmpty;
 
                 if (c == Toolkit.ExportData_BranchOpen || c == Toolkit.ExportData_BranchClose || c == Toolkit.ExportData_BranchEqual)
                 {

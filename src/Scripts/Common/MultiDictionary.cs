@@ -225,6 +225,7 @@ namespace Union.Common
 
       if (valuesByKey.Remove(key))
       {
+        moreValueListsByKey.Remove(key);
         return true;
       }
 

@@ -185,7 +185,7 @@ namespace Union.Common
 				instance.SendRecyclerIsRecycled();
 					
 				// disable
-				transform.parent = null;
+				instance.transform.parent = null;
 				Union.Common.Toolkit.Destroy(instance.gameObject);
 			}
 		}
