@@ -27,6 +27,7 @@ namespace Bs.Host
 			"key NAME [N]        hold a key (KeyCode name, e.g. LeftArrow, Alpha1) for N frames (1 by default), then release\n" +
 			"type TEXT           put TEXT into the input field on the screen and end its editing\n" +
 			"pick PATH           the file that the file picker returns next (a picture for my photos)\n" +
+			"focus off|on        take the focus away from the application and pause it, or resume it and give the focus back\n" +
 			"look                print the game's action and the buttons, texts and sprites on the screen\n" +
 			"quit                stop";
 
@@ -102,6 +103,8 @@ namespace Bs.Host
 					case "pick":
 						SFB.StandaloneFileBrowser.PickedPath = line.Trim().Substring(words[0].Length).Trim();
 						return "picker returns " + SFB.StandaloneFileBrowser.PickedPath;
+					case "focus":
+						return Focus(Word(words, 1));
 					case "look":
 						return ScreenReport.Look(mFrame);
 					case "quit":
@@ -188,6 +191,26 @@ namespace Bs.Host
 			if (game != null && game.Settings != null && game.Settings.CheatInputField == field)
 			{
 				game.OnCheatIsEntered();
+			}
+			return Frames(1);
+		}
+
+		////-- the engine's messages when the application loses the focus and goes to the background, and when it comes back
+		private string Focus(string state)
+		{
+			if (state == "off")
+			{
+				EngineHost.SendApplicationFocus(false);
+				EngineHost.SendApplicationPause(true);
+			}
+			else if (state == "on")
+			{
+				EngineHost.SendApplicationPause(false);
+				EngineHost.SendApplicationFocus(true);
+			}
+			else
+			{
+				throw new FormatException("focus is off or on");
 			}
 			return Frames(1);
 		}

@@ -29,21 +29,25 @@ namespace Bs.Host
 
 		#region the catalogue
 
-		// packages of the lobby: id, name, type, state, number of levels
+		// packages of the lobby: id, name, type, state, number of levels; whether completing it wins a trophy, and for a
+		// trophy package the package whose trophy unlocks its levels
 		private struct Package
 		{
 			public string ID, Name;
 			public BsPackageInfo.Types Type;
 			public BsPackageInfo.States State;
 			public int Levels;
+			public bool HasTrophy;
+			public string TrophyPackageID;
 		}
 
 		private static readonly Package[] Packages = new Package[]
 		{
 			new Package { ID = "myphotos", Name = "My photos", Type = BsPackageInfo.Types.MyPhotos, State = BsPackageInfo.States.Playable, Levels = 3 },
-			new Package { ID = "first", Name = "First steps", Type = BsPackageInfo.Types.TutorialFree, State = BsPackageInfo.States.Playable, Levels = 3 },
-			new Package { ID = "garden", Name = "Garden", Type = BsPackageInfo.Types.Free, State = BsPackageInfo.States.Playable, Levels = 6 },
+			new Package { ID = "first", Name = "First steps", Type = BsPackageInfo.Types.TutorialFree, State = BsPackageInfo.States.Playable, Levels = 3, HasTrophy = true },
+			new Package { ID = "garden", Name = "Garden", Type = BsPackageInfo.Types.Free, State = BsPackageInfo.States.Playable, Levels = 6, HasTrophy = true },
 			new Package { ID = "city", Name = "City", Type = BsPackageInfo.Types.Free, State = BsPackageInfo.States.Locked, Levels = 4 },
+			new Package { ID = "bonus", Name = "Bonus", Type = BsPackageInfo.Types.Trophy, State = BsPackageInfo.States.Playable, Levels = 3, TrophyPackageID = "first" },
 		};
 
 		// the level map prefabs by level ID, the blob mesh prefab and the my-photos prefabs (assets: built once, kept over scene loads)
@@ -51,6 +55,9 @@ namespace Bs.Host
 		private BsBlobMesh mBlobMeshPrefab;
 		private BsMap mMyPhotosMapPrefab;
 		private AnySprite mMyPhotosThumbPrefab;
+
+		// the trophy prefabs by package ID: a container with the trophy's picture ("base"), shown once the package is completed
+		private Dictionary<string, AnySprite> mTrophyPrefabs = new Dictionary<string, AnySprite>();
 
 		// shared pictures by name
 		private Dictionary<string, Sprite> mSprites = new Dictionary<string, Sprite>();
@@ -60,7 +67,7 @@ namespace Bs.Host
 		#region assets
 
 		////-- the prefabs: a map for each level with its pictures, the blob mesh the maps are drawn with (its mesh sprite with
-		//// the two UV sets and the vertex colours that BsMap fills), the my-photos map and thumb, and the music resources
+		//// the two UV sets and the vertex colours that BsMap fills), the my-photos map and thumb, the trophies and the music resources
 		public void BuildPrefabs()
 		{
 			mBlobMeshPrefab = Prefab<BsBlobMesh>("BlobMesh", root =>
@@ -75,6 +82,10 @@ namespace Bs.Host
 			int number = 0;
 			foreach (Package package in Packages)
 			{
+				if (package.HasTrophy)
+				{
+					mTrophyPrefabs[package.ID] = Prefab<AnySprite>("trophy-" + package.ID, root => Picture("base", root.transform, Vector3.zero, Plain("trophy", 100, 140, new Color(1f, 0.8f, 0.2f, 1f))));
+				}
 				if (package.Type == BsPackageInfo.Types.MyPhotos)
 				{
 					continue;
@@ -196,6 +207,9 @@ namespace Bs.Host
 			persistence.MusicSourcePathAndPrefix = MusicPath;
 
 			persistence.GameInfo = Add<BsGameInfo>(Node("GameInfo", root.transform, Vector3.zero));
+			////-- the scale curves of the layer selectors, plain: from 0 to 1 over their time
+			persistence.GameInfo.ControlMLYButtonAppearScaleCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+			persistence.GameInfo.ControlMLYButtonSeletionScaleCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
 
 			var lobbyInfo = Add<BsLobbyInfo>(Node("LobbyInfo", root.transform, Vector3.zero));
 			foreach (Package package in Packages)
@@ -205,12 +219,20 @@ namespace Bs.Host
 				packageInfo.Name = package.Name;
 				packageInfo.Type = package.Type;
 				packageInfo.State = package.State;
+				AnySprite trophyPrefab;
+				if (mTrophyPrefabs.TryGetValue(package.ID, out trophyPrefab))
+				{
+					packageInfo.Trophy = Add<BsPackageTrophyProperties>(Node("trophy", packageInfo.transform, Vector3.zero));
+					packageInfo.Trophy.ContainerSprite = trophyPrefab;
+					packageInfo.Trophy.BaseSprite = trophyPrefab.transform.GetChild(0).GetComponent<AnySprite>();
+				}
 				for (int i = 1; i <= package.Levels; i++)
 				{
 					string levelID = package.ID + "-" + i;
 					var levelInfo = Add<BsLevelInfo>(Node(levelID, packageInfo.transform, Vector3.zero));
 					levelInfo.LevelID = levelID;
 					levelInfo.State = BsLevelInfo.States.Locked;
+					levelInfo.TrophyPackageID = package.TrophyPackageID ?? string.Empty;
 					BsMap map;
 					if (mMapPrefabs.TryGetValue(levelID, out map))
 					{
@@ -325,6 +347,16 @@ namespace Bs.Host
 			properties.MyPhotosInsertText = Button<BsTextButton>("MyPhotosInsertText", ui, new Vector3(0f, -4f, -2f), BsButton.Types.UIText);
 			properties.MyPhotosMapPrefab = mMyPhotosMapPrefab;
 			properties.MyPhotosThumbPrefab = mMyPhotosThumbPrefab;
+
+			////-- the panel of a completed package: its title, the package's trophy (put into the trophy's plate), a text and a button
+			var complete = properties.PackageComplete;
+			complete.Sprite = Add<AnySprite>(Node("PackageComplete", ui, Vector3.zero));
+			var panel = complete.Sprite.transform;
+			complete.Title = Button<BsTextButton>("Title", panel, new Vector3(0f, 2.6f, -2f), BsButton.Types.UIText);
+			complete.Trophy = Button<BsImageButton>("Trophy", panel, new Vector3(0f, 0.6f, -2f), BsButton.Types.UIText);
+			complete.TrophyContainer = complete.Trophy.Sprite;
+			complete.Desc = Button<BsTextButton>("Desc", panel, new Vector3(0f, -1.6f, -2f), BsButton.Types.UIText);
+			complete.PlayButton = Button<BsTextButton>("PlayButton", panel, new Vector3(0f, -3.3f, -2f), BsButton.Types.UIButton);
 			return properties;
 		}
 
@@ -370,6 +402,20 @@ namespace Bs.Host
 			properties.BackButton = Button<BsImageButton>("BackButton", ui, new Vector3(-7.2f, 3.9f, -2f), BsButton.Types.UIButton);
 			properties.FinishTopText = Button<BsTextButton>("FinishTopText", ui, new Vector3(0f, 3.9f, -2f), BsButton.Types.UIText);
 			properties.FinishOKText = Button<BsTextButton>("FinishOKText", ui, new Vector3(0f, -3.3f, -2f), BsButton.Types.UIButton);
+
+			////-- a trophy place for each package with a trophy, side by side
+			properties.ContainerSprite = Add<AnySprite>(Node("Container", ui, Vector3.zero));
+			float x = -(mTrophyPrefabs.Count - 1) * 1.5f;
+			foreach (Package package in Packages)
+			{
+				if (package.HasTrophy)
+				{
+					var place = Add<BsTrophyPlace>(Node("place-" + package.ID, properties.ContainerSprite.transform, new Vector3(x, 0f, -2f)));
+					place.PackageID = package.ID;
+					place.Sprite = Add<AnySprite>(place.gameObject);
+					x += 3f;
+				}
+			}
 			return properties;
 		}
 

@@ -104,7 +104,7 @@ namespace Bs.Tests
         }
 
         [Fact]
-        public void LevelsArePlayedWithTheHintToTheEndOfThePackageWhichTheLobbyThenShowsComplete()
+        public void LevelsArePlayedWithTheHintToTheEndOfThePackageWhoseTrophyUnlocksTheBonusLevels()
         {
             mHost = new GameHost();
             mHost.Start(DataPath);
@@ -142,17 +142,35 @@ namespace Bs.Tests
             Solve();
             Run("until CompleteWaitButtons");
 
-            // after the package's last level the lobby zooms into the completed package; Back zooms out
+            // after the package's last level the lobby zooms into the completed package, whose panel gives the trophy
             Run("tap 1216 48");
             Assert.Contains("lobby: Zoomed", Run("until LobbyPlay"));
             Run("frames 60");
             look = Run("look");
-            Assert.Contains("level  first-1 Completed", look);
             Assert.Contains("level  first-3 Completed current", look);
             Assert.Contains("[first,Completed,first-3]", Prefs());
-            Run("tap " + At(look, "BackButton"));
+            Assert.Contains("text   PackageComplete/Desc \"You got a new trophy.\"", look);
+            Assert.Contains("text   PackageComplete/Trophy", look);
+            Run("tap " + At(look, "PackageComplete/PlayButton"));
             Assert.Contains("lobby: Standby", Run("frames 120"));
-            Assert.Contains("LobbyProperties/TrophiesButton", Run("look"));
+
+            // the trophy stands in its place, and the bonus levels that it unlocks are played
+            Run("tap " + At(Run("look"), "TrophiesButton"));
+            Run("until Trophies");
+            look = Run("look");
+            Assert.Contains("sprite trophy-first", look);
+            Assert.DoesNotContain("trophy-garden", look);
+            Run("tap " + At(look, "TrophiesProperties/BackButton"));
+            Run("until LobbyPlay");
+            Run("frames 60");
+            Run("tap 1216 360");
+            Run("frames 60");
+            Run("tap 1216 360");
+            Run("frames 60");
+            Run("tap " + At(Run("look"), "bonus-1"));
+            Run("frames 60");
+            Run("tap " + At(Run("look"), "bonus-1"));
+            Assert.Contains("map: bonus-1", Run("until GamePlay"));
         }
 
         [Fact]
@@ -303,17 +321,14 @@ namespace Bs.Tests
         }
 
         [Fact]
-        public void PausedApplicationFreezesTheGameUntilItResumes()
+        public void ApplicationWithoutFocusIsPausedAndFreezesTheGameUntilTheFocusComesBack()
         {
             StartInLobby();
-            BsGame game = UnityEngine.Object.FindObjectOfType<BsGame>();
             Run("tap 64 672");
-            EngineHost.SendApplicationPause(true);
-            Assert.True(game.IsPaused);
+            Assert.Contains("  paused", Run("focus off"));
             Assert.Contains("action: LobbyToSettingsFadingOut", Run("frames 300"));
 
-            EngineHost.SendApplicationPause(false);
-            Assert.False(game.IsPaused);
+            Assert.DoesNotContain("paused", Run("focus on"));
             Assert.DoesNotContain("not reached", Run("until Settings 200"));
         }
     }
