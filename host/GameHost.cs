@@ -28,12 +28,18 @@ namespace Bs.Host
 			"type TEXT           put TEXT into the input field on the screen and end its editing\n" +
 			"pick PATH           the file that the file picker returns next (a picture for my photos)\n" +
 			"focus off|on        take the focus away from the application and pause it, or resume it and give the focus back\n" +
+			"tilt X Y Z [N]      the sensor of the phone reads X,Y,Z (0 0 -1 lying face up) and N frames run (1 by default)\n" +
 			"look                print the game's action and the buttons, texts and sprites on the screen\n" +
 			"quit                stop";
 
 		private int mFrame;
 		private Vector2 mMouse = new Vector2(ScreenWidth / 2f, ScreenHeight / 2f);
 		private int mOpenedUrls;
+
+		// the start option that runs the game as a phone, and the phone's side of the engine (null on a desktop)
+		public const string PhoneOption = "phone";
+		private Phone mPhone;
+		private bool mIsDown;
 
 		public bool IsQuitting { get; private set; }
 
@@ -42,7 +48,7 @@ namespace Bs.Host
 		#region start
 
 		////-- builds the title and main scenes on a fresh engine and starts with the title scene, keeping the game's files
-		//// (PlayerPrefs, my photos) in persistentDataPath; the option is the program's third argument
+		//// (PlayerPrefs, my photos) in persistentDataPath; the option is the program's third argument ("phone": as a phone)
 		public void Start(string persistentDataPath, string option = null)
 		{
 			Directory.CreateDirectory(persistentDataPath);
@@ -50,14 +56,21 @@ namespace Bs.Host
 			EngineHost.Reset();
 			EngineHost.SetScreen(ScreenWidth, ScreenHeight);
 			EngineHost.DefineTags(Scenes.Tags);
+			mPhone = option == PhoneOption ? new Phone() : null;
+			if (mPhone != null)
+			{
+				mPhone.Start();
+			}
 
 			var scenes = new Scenes();
+			scenes.UsePlatform = mPhone != null ? Union.Common.Globals.Platforms.Phone : Union.Common.Globals.Platforms.NotSelected;
 			scenes.BuildPrefabs();
 			EngineHost.RegisterScene(Scenes.TitleScene, scenes.BuildTitle);
 			EngineHost.RegisterScene(Scenes.MainScene, scenes.BuildMain);
 
 			mFrame = 0;
 			mOpenedUrls = 0;
+			mIsDown = false;
 			IsQuitting = false;
 			EngineHost.SetMouse(mMouse, false);
 			EngineHost.LoadFirstScene(Scenes.TitleScene);
@@ -85,7 +98,7 @@ namespace Bs.Host
 						return Until(Word(words, 1), Int(words, 2, 3600));
 					case "tap":
 						SetMouse(Float(words, 1), Float(words, 2), true);
-						Frames(3);
+						Run(3);
 						SetMouse(mMouse.x, mMouse.y, false);
 						return Frames(3);
 					case "press":
@@ -105,6 +118,9 @@ namespace Bs.Host
 						return "picker returns " + SFB.StandaloneFileBrowser.PickedPath;
 					case "focus":
 						return Focus(Word(words, 1));
+					case "tilt":
+						EngineHost.SetAcceleration(new Vector3(Float(words, 1), Float(words, 2), Float(words, 3)));
+						return Frames(Int(words, 4, 1));
 					case "look":
 						return ScreenReport.Look(mFrame);
 					case "quit":
@@ -124,11 +140,17 @@ namespace Bs.Host
 
 		private string Frames(int frames)
 		{
+			Run(frames);
+			return Status();
+		}
+
+		////-- runs frames without a status line: what the game asks of the system meanwhile is printed with the next one
+		private void Run(int frames)
+		{
 			for (int i = 0; i < frames && !IsQuitting; i++)
 			{
 				Step();
 			}
-			return Status();
 		}
 
 		private string Until(string word, int frames)
@@ -222,11 +244,16 @@ namespace Bs.Host
 		private void SetMouse(float x, float y, bool isDown)
 		{
 			mMouse = new Vector2(x, y);
+			mIsDown = isDown;
 			EngineHost.SetMouse(mMouse, isDown);
 		}
 
 		private void Step()
 		{
+			if (mPhone != null)
+			{
+				mPhone.Touch(mMouse, mIsDown);
+			}
 			EngineHost.Step(FrameTime);
 			mFrame++;
 			if (EngineHost.QuitRequested)

@@ -11,7 +11,7 @@ namespace Bs.Host
 	//// purpose: the editor's scene files, which the first commit lacks, built in code from the project's classes:
 	//// the title scene "BsTitle" (globals and the SceneLoader-tagged BsTitle) and "main.v04.1" (globals, persistence
 	//// with the lobby catalogue and the fader, BsGame with its properties), plus the prefabs and pictures they use
-	internal class Scenes
+	internal partial class Scenes
 	{
 		#region names
 
@@ -24,6 +24,9 @@ namespace Bs.Host
 		public const string MusicPath = "Music/";
 		public static readonly string[] Musics = new string[] { "music-1", "music-2" };
 		private const float MusicLength = 90f;
+
+		// the platform the globals are told to use (BsGlobals.xUsePlatform), e.g. Phone; NotSelected lets the engine's tell
+		public Globals.Platforms UsePlatform = Globals.Platforms.NotSelected;
 
 		#endregion
 
@@ -172,12 +175,13 @@ namespace Bs.Host
 			game.SetActive(true);
 		}
 
-		////-- BsGlobals (tagged Globals) with the desktop BsPlatformGlobals, the orthographic main camera and the event system
+		////-- BsGlobals (tagged Globals) with the desktop and phone BsPlatformGlobals, the orthographic main camera and the event system
 		private GameObject BuildGlobals()
 		{
 			var root = Node("Globals", null, Vector3.zero);
 			root.tag = "Globals";
 			var globals = Add<BsGlobals>(root);
+			globals.xUsePlatform = UsePlatform;
 
 			var cameraObject = Node("Main Camera", root.transform, new Vector3(0f, 0f, -10f));
 			cameraObject.tag = "MainCamera";
@@ -189,6 +193,9 @@ namespace Bs.Host
 			var platform = Add<BsPlatformGlobals>(Node("Desktop", root.transform, Vector3.zero));
 			platform.Platform = Globals.Platforms.Desktop;
 			platform.MainCamera = orthoCamera;
+			var phone = Add<BsPlatformGlobals>(Node("Phone", root.transform, Vector3.zero));
+			phone.Platform = Globals.Platforms.Phone;
+			phone.MainCamera = orthoCamera;
 
 			var eventSystemObject = Node("EventSystem", root.transform, Vector3.zero);
 			var eventSystem = eventSystemObject.AddComponent<EventSystem>();
@@ -241,6 +248,7 @@ namespace Bs.Host
 				}
 			}
 			persistence.LobbyInfo = lobbyInfo;
+			BuildPurchaser(persistence);
 
 			var fader = Add<BsFader>(Node("Fader", root.transform, Vector3.zero));
 			fader.Sprite = Picture("fader", fader.transform, Vector3.zero, Plain("fader", 8, 8, Color.white));
@@ -267,6 +275,8 @@ namespace Bs.Host
 			game.Settings = BuildSettingsProperties(root.transform);
 			game.Trophies = BuildTrophiesProperties(root.transform);
 			game.Accelerometer = Add<BsAccelerometerProperties>(Node("Accelerometer", root.transform, Vector3.zero));
+			////-- the tilt's limit sideways (the class's default, zero, would hold every tilt at rest)
+			game.Accelerometer.LeaningLimitDefault = new Vector2(0.5f, 0.5f);
 			return root;
 		}
 
@@ -288,6 +298,7 @@ namespace Bs.Host
 			properties.TutorialHandSprite = Picture("TutorialHand", ui, new Vector3(0f, 0f, -2.5f), Disc("tutorial-hand", 40, Color.white));
 			properties.ControlMultiLayerYLockedSprite = BuildLayerSelectors(ui);
 			properties.DefaultMapMeshSource = mBlobMeshPrefab;
+			BuildTapFree(properties);
 			return properties;
 		}
 
@@ -357,6 +368,7 @@ namespace Bs.Host
 			complete.TrophyContainer = complete.Trophy.Sprite;
 			complete.Desc = Button<BsTextButton>("Desc", panel, new Vector3(0f, -1.6f, -2f), BsButton.Types.UIText);
 			complete.PlayButton = Button<BsTextButton>("PlayButton", panel, new Vector3(0f, -3.3f, -2f), BsButton.Types.UIButton);
+			BuildPackageShops(properties);
 			return properties;
 		}
 
@@ -387,6 +399,7 @@ namespace Bs.Host
 			properties.Desktop_LanguageButton = Button<BsTextButton>("LanguageButton", ui, new Vector3(0f, -2f, -2f), BsButton.Types.UIButton);
 			properties.MessageTitle = Button<BsTextButton>("MessageTitle", ui, new Vector3(0f, -3.1f, -2f), BsButton.Types.UIText);
 			properties.MessageDesc = Button<BsTextButton>("MessageDesc", ui, new Vector3(0f, -3.8f, -2f), BsButton.Types.UIText);
+			BuildMobileSettings(properties);
 
 			////-- the cheat input, which BsGame shows after the key sequence; ending its edit calls BsGame.OnCheatIsEntered
 			var cheat = Node("CheatInput", ui, new Vector3(0f, 0f, -3f));
