@@ -13,10 +13,10 @@ namespace Bs.Host
 	{
 		#region names
 
-		// the store product and the package it would unlock (City; but the game offers no shop for a Free package, and
-		// its own rules unlock every Category package at start: BsLobbyInfo.ReconstructPackagesAndLevels)
-		private const string ProductName = "city";
-		private const string SoldPackageID = "city";
+		// the store product and the package it unlocks: My photos (the game's rules open every Category package at start,
+		// BsLobbyInfo.ReconstructPackagesAndLevels, and offer no shop for a Free one)
+		private const string ProductName = "myphotos";
+		private const string SoldPackageID = "myphotos";
 
 		#endregion
 
@@ -85,7 +85,7 @@ namespace Bs.Host
 		#region purchaser
 
 		////-- the Purchaser of the persistence globals with the store product of the sold package under it, and the game's
-		//// product (BsPurchaserProducts) that names it: one collection, the sold package
+		//// product (BsPurchaserProducts) that names it: my photos, the sold package
 		private void BuildPurchaser(BsPersistenceGlobals persistence)
 		{
 			var purchaser = Add<Purchaser>(Node("Purchaser", persistence.transform, Vector3.zero));
@@ -96,7 +96,7 @@ namespace Bs.Host
 
 			var packageProduct = new BsPersistencePurchaserProduct();
 			packageProduct.PurchaserName = ProductName;
-			packageProduct.Type = BsPersistencePurchaserProduct.ItemTypes.OneCollection;
+			packageProduct.Type = BsPersistencePurchaserProduct.ItemTypes.MyPhotos;
 			packageProduct.PackageIDs = new string[] { SoldPackageID };
 			persistence.BsPurchaserProducts = new BsPersistencePurchaserProduct[] { packageProduct };
 		}

@@ -32,11 +32,11 @@ namespace Bs.Host
 
 		#region the catalogue
 
-		// packages of the lobby: id, name, type, state, number of levels; whether completing it wins a trophy, and for a
-		// trophy package the package whose trophy unlocks its levels
+		// packages of the lobby: id, name, type, state, number of levels; whether completing it wins a trophy, for a
+		// trophy package the package whose trophy unlocks its levels, and for a sold package its shop ID
 		private struct Package
 		{
-			public string ID, Name;
+			public string ID, Name, ShopID;
 			public BsPackageInfo.Types Type;
 			public BsPackageInfo.States State;
 			public int Levels;
@@ -46,7 +46,7 @@ namespace Bs.Host
 
 		private static readonly Package[] Packages = new Package[]
 		{
-			new Package { ID = "myphotos", Name = "My photos", Type = BsPackageInfo.Types.MyPhotos, State = BsPackageInfo.States.Playable, Levels = 3 },
+			new Package { ID = "myphotos", Name = "My photos", Type = BsPackageInfo.Types.MyPhotos, State = BsPackageInfo.States.Locked, Levels = 3, ShopID = "myphotos" },
 			new Package { ID = "first", Name = "First steps", Type = BsPackageInfo.Types.TutorialFree, State = BsPackageInfo.States.Playable, Levels = 3, HasTrophy = true },
 			new Package { ID = "garden", Name = "Garden", Type = BsPackageInfo.Types.Free, State = BsPackageInfo.States.Playable, Levels = 6, HasTrophy = true },
 			new Package { ID = "city", Name = "City", Type = BsPackageInfo.Types.Free, State = BsPackageInfo.States.Locked, Levels = 4 },
@@ -226,6 +226,7 @@ namespace Bs.Host
 				packageInfo.Name = package.Name;
 				packageInfo.Type = package.Type;
 				packageInfo.State = package.State;
+				packageInfo.ShopID = package.ShopID ?? string.Empty;
 				AnySprite trophyPrefab;
 				if (mTrophyPrefabs.TryGetValue(package.ID, out trophyPrefab))
 				{

@@ -7,8 +7,8 @@ namespace Bs.Tests
     /// <summary>The game run by the host as a phone (the start option "phone"), played by taps and tilts.</summary>
     public class PhoneTests : Engine
     {
-        [Fact]
-        public void TapFreeFromTheSettingsLetsATiltSlideThePictureUntilTheStopButtonRecalibrates()
+        // A first run on a phone, back in the lobby after the first level, zoomed into its package.
+        GameHost StartInLobby()
         {
             var host = new GameHost();
             host.Start(DataPath, GameHost.PhoneOption);
@@ -18,6 +18,31 @@ namespace Bs.Tests
             host.Execute("tap 64 672");
             Assert.Contains("lobby: Zoomed", host.Execute("until LobbyPlay"));
             host.Execute("frames 60");
+            return host;
+        }
+
+        [Fact]
+        public void SoldPackageOpensItsShopWhichFailsWithoutAStoreAndThePackageStaysLocked()
+        {
+            var host = StartInLobby();
+            host.Execute("tap 176 672");
+            host.Execute("frames 120");
+            host.Execute("tap 64 360");
+            host.Execute("frames 120");
+            host.Execute("tap 800 544");
+            host.Execute("frames 120");
+            Assert.Contains("ShopMessageTitle \"Please wait...\"", host.Execute("look"));
+            host.Execute("frames 900");
+            string look = host.Execute("look");
+            Assert.Contains("ShopMessageTitle \"No internet connection!\"", look);
+            Assert.DoesNotContain("PackageShop/", look);
+            Assert.Contains("[myphotos,Locked,", System.IO.File.ReadAllText(System.IO.Path.Combine(DataPath, "playerprefs.txt")));
+        }
+
+        [Fact]
+        public void TapFreeFromTheSettingsLetsATiltSlideThePictureUntilTheStopButtonRecalibrates()
+        {
+            var host = StartInLobby();
 
             // the settings of a phone: its own buttons, the privacy policy opens its page, tap-free goes on
             host.Execute("tap 64 672");

@@ -184,7 +184,27 @@ namespace Bs
 		
 		public BsPersistencePurchaserProduct[] GetPurchasingProducts()
 		{
-			return (BsPersistencePurchaserProduct[])OnGettingPurchaserProducts();
+			var products = (BsPersistencePurchaserProduct[])OnGettingPurchaserProducts();
+			if (products != null && purchaserProductListsByPackageID.Count == 0 && purchaserProductForReplay == null)
+			{
+				foreach (var product in products)
+				{
+					if (product.Type == BsPersistencePurchaserProduct.ItemTypes.Replay)
+					{
+						purchaserProductForReplay = product;
+					}
+					foreach (var id in product.PackageIDs)
+					{
+						List<BsPersistencePurchaserProduct> list;
+						if (!purchaserProductListsByPackageID.TryGetValue(id, out list))
+						{
+							purchaserProductListsByPackageID[id] = list = new List<BsPersistencePurchaserProduct>();
+						}
+						list.Add(product);
+					}
+				}
+			}
+			return products;
 		}
 		
 		// A little cache
