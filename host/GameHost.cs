@@ -30,6 +30,8 @@ namespace Bs.Host
 			"focus off|on        take the focus away from the application and pause it, or resume it and give the focus back\n" +
 			"tilt X Y Z [N]      the sensor of the phone reads X,Y,Z (0 0 -1 lying face up) and N frames run (1 by default)\n" +
 			"look                print the game's action and the buttons, texts and sprites on the screen\n" +
+			"click NAME          press the button NAME (or PATH) of the menu on the screen\n" +
+			"set NAME VALUE      set the slider NAME of the menu to VALUE, or its checkbox to on or off\n" +
 			"quit                stop";
 
 		private int mFrame;
@@ -67,13 +69,15 @@ namespace Bs.Host
 			scenes.BuildPrefabs();
 			EngineHost.RegisterScene(Scenes.TitleScene, scenes.BuildTitle);
 			EngineHost.RegisterScene(Scenes.MainScene, scenes.BuildMain);
+			var menuScenes = new MenuScenes(scenes);
+			EngineHost.RegisterScene(MenuScenes.MenusScene, menuScenes.BuildMenus);
 
 			mFrame = 0;
 			mOpenedUrls = 0;
 			mIsDown = false;
 			IsQuitting = false;
 			EngineHost.SetMouse(mMouse, false);
-			EngineHost.LoadFirstScene(Scenes.TitleScene);
+			EngineHost.LoadFirstScene(option == MenuScenes.Option ? MenuScenes.MenusScene : Scenes.TitleScene);
 		}
 
 		#endregion
@@ -122,7 +126,11 @@ namespace Bs.Host
 						EngineHost.SetAcceleration(new Vector3(Float(words, 1), Float(words, 2), Float(words, 3)));
 						return Frames(Int(words, 4, 1));
 					case "look":
-						return ScreenReport.Look(mFrame);
+						return MenuReport.Control != null ? MenuReport.Look(mFrame, ScreenReport.StatusLine()) : ScreenReport.Look(mFrame);
+					case "click":
+						return Click(line.Trim().Substring(words[0].Length).Trim());
+					case "set":
+						return Set(Word(words, 1), Word(words, 2));
 					case "quit":
 						IsQuitting = true;
 						return "quit";
@@ -234,6 +242,47 @@ namespace Bs.Host
 			{
 				throw new FormatException("focus is off or on");
 			}
+			return Frames(1);
+		}
+
+		////-- the event system submits the button of the menu on the screen, which calls what its onClick is wired to
+		private string Click(string name)
+		{
+			var button = MenuReport.Find<UnityEngine.UI.Button>(name);
+			if (button == null)
+			{
+				return "no button " + name + " on the screen";
+			}
+			if (!button.interactable)
+			{
+				return "button " + name + " is not interactable";
+			}
+			button.OnSubmit(new UnityEngine.EventSystems.BaseEventData(UnityEngine.EventSystems.EventSystem.current));
+			return Frames(1);
+		}
+
+		////-- a slider of the menu on the screen is moved to the value; a checkbox is switched by the button it shows
+		private string Set(string name, string value)
+		{
+			var checkbox = MenuReport.Find<Union.Menu.CheckboxButton>(name);
+			if (checkbox != null)
+			{
+				if (value != "on" && value != "off")
+				{
+					throw new FormatException("on or off for a checkbox");
+				}
+				return (value == "on") == checkbox.IsOn ? Frames(1) : Click(name + "/" + (checkbox.IsOn ? "On" : "Off"));
+			}
+			var slider = MenuReport.Find<UnityEngine.UI.Slider>(name);
+			if (slider == null)
+			{
+				return "no slider or checkbox " + name + " on the screen";
+			}
+			if (!slider.interactable)
+			{
+				return "slider " + name + " is not interactable";
+			}
+			slider.value = float.Parse(value, CultureInfo.InvariantCulture);
 			return Frames(1);
 		}
 

@@ -176,7 +176,7 @@ namespace Bs.Host
 		}
 
 		////-- BsGlobals (tagged Globals) with the desktop and phone BsPlatformGlobals, the orthographic main camera and the event system
-		private GameObject BuildGlobals()
+		internal GameObject BuildGlobals()
 		{
 			var root = Node("Globals", null, Vector3.zero);
 			root.tag = "Globals";
@@ -206,7 +206,7 @@ namespace Bs.Host
 		}
 
 		////-- BsPersistenceGlobals (tagged PersistenceGlobals) with the game info, the lobby catalogue and the fader
-		private GameObject BuildPersistence()
+		internal GameObject BuildPersistence()
 		{
 			var root = Node("PersistenceGlobals", null, Vector3.zero);
 			root.tag = "PersistenceGlobals";
@@ -438,7 +438,7 @@ namespace Bs.Host
 		#region building blocks
 
 		////-- a game object, inactive until its scene is built, so that its components wake with their fields set as Unity's loader does
-		private static GameObject Node(string name, Transform parent, Vector3 localPosition)
+		internal static GameObject Node(string name, Transform parent, Vector3 localPosition)
 		{
 			var gameObject = new GameObject(name);
 			if (parent == null)
@@ -454,13 +454,13 @@ namespace Bs.Host
 		}
 
 		////-- a component with the values Unity's serializer gives it
-		private static T Add<T>(GameObject gameObject) where T : Component
+		internal static T Add<T>(GameObject gameObject) where T : Component
 		{
 			return Serialized.Fill(gameObject.AddComponent<T>());
 		}
 
 		////-- a prefab: built inactive, marked as an asset, then switched on as a prefab asset is
-		private static T Prefab<T>(string name, System.Action<T> fill) where T : Component
+		internal static T Prefab<T>(string name, System.Action<T> fill) where T : Component
 		{
 			var root = Node(name, null, Vector3.zero);
 			var component = Add<T>(root);
@@ -471,14 +471,14 @@ namespace Bs.Host
 		}
 
 		////-- a sprite with a picture (none for a sprite whose picture is set later)
-		private static AnySprite Picture(string name, Transform parent, Vector3 localPosition, Sprite sprite)
+		internal static AnySprite Picture(string name, Transform parent, Vector3 localPosition, Sprite sprite)
 		{
 			var gameObject = Node(name, parent, localPosition);
 			gameObject.AddComponent<SpriteRenderer>().sprite = sprite;
 			return Add<AnySprite>(gameObject);
 		}
 
-		private static TextMeshProSprite Text(string name, Transform parent, Vector3 localPosition, string text)
+		internal static TextMeshProSprite Text(string name, Transform parent, Vector3 localPosition, string text)
 		{
 			var textSprite = Add<TextMeshProSprite>(Node(name, parent, localPosition));
 			textSprite.Text = text;
@@ -506,12 +506,12 @@ namespace Bs.Host
 			return button;
 		}
 
-		private Sprite Plain(string name, int width, int height, Color color)
+		internal Sprite Plain(string name, int width, int height, Color color)
 		{
 			return Sprite(name, () => Pictures.Plain(name, width, height, color));
 		}
 
-		private Sprite Disc(string name, int size, Color color)
+		internal Sprite Disc(string name, int size, Color color)
 		{
 			return Sprite(name, () => Pictures.Disc(name, size, color));
 		}

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine.UI, UnityEngine.EventSystems, UnityEngine.Events, Canvas): the uGUI
 // components keep their values (nothing is drawn or hit); EventSystem.current is the last one enabled, and no pointer is
-// ever over one of its objects; UnityEvent calls the listeners added to it.
+// ever over one of its objects; UnityEvent calls the listeners added to it. A button submitted while active and
+// interactable calls its onClick; a slider clamps its value and calls onValueChanged when the value changes.
 using System;
 using System.Collections.Generic;
 
@@ -13,11 +14,29 @@ namespace UnityEngine
 
 namespace UnityEngine.Events
 {
+	public delegate void UnityAction();
+
 	public delegate void UnityAction<T0>(T0 arg0);
 
 	[Serializable]
 	public abstract class UnityEventBase
 	{
+	}
+
+	[Serializable]
+	public class UnityEvent : UnityEventBase
+	{
+		private List<UnityAction> mListeners = new List<UnityAction>();
+
+		public void AddListener(UnityAction call)
+		{
+			mListeners.Add(call);
+		}
+
+		public void Invoke()
+		{
+			foreach (UnityAction call in mListeners.ToArray()) { call(); }
+		}
 	}
 
 	[Serializable]
@@ -91,6 +110,7 @@ namespace UnityEngine.EventSystems
 
 namespace UnityEngine.UI
 {
+	using UnityEngine.Events;
 	using UnityEngine.EventSystems;
 
 	public abstract class Graphic : UIBehaviour
@@ -124,6 +144,17 @@ namespace UnityEngine.UI
 
 	public class Button : Selectable
 	{
+		[Serializable]
+		public class ButtonClickedEvent : UnityEvent
+		{
+		}
+
+		public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+
+		public void OnSubmit(BaseEventData eventData)
+		{
+			if (enabled && gameObject.activeInHierarchy && interactable) { onClick.Invoke(); }
+		}
 	}
 
 	public class Toggle : Selectable
@@ -132,9 +163,28 @@ namespace UnityEngine.UI
 
 	public class Slider : Selectable
 	{
+		[Serializable]
+		public class SliderEvent : UnityEvent<float>
+		{
+		}
+
+		private float mValue;
+
 		public float minValue { get; set; }
 		public float maxValue { get; set; } = 1f;
-		public float value { get; set; }
+		public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+
+		public float value
+		{
+			get { return mValue; }
+			set
+			{
+				float newValue = Mathf.Clamp(value, minValue, maxValue);
+				if (mValue == newValue) { return; }
+				mValue = newValue;
+				onValueChanged.Invoke(newValue);
+			}
+		}
 	}
 
 	public class InputField : Selectable
