@@ -71,6 +71,9 @@ namespace Bs.Host
 			EngineHost.RegisterScene(Scenes.MainScene, scenes.BuildMain);
 			var menuScenes = new MenuScenes(scenes);
 			EngineHost.RegisterScene(MenuScenes.MenusScene, menuScenes.BuildMenus);
+			var sessionScenes = new SessionScenes(scenes, menuScenes);
+			sessionScenes.BuildPrefabs();
+			EngineHost.RegisterScene(SessionScenes.SessionScene, sessionScenes.BuildSession);
 
 			mFrame = 0;
 			mOpenedUrls = 0;

@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Union.Common;
 using Union.Menu;
+using Union.Session;
 using Union.Visuals;
 
 namespace Bs.Host
@@ -11,8 +12,9 @@ namespace Bs.Host
 	////-- menu report
 	////
 	//// purpose: what a scene of Union menus shows, in words: the active menu, an open message box or progress bar, the
-	//// running transition and the music; then the menu's buttons (with their labels), texts, sliders and checkboxes,
-	//// named by their path under the menu, which the click and set commands take
+	//// running transition, the session scene's action and what its interactors last routed, and the music; then the
+	//// menu's buttons (with their labels), texts, sliders and checkboxes, named by their path under the menu, which the
+	//// click and set commands take, and the session's items with the function of their interactor and their place
 	internal static class MenuReport
 	{
 		#region status
@@ -46,6 +48,16 @@ namespace Bs.Host
 			{
 				line.Append("  transition: ").Append(control.ActiveTransition.Type).Append("->").Append(control.NextMenu != null ? control.NextMenu.name : control.NextScene);
 			}
+			var scene = Object.FindObjectOfType<BsGameScene>();
+			if (scene != null)
+			{
+				line.Append("  scene: ").Append(scene.CurrentAction);
+				object pressed = ScreenReport.Private(scene, "lastPressedButtonFunction");
+				object clicked = ScreenReport.Private(scene, "lastClickedButtonFunction");
+				line.Append((BsInteractor.Functions)pressed != BsInteractor.Functions.None ? "  pressed: " + pressed : string.Empty);
+				line.Append((BsInteractor.Functions)clicked != BsInteractor.Functions.None ? "  clicked: " + clicked : string.Empty);
+				line.Append((bool)ScreenReport.Private(scene, "isClickHappened") ? "  click: happened" : string.Empty);
+			}
 			var persistence = Globals.PersistenceGlobals;
 			if (persistence != null && !string.IsNullOrEmpty(persistence.CurrentMusic))
 			{
@@ -71,6 +83,20 @@ namespace Bs.Host
 			for (int i = 0; i < menu.transform.childCount; i++)
 			{
 				Report(menu.transform.GetChild(i), menu.transform, text);
+			}
+			var scene = Object.FindObjectOfType<BsGameScene>();
+			var camera = Globals.Current.MainCamera as OrthoCamera;
+			if (scene != null && camera != null)
+			{
+				text.Append("scene  ").Append(scene.name).Append(' ').Append(scene.CurrentAction).Append(", last pressed at ").Append(ScreenReport.Point(camera, (Vector3)ScreenReport.Private(scene, "lastPressedButtonPos"))).Append('\n');
+				foreach (Session session in scene.GetComponentsInChildren<Session>(true))
+				{
+					foreach (SessionItem item in session.GetItems())
+					{
+						var interactor = item.GetComponentInChildren<BsInteractor>();
+						text.Append("item   ").Append(item.Name).Append(' ').Append(interactor != null ? interactor.Function.ToString() : "-").Append(" at ").Append(ScreenReport.Point(camera, item.transform.position)).Append('\n');
+					}
+				}
 			}
 			return text.ToString().TrimEnd('\n');
 		}

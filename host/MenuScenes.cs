@@ -67,13 +67,15 @@ namespace Bs.Host
 			return root;
 		}
 
-		////-- the persistence globals with the purchaser and the highscore manager (both unsupported)
+		////-- the persistence globals with the purchaser and the highscore manager (both unsupported), and the path of the
+		//// level sources
 		internal GameObject BuildPersistence()
 		{
 			var root = mScenes.BuildPersistence();
 			var persistence = root.GetComponent<PersistenceGlobals>();
 			persistence.Purchaser = Scenes.Add<Purchaser>(Scenes.Node("Purchaser", root.transform, Vector3.zero));
 			persistence.HighscoreManager = Scenes.Add<HighscoreManager>(Scenes.Node("HighscoreManager", root.transform, Vector3.zero));
+			persistence.LevelSourcePathAndPrefix = SessionScenes.LevelPath;
 			return root;
 		}
 
@@ -94,6 +96,7 @@ namespace Bs.Host
 			targets.Add(Target("highscores", BuildHighscores(control.transform), string.Empty));
 			targets.Add(Target("achievements", BuildAchievements(control.transform), "Conjure"));
 			targets.Add(Target("advertising", BuildAdvertising(control.transform), string.Empty));
+			targets.Add(new MenuTarget { Name = "play", SceneName = "<FirstLevel>", MenuName = string.Empty, TransitionType = string.Empty });
 			control.Targets = targets.ToArray();
 			return control;
 		}
@@ -104,7 +107,7 @@ namespace Bs.Host
 		}
 
 		////-- a transition (its type is its name) with its animation
-		private static T Transition<T>(string name, Transform parent) where T : MenuTransition
+		internal static T Transition<T>(string name, Transform parent) where T : MenuTransition
 		{
 			var transition = Scenes.Add<T>(Scenes.Node(name, parent, Vector3.zero));
 			transition.gameObject.AddComponent<TransitionAnimation>().Length = TransitionLength;
@@ -139,11 +142,12 @@ namespace Bs.Host
 			return logo.gameObject;
 		}
 
-		////-- the main menu: a button to each screen and one that quits with its question
+		////-- the main menu: play (the first level's scene), a button to each screen and one that quits with its question
 		private ServiceMenu BuildMain(Transform parent)
 		{
 			var main = Screen<ServiceMenu>("Main", parent, "main", "Main menu");
 			main.MusicName = MainMusic;
+			UIButton("Play", main.transform, "Play", () => main.TransitionTo("play"));
 			UIButton("Settings", main.transform, "Settings", () => main.TransitionTo("settings"));
 			UIButton("Shop", main.transform, "Shop", () => main.TransitionTo("shop"));
 			UIButton("Highscores", main.transform, "Highscores", () => main.TransitionTo("highscores"));

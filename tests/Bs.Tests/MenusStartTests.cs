@@ -36,5 +36,30 @@ namespace Bs.Tests
             Assert.Contains("the game quit", host.Execute("click Yes"));
             Assert.DoesNotContain(Logged, line => line.StartsWith("Exception"));
         }
+
+        [Fact]
+        public void PlayEntersTheSessionSceneWhoseItemsAndMenuRunAndComesBackToTheMainMenu()
+        {
+            var host = new GameHost();
+            host.Start(DataPath, "menus");
+            host.Execute("until Main");
+            host.Execute("click Play");
+            Assert.Contains("menu: Game  scene: Iddle", host.Execute("until Iddle"));
+
+            Assert.Contains("pressed: Box", host.Execute("press 400 360"));
+            Assert.Contains("click: happened", host.Execute("release"));
+            host.Execute("drag 800 200 1000 200");
+            host.Execute("click Level+");
+            host.Execute("click Level+");
+            host.Execute("click Level-");
+            string look = host.Execute("look");
+            Assert.Contains("last pressed at 1000,200", look);
+            Assert.Contains("item   Box Box at 400,360", look);
+            Assert.Contains("text   RestartText \"Level:2\"", look);
+
+            host.Execute("click MainMenu");
+            Assert.Contains("menu: Main", host.Execute("until Main"));
+            Assert.DoesNotContain(Logged, line => line.StartsWith("Exception"));
+        }
     }
 }
