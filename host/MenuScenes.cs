@@ -67,13 +67,12 @@ namespace Bs.Host
 			return root;
 		}
 
-		////-- the persistence globals with the purchaser and the highscore manager (both unsupported), and the path of the
+		////-- the persistence globals (with the purchaser) and the highscore manager (both unsupported), and the path of the
 		//// level sources
 		internal GameObject BuildPersistence()
 		{
 			var root = mScenes.BuildPersistence();
 			var persistence = root.GetComponent<PersistenceGlobals>();
-			persistence.Purchaser = Scenes.Add<Purchaser>(Scenes.Node("Purchaser", root.transform, Vector3.zero));
 			persistence.HighscoreManager = Scenes.Add<HighscoreManager>(Scenes.Node("HighscoreManager", root.transform, Vector3.zero));
 			persistence.LevelSourcePathAndPrefix = SessionScenes.LevelPath;
 			return root;
@@ -185,13 +184,13 @@ namespace Bs.Host
 		{
 			var shop = Screen<ShopMenu>("Shop", parent, "shop", "Shop");
 			shop.AdvertisingTransition = "advertising";
-			var city = Item<ShopItem>("City", shop.transform, "City", "Four more levels", "1.99");
-			city.Type = ShopItem.Types.PurchaserProduct;
-			city.PurchaserName = "city";
+			var myPhotos = Item<ShopItem>("MyPhotos", shop.transform, "My photos", "Your own pictures as levels", "1.99");
+			myPhotos.Type = ShopItem.Types.PurchaserProduct;
+			myPhotos.PurchaserName = "myphotos";
 			var ad = Item<ShopItem>("FreeLevel", shop.transform, "Free level", "Watch an ad for a level", string.Empty);
 			ad.Type = ShopItem.Types.Advertising;
 
-			UIButton("Buy", shop.transform, "Buy City", () => shop.PurchaseItem(city));
+			UIButton("Buy", shop.transform, "Buy My photos", () => shop.PurchaseItem(myPhotos));
 			UIButton("WatchAd", shop.transform, "Watch an ad", () => shop.ShowAdOnItem(ad));
 			shop.RestorePurchasesButton = UIButton("Restore", shop.transform, "Restore purchases", shop.RestoreAll).GetComponent<AnySprite>();
 			shop.HomeButtonSprite = UIButton("Home", shop.transform, "Home", () => shop.TransitionTo("main")).GetComponent<AnySprite>();
