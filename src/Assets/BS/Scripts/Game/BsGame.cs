@@ -61,7 +61,7 @@ namespace Bs {
 
         void SetFinishedMapZoom() {
             var mapColorsSize = finishedMapColorsSprite == null || CurrentMap != null ? CurrentMap.ColorsSize : finishedMapColorsSize;
-            if (CurrentMap != null) {
+            if (CurrentMap != null && CurrentMap.Colors != null) {
                 finishedMapColorsOriginalCenter = CurrentMap.Colors.transform.localPosition;
                 finishedMapColorsOriginalScale = CurrentMap.Colors.transform.localScale;
             }
