@@ -85,6 +85,12 @@ namespace Bs.Tests
             var biggest = map.Layers.OrderBy(Vertices).Last();
             Assert.True(biggest.Mesh.Sprites.Count > 1);
             Assert.All(biggest.Mesh.Sprites, sprite => Assert.True(sprite.GetVertices.Count < biggest.Mesh.VertexLimit));
+
+            // a smaller map built after it leaves it room to be built again
+            Map(m => m.IsZSliding);
+            Assert.True(map.SetControl(BsMap.Controls.BuildBegin));
+            for (frames = 0; map.Control != BsMap.Controls.BuildFinished && frames < 600; frames++)
+                Frame(map);
         }
 
         [Fact]
@@ -133,6 +139,13 @@ namespace Bs.Tests
             map.SetSolved();
             Assert.False(map.IsMixed);
             Assert.True(map.FitLayers(-1, false, Vector2.zero, true));
+        }
+
+        [Fact]
+        public void MapWithAClearColourButNoClearLayerIsBuilt()
+        {
+            int frames;
+            Assert.True(Map(m => m.IsZSliding, m => m.ClearColor = Color.black, out frames).IsBuilt);
         }
     }
 }

@@ -612,7 +612,7 @@ namespace Bs
 						}
 					}
 					mClearLayerMasked.transform.localPosition = new Vector3(mClearLayerMasked.transform.localPosition.x, mClearLayerMasked.transform.localPosition.y, GameInfo.ZMapClearLayer);
-				} else if (ClearColor.a > 0f) {
+				} else if (ClearLayer != null && ClearColor.a > 0f) {
 					ClearLayer.Color = ClearColor;
 				}
 			}
@@ -2143,7 +2143,7 @@ namespace Bs
 			blobsViewSize.z = blobSizeXY;
 			blobsShaderSize = blobsViewSize;
 
-			if (blobsRandomMapLength < blobsMapLength) {
+			if (blobsRandomMap.Length < blobsMapLength) {
 				blobsRandomMap = new int[blobsMapLength*125/100];
 			}
 			blobsRandomMapLength = blobsMapLength;
