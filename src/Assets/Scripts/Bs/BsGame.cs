@@ -303,7 +303,8 @@ namespace Bs
 							if (level.LockedIcon != null)
 							{
 								level.LockedIcon.gameObject.SetActive(true);
-								level.IndexSprite.LocalTransparency = Lobby.LevelIndexLockedTransparency;
+								if (level.IndexSprite != null)
+									level.IndexSprite.LocalTransparency = Lobby.LevelIndexLockedTransparency;
 							}
 						}
 						// Update: Show every level by some transparency
@@ -373,7 +374,7 @@ namespace Bs
 			{
 				BsLobbyPackage package = lobbyPackages[pi];
 
-				if (package.Sprite.gameObject.activeSelf == false)
+				if (package.Sprite == null || package.Sprite.gameObject.activeSelf == false)
 					continue;
 
 				bool isPackageOver = (isOver == true && package == over_package);
