@@ -406,6 +406,21 @@ namespace Bs.Tests
         #region scatter
 
         [Fact]
+        public void ScatterScattersItsUnitsAtStartWhilePlaying()
+        {
+            var area = new GameObject("area");
+            area.SetActive(false);
+            area.AddComponent<SpriteRenderer>().sprite = Sprite.Create(new Texture2D(100, 50, TextureFormat.ARGB32, false), new Rect(0, 0, 100, 50), new Vector2(0.5f, 0.5f), 10f, 0, SpriteMeshType.Tight, Vector4.zero);
+            area.AddComponent<ScScatter>();
+            var source = World.Child<ScUnit>(area.transform, "unit");
+            source.transform.localScale = new Vector3(5f, 5f, 1f);
+            area.SetActive(true);
+            EngineHost.Step(0.02f);
+            Assert.False(source.gameObject.activeSelf);
+            Assert.NotEmpty(area.GetComponentsInChildren<ScUnit>());
+        }
+
+        [Fact]
         public void ScatterPlacesUnitsOnlyWhereItsMapIsFree()
         {
             var area = new GameObject("area");
@@ -413,6 +428,7 @@ namespace Bs.Tests
             var picture = new Texture2D(100, 50, TextureFormat.ARGB32, false);
             area.AddComponent<SpriteRenderer>().sprite = Sprite.Create(picture, new Rect(0, 0, 100, 50), new Vector2(0.5f, 0.5f), 10f, 0, SpriteMeshType.Tight, Vector4.zero);
             var scatter = area.AddComponent<ScScatter>();
+            scatter.IsAutoScatteringAtStart = false;
             ScUnit Unit(float x, float y, float size)
             {
                 var unit = World.Child<ScUnit>(area.transform, "unit" + x);

@@ -102,10 +102,8 @@ namespace Union.Scatter
 				if (value) {
 					if (mIsScatteringRunning)
 						return;
-					if (!Application.isPlaying) {
-						mIsScatteringRunning = true;
-						ScatterAllSources();
-					}
+					mIsScatteringRunning = true;
+					ScatterAllSources();
 				} 
 				else {
 					mIsScatteringRunning = false;
@@ -1280,7 +1278,7 @@ namespace Union.Scatter
 						unit.transform.parent = originalUnit.transform.parent;
 					}
 					
-					float zPos = unit.transform.parent.position.z - offset.z;
+					float zPos = (Plane == Planes.zy) ? unit.transform.parent.position.x - offset.x : ((Plane == Planes.xz) ? unit.transform.parent.position.y - offset.y : unit.transform.parent.position.z - offset.z);
 					
 					unit.ActivateRenderer();
 
