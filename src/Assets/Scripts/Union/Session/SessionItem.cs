@@ -1109,7 +1109,7 @@ namespace Union.Session
         /// <returns></returns>
         public bool HasFilterDefined(string filterName, bool isPrefix = false)
         {
-            return this.Session.IsFilterDefinedInFilters(Filters, filterName, false);
+            return this.Session.IsFilterDefinedInFilters(Filters, filterName, isPrefix);
         }
 
         /// <summary>
@@ -1370,7 +1370,7 @@ namespace Union.Session
                 filterIDAndIndices[ii + filterIDAndIndices_offsetID] = filterIDAndIndices[aa + filterIDAndIndices_offsetID];
                 filterIDAndIndices[ii + filterIDAndIndices_offsetIndexInFilter] = filterIDAndIndices[aa + filterIDAndIndices_offsetIndexInFilter];
                 // informing the filter info is changed
-                Session.OnFilterIndexInItemIsChanged(this, filter, iif, filterIndex);
+                Session.OnFilterIndexInItemIsChanged(this, Session.GetFilter(filterIDAndIndices[ii + filterIDAndIndices_offsetID]), filterIDAndIndices[ii + filterIDAndIndices_offsetIndexInFilter], filterIndex);
             }
             // reset the last one
             filterIDAndIndices[aa + filterIDAndIndices_offsetID] = -1;
