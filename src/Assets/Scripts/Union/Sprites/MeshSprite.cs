@@ -244,6 +244,8 @@ namespace Union.Visuals
 				if (FaceType == FaceTypes.Band)
 				{
 					topVertices.Add(new Vector2(offset.x - innerScale.x, offset.y + innerScale.y));
+					topVertices.Add(new Vector2(offset.x - scale.x, offset.y - scale.y));
+					topVertices.Add(new Vector2(offset.x - innerScale.x, offset.y - innerScale.y));
 				}
 
 				if (FaceType == FaceTypes.Band)
