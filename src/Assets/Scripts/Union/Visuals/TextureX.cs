@@ -243,9 +243,6 @@ public TextureXPOTPixelsContainer NewPixels( Texture2D texture, int width = -1, 
   {
   if ( texture == null ) return null;
 
-  TextureXPOTPixelsContainer result = NewPixels( width, height );
-  if ( result == null ) return null;
-
   // copy pixels (optional with scale)
   int qr = 0;
   if ( Globals.PlatformQuality.QualityOnTexture == PlatformGlobalsQuality.QualityOnTextures.Half )
@@ -255,8 +252,11 @@ public TextureXPOTPixelsContainer NewPixels( Texture2D texture, int width = -1, 
   Color32[] source = texture.GetPixels32( qr );
   int sourceWidth = Math.Max( 1, texture.width >> qr );
   int sourceHeight = Math.Max( 1, texture.height >> qr );
-  if ( sourceWidth < 0 ) sourceWidth = width;
-  if ( sourceHeight < 0 ) sourceHeight = height;
+  if ( width < 0 ) width = sourceWidth;
+  if ( height < 0 ) height = sourceHeight;
+
+  TextureXPOTPixelsContainer result = NewPixels( width, height );
+  if ( result == null ) return null;
 
   for ( int y = 0; y < result.Height; ++y )
     {
@@ -272,7 +272,7 @@ public TextureXPOTPixelsContainer NewPixels( Texture2D texture, int width = -1, 
       ssOfs = y * sourceHeight / height;
       if ( ssOfs >= sourceHeight ) ssOfs = sourceHeight - 1;
       }
-    int ss0Ofs = ssOfs < height ? ssOfs * sourceWidth : ( sourceHeight - 1 ) * sourceWidth;
+    int ss0Ofs = ssOfs < sourceHeight ? ssOfs * sourceWidth : ( sourceHeight - 1 ) * sourceWidth;
 
     int x;
     if ( sourceWidth == width )
@@ -329,7 +329,7 @@ public TextureXPOTPixelsContainer NewPixels( Color32[] sourcePixels, int width, 
         ssOfs = y * sourceHeight / height;
         if ( ssOfs >= sourceHeight ) ssOfs = sourceHeight - 1;
         }
-      int ss0Ofs = ssOfs < height ? ssOfs * sourceWidth : ( sourceHeight - 1 ) * sourceWidth;
+      int ss0Ofs = ssOfs < sourceHeight ? ssOfs * sourceWidth : ( sourceHeight - 1 ) * sourceWidth;
 
       int x;
       if ( sourceWidth == width )
