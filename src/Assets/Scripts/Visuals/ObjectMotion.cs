@@ -358,7 +358,7 @@ namespace Union.Visuals
         {
             Target.transform.localPosition = Vector3Motion(Target.transform.localPosition, this.position_Start, this.position_End, mStateRatio);
             Target.transform.localRotation = QuaternionMotion(Target.transform.localRotation, this.rotation_Start, this.rotation_End, mStateRatio);
-            Target.transform.localScale = Vector3Motion(Target.transform.localScale, this.scale_Start, this.scale_End, mStateRatio);
+            Target.transform.localScale = Vector3Motion(Target.transform.localScale, this.scale_Start, this.scale_End, mStateRatio, CustomScaleTween, MotionCurveScale);
 
             if (HasSubMotions)
             {
@@ -407,6 +407,11 @@ namespace Union.Visuals
 
         Vector3 Vector3Motion(Vector3 current, Vector3 start, Vector3 end, float ratio)
         {
+            return Vector3Motion(current, start, end, ratio, CustomPositionTween, MotionCurvePosition);
+        }
+
+        private Vector3 Vector3Motion(Vector3 current, Vector3 start, Vector3 end, float ratio, bool customTween, AnimationCurve customCurve)
+        {
             if (start == InvalidVector3 || end == InvalidVector3)
             {
                 return current;
@@ -432,9 +437,9 @@ namespace Union.Visuals
                     return end;
                 }
 
-                if (CustomPositionTween)
+                if (customTween)
                 {
-                    return Vector3.Lerp(start, end, MotionCurvePosition.Evaluate(ratio));
+                    return Vector3.Lerp(start, end, customCurve.Evaluate(ratio));
                 }
 
                 return Vector3.Lerp(start, end, GeneralMotionCurve.Evaluate(ratio));
@@ -449,9 +454,9 @@ namespace Union.Visuals
                 return start;
             }
 
-            if (CustomPositionTween)
+            if (customTween)
             {
-                return Vector3.Lerp(end, start, MotionCurvePosition.Evaluate(ratio));
+                return Vector3.Lerp(end, start, customCurve.Evaluate(ratio));
             }
 
             return Vector3.Lerp(end, start, GeneralMotionCurve.Evaluate(ratio));
@@ -484,9 +489,9 @@ namespace Union.Visuals
                     return end;
                 }
 
-                if (CustomPositionTween)
+                if (CustomRotationTween)
                 {
-                    return Quaternion.Lerp(start, end, MotionCurvePosition.Evaluate(ratio));
+                    return Quaternion.Lerp(start, end, MotionCurveRotation.Evaluate(ratio));
                 }
 
                 return Quaternion.Lerp(start, end, GeneralMotionCurve.Evaluate(ratio));
@@ -501,9 +506,9 @@ namespace Union.Visuals
                 return start;
             }
 
-            if (CustomPositionTween)
+            if (CustomRotationTween)
             {
-                return Quaternion.Lerp(end, start, MotionCurvePosition.Evaluate(ratio));
+                return Quaternion.Lerp(end, start, MotionCurveRotation.Evaluate(ratio));
             }
 
             return Quaternion.Lerp(end, start, GeneralMotionCurve.Evaluate(ratio));
