@@ -201,6 +201,15 @@ namespace Bs.Tests
             Assert.Empty(mSession.GetFilterItems(red));
             Assert.Null(mSession.GetItem("brick"));
             Assert.Equal(2, mSession.GetItems().Count);
+
+            // GetFilters skips a name never registered; removing a filter keeps the moved one's index right
+            Assert.Equal(new[] { red }, mSession.GetFilters("red,green"));
+            var ball = mSession.GetItem("ball");
+            apple.AddFilter(red);
+            ball.AddFilter(red);
+            ball.RemoveFilter("round");
+            apple.RemoveFilter(red);
+            Assert.Equal(new[] { ball }, mSession.GetFilterItems(red));
         }
 
         [Fact]
@@ -315,6 +324,21 @@ namespace Bs.Tests
             mSession.Level = mSession.GetLevel(names[0]);
             Assert.Equal(0, mSession.GetLevelIndex());
             Assert.Equal("last", mSession.GetLastLevel().Name);
+        }
+
+        [Fact]
+        public void SessionPutsTheLevelsOfAnOrderedChunkOneOrderApart()
+        {
+            Build(session => { session.HasLevels = true; session.LevelOrderName = "main"; }, source =>
+            {
+                var order = World.Child<SessionLevelOrder>(source.transform, "order");
+                order.Name = "main";
+                order.OrderMax = 2;
+                var levels = new[] { "a", "b", "c" }.Select(n => { var l = World.Child<SessionLevel>(source.transform, n); l.Name = n; return l; }).ToArray();
+                order.Chunks = new[] { new SessionLevelChunk { Order = 0, OrderRange = 1, AreLevelsInOrder = true, Levels = levels } };
+                source.LevelOrders = new[] { order };
+            });
+            Assert.Equal(new[] { "a", "b", "c" }, Enumerable.Range(0, mSession.LevelNumber).Select(i => mSession.GetLevel(i).Name));
         }
 
         [Fact]

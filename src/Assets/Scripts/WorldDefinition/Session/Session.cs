@@ -2150,7 +2150,7 @@ namespace Union.Session
             if (filterTextList.Length == 1)
             {
                 var filter = GetFilter(filterTextList [0]);
-                if (!filters.Contains (filter)) {
+                if (filter != null && !filters.Contains (filter)) {
                     filters.Add (filter);
                 }
 
@@ -2161,7 +2161,7 @@ namespace Union.Session
             foreach (var filterText in filterTextList)
             {
                 var filter = GetFilter(filterText);
-                if (filtersByName.ContainsKey(filter.Name)) {
+                if (filter == null || filtersByName.ContainsKey(filter.Name)) {
                     continue;
                 }
 
@@ -4235,7 +4235,7 @@ namespace Union.Session
                     if (selChunk.AreLevelsInOrder)
                     {
                         order++;
-                        if (++order >= mLevelOrder.OrderMax) {
+                        if (order > mLevelOrder.OrderMax) {
                             break;
                         }
 
@@ -4348,7 +4348,7 @@ namespace Union.Session
                 {
                     var level = GetLevel(currentLevelName);
                     if (level != null) {
-                        Level = level;
+                        mLevelIndex = GetLevelIndex(level);
                     }
                 }
             }
