@@ -647,7 +647,7 @@ public partial class BsGame : LoadableComponent, BsPerformanceListener {
 		
 		if (ControlType == ControlTypes.Sliding) {
 			if (controlAction == ControlActions.SlidingEnd
-			&& controlMLYTransparency <= 0.0f
+			&& controlSlidingTransparency <= 0.0f
 			) return true;
 			return false;
 		}
