@@ -152,7 +152,7 @@ namespace Bs
                     for (int y = 0; y < width3; y++)
                     {
                         Color32 color = pixels[y + (x * width3)];
-                        rotatedPixels[x + (y * height3)] = color;
+                        rotatedPixels[(height3 - 1 - x) + (y * height3)] = color;
                     }
                 }
                 image = Toolkit.DestroyObject<Texture2D>(image);
