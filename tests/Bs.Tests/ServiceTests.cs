@@ -118,6 +118,8 @@ namespace Bs.Tests
             Assert.Equal(500, User.RankedScore);
             Assert.Equal(0, facebook.Score);
             Assert.Empty(facebook.Friends);
+            Globals.FBManager = null;
+            menu.FBInviteDialog();
             AssertNoException();
         }
 

@@ -77,7 +77,11 @@ namespace Union.Menu.Proto
         }
         public void FBInviteDialog()
         {
-            Union.Common.Globals.Current.FBManager.ShowInvite();
+            var fbManager = Union.Common.Globals.Current.FBManager;
+            if (fbManager != null && Union.Services.FBManager.IsFBSupported)
+            {
+                fbManager.ShowInvite();
+            }
         }
 
         /* Protected - Allowed for redeclaration */
