@@ -42,7 +42,7 @@ namespace Union.Visuals
 			if (ForwardSprite != null)
 			{
 				forwardOffset = ForwardSprite.transform.position - Transform.position;
-				forwardRotation = Quaternion.Inverse(Transform.rotation) * ForwardSprite.transform.rotation;
+				forwardRotation = ForwardSprite.transform.rotation * Quaternion.Inverse(Transform.rotation);
 				forwardScale = ForwardSprite.transform.localScale;
 			}
 			if (BackSprite != null)
