@@ -162,6 +162,9 @@ namespace Bs.Tests
             Assert.Equal("far blue hills", branches["@back"].Text.Trim());
             Assert.Equal(2, root.Children.Count);
             Assert.Null(Toolkit.LoadExportData(""));
+            var cut = System.Threading.Tasks.Task.Run(() => Toolkit.LoadExportData("[@cut [w=1]"));
+            Assert.True(cut.Wait(2000));
+            Assert.Equal("1", cut.Result["@cut"].ChildrenByName["w"].Text.Trim());
         }
 
         [Fact]

@@ -117,7 +117,7 @@ namespace Union.Common
                     continue;
                 }
 
-                if (reader.ExportTextLastCommand == Toolkit.ExportData_BranchClose)
+                if (reader.ExportTextLastCommand == Toolkit.ExportData_BranchClose || reader.ExportTextLastCommand == Toolkit.ExportData_CharEmpty)
                     break;
 
                 LoadExportData_NextChunk(reader);
