@@ -67,6 +67,7 @@ namespace Union.Common {
 		/// </summary>
 		/// <param name="value">Fix value.</param>
 		public ValuePicker(float value) {
+			RangeMin = RangeMax = value;
 			LoadValue();
 			Set(value);
 		}
