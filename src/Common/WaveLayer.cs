@@ -510,7 +510,7 @@ namespace Union.Common {
 				out offset, 
 				out angle, 
 				out angleStep);
-			value = Mathf.Sin(angle * Mathf.PI / 360.0f) * radius + offset;
+			value = Mathf.Sin(angle * Mathf.PI / 180.0f) * radius + offset;
 
 			if(mFollowedLayer != null) {
 				float fValue = mFollowedLayer.Value;

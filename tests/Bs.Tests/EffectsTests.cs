@@ -180,9 +180,9 @@ namespace Bs.Tests
             Assert.Equal(new[] { leader, follower }, holder.WaveLayers);
             Assert.Equal(270f, leader.AngleValue, 3);
             Assert.Equal(90f, leader.AngleCollected, 3);
-            Assert.Equal(Mathf.Sin(0.75f * Mathf.PI) + 0.5f, leader.Value, 4);
+            Assert.Equal(Mathf.Sin(1.5f * Mathf.PI) + 0.5f, leader.Value, 4);
             Assert.Equal(225f, follower.AngleValue, 3);
-            Assert.Equal(2f * Mathf.Sin(225f * Mathf.PI / 360f) + leader.Value, follower.Value, 4);
+            Assert.Equal(2f * Mathf.Sin(225f * Mathf.PI / 180f) + leader.Value, follower.Value, 4);
 
             holder.IsUpdatingWaveLayers = false;
             EngineHost.Step(0.5f);
