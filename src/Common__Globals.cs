@@ -113,7 +113,7 @@ namespace Union.Common
             }
         }
         public static bool IsDisplayTabletOrBigger { get { return Current.mDisplaySizeInch >= Current.DisplaySizeLimitForTablet; } }
-        public static bool IsDisplayMiniOrSmaller { get { return Current.mDisplaySizeInch >= Current.DisplaySizeLimitForTablet; } }
+        public static bool IsDisplayMiniOrSmaller { get { return Current.mDisplaySizeInch < Current.DisplaySizeLimitForMiniDesktop; } }
 
 
         public Platforms xUsePlatform = Platforms.NotSelected;
