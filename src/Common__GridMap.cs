@@ -158,11 +158,14 @@ namespace Union.Common
         public T GetItemFrom<T>(Rect rect, float overlappingMin = -1) where T : GridItem
         {
             _temp_GetItemFromMap_items.Clear();
-            _temp_GetItemFromMap_items = GetItemsFrom<GridItem>(rect,overlappingMin, _temp_GetItemFromMap_items, true);
+            _temp_GetItemFromMap_items = GetItemsFrom<GridItem>(rect,overlappingMin, _temp_GetItemFromMap_items, false);
             if (_temp_GetItemFromMap_items.Count <= 0) return default(T);
 
-            if (_temp_GetItemFromMap_items[0] is T)
-                return (T)_temp_GetItemFromMap_items[0];
+            foreach (GridItem item in _temp_GetItemFromMap_items)
+            {
+                if (item is T)
+                    return (T)item;
+            }
             return default(T);
         }
         public List<T> GetItemsFrom<T>(Rect rect, float overlappingMin=-1, List<T> items = null, bool isOnlyFirst = false) where T : GridItem
@@ -284,7 +287,7 @@ namespace Union.Common
                         else
                             hv = hm;
                         int hvRequired = Mathf.FloorToInt(wc * sizeWHRatio);
-                        if(hm < hvRequired) break; // can't continue on left
+                        if(hm < hvRequired || hm == 0) break; // can't continue on left
                         w = wc; h = hv;
                     }
                     if (w >= wMin && h >= hMin)
