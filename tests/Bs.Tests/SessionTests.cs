@@ -342,6 +342,15 @@ namespace Bs.Tests
         }
 
         [Fact]
+        public void SessionSceneLoadsAnInstanceOfASourceSession()
+        {
+            Build(session => session.IsPrefabOrSource = true);
+            var made = mBoard.GetComponentsInChildren<Session>(true).Single(s => !s.IsPrefabOrSource);
+            Assert.Equal(Session.States.Loaded, made.CurrentState);
+            Assert.Equal(Session.States.Initializing, mSession.CurrentState);
+        }
+
+        [Fact]
         public void TweenCameraGlidesToTheNextPlace()
         {
             TweenCamera camera = null;

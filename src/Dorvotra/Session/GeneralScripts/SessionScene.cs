@@ -513,6 +513,7 @@ namespace Union.Session
                 sessionInstance.IsPrefabOrSource = false;
                 sessionInstance.SwitchScene();
                 sessionInstance.OnSessionIsInstantiatedFrom(session);
+                session = sessionInstance;
             }
             else
             {
