@@ -80,6 +80,16 @@ namespace Bs.Tests
             Vector2 stopped = layer.Sliding;
             host.Execute("frames 120");
             Assert.Equal(stopped, layer.Sliding);
+
+            // a tilt steered to and fro sideways only still slides the picture after the leaning pause's wait (10 s)
+            Quaternion rest = Quaternion.FromToRotation(Vector3.back, new Vector3(0.4f, 0.3f, -0.87f));
+            for (int i = 0; i < 50; i++)
+            {
+                Vector3 a = rest * new Vector3(i % 2 == 0 ? 0.45f : 0.05f, 0f, i % 2 == 0 ? -0.893f : -0.999f);
+                stopped = layer.Sliding;
+                host.Execute(string.Format(System.Globalization.CultureInfo.InvariantCulture, "tilt {0} {1} {2} 20", a.x, a.y, a.z));
+            }
+            Assert.NotEqual(stopped, layer.Sliding);
         }
     }
 }

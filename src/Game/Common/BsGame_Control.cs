@@ -433,7 +433,7 @@ namespace Bs
 				}
 
 				// Leaning Pause
-				if (Mathf.Abs(lCurrent.x - lLast.x) <= Accelerometer.LeaningPauseByLeaningOffset || Mathf.Abs(lCurrent.y - lLast.y) <= Accelerometer.LeaningPauseByLeaningOffset)
+				if (Mathf.Abs(lCurrent.x - lLast.x) <= Accelerometer.LeaningPauseByLeaningOffset && Mathf.Abs(lCurrent.y - lLast.y) <= Accelerometer.LeaningPauseByLeaningOffset)
 				{
 					controlLeaningTimer += PerformanceTime;
 					if (controlLeaningTimer > Accelerometer.LeaningPauseWait && controlLeaningPauseRatio < 1f)
