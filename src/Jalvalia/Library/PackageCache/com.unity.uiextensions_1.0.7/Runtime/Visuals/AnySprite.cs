@@ -65,6 +65,7 @@ namespace Union.Visuals {
         private float mClipAlignY;
         private bool mIsClipFitting;
         private Rect mClipOnViewRect = new Rect(0, 0, 0, 0);
+        private Sprite mClippedSprite;
 
         // Blur shader var's. Blur should assign to FocusBlurCamera of MainCamera
         [HideInInspector]
@@ -412,7 +413,10 @@ namespace Union.Visuals {
             } else {
                 orgPivot = centrality;
             }
-            SpriteRenderer.sprite = Sprite.Create(texture, clippedRect, orgPivot);
+            Sprite previousClippedSprite = mClippedSprite;
+            mClippedSprite = Sprite.Create(texture, clippedRect, orgPivot);
+            SpriteRenderer.sprite = mClippedSprite;
+            Toolkit.DestroyObject(previousClippedSprite);
         }
 
         /// <summary>
