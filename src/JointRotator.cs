@@ -151,7 +151,7 @@ namespace Union.Effects.Movers {
 			transform.localRotation = baseRotation*Quaternion.AngleAxis(JointAngle, Axis);
 
 			foreach (JointRotator child in tcChildren) {
-				if (child.gameObject == this.gameObject) {
+				if (child.gameObject == this.gameObject || child.Parent != this) {
 					continue;
 				}
 				child.UpdateRotationByParent();
