@@ -207,7 +207,7 @@ namespace Bs
 		public Texture2D GetTexture ()
 		{
 			if (mTexture == null) {
-				if (BsMap.IsPOTPixels) {
+				if (BsMap.IsPOTPixels && mPOTPixels != null) {
 					mTexture = TextureX.CreateTexture2D (mPOTPixels.Width, mPOTPixels.Height, mTextureHasAlpha, true, false);
 					mTexture.name = mTextureName + "-map-pot";
 					mTexture.SetPixels32 (mPOTPixels.Pixels);
