@@ -262,6 +262,7 @@ namespace Union.Common
           }
 
           valuesByKey.Remove(key);
+          moreValueListsByKey.Remove(key);
           break;
         }
 
