@@ -326,7 +326,7 @@ namespace Bs
                             var circleCollider = spriteRenderer.GetComponent<CircleCollider2D>();
                             if (circleCollider != null)
                             {
-                                circleCollider.radius = Mathf.Max(mCanvasRect.size.x, mCanvasRect.size.y);
+                                circleCollider.radius = Mathf.Max(mCanvasRect.size.x, mCanvasRect.size.y) * 0.5f;
                             }
                         }
                     }
