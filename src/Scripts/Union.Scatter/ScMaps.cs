@@ -735,7 +735,8 @@ namespace Union.Scatter
                 ClearOdds();
                 return;
             }
-            if (oddsDividingIndex != dividingIndex)
+            if (oddsDividingIndex != dividingIndex
+                || oddsMap == null || oddsMap.Length != map.width * map.height)
             {
                 oddsDividing = Scatter.GetDivindingsInOrder(dividingIndex);
                 oddsDividingIndex = dividingIndex;
