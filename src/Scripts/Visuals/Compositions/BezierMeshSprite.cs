@@ -256,7 +256,9 @@ namespace Union.Visuals
 			}
 			
 			GameObject layer = GetMeshLayer();
-			Toolkit.DestroyChildren( layer );
+			if ( layer != gameObject ) {
+				Toolkit.DestroyChildren( layer );
+			}
 			
 			mLines.Clear();
 			areLinesOrderDirty = true;
@@ -573,6 +575,9 @@ namespace Union.Visuals
 						int faceCount = line.Vertices.Count;
 						for ( int i = 0; i < faceCount; i++ ) {
 							line.Vertices.Add( line.Vertices[ i ] );
+							if ( IsColored ) {
+								line.Colors.Add( line.Colors[ i ] );
+							}
 						}
 						for ( int i = 0; i < line.UVs2.Count; i++ ) {
 							line.UVs.Add( line.UVs2[ i ] );
@@ -1288,7 +1293,9 @@ namespace Union.Visuals
 		{
 			for ( int i = 0; i < mLines.Count; i++ ) {
 				BezierMeshSprite_Line line = mLines[ i ];
-				line.P0.P += offset;
+				if ( i == 0 || mLines[ i - 1 ].P1 != line.P0 ) {
+					line.P0.P += offset;
+				}
 				line.P1.P += offset;
 
 				RefreshPointsAndTangentsCache( line );
