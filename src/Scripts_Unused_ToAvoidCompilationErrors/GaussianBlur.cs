@@ -65,6 +65,8 @@ namespace Union.Visuals
 
 			other.BlurOverlayColor = this.BlurOverlayColor;
 			other.BlurOverlayHSB = this.BlurOverlayHSB;
+			other.IsBlurOnHSBColor = this.IsBlurOnHSBColor;
+			other.IsBlurKeepingSourceAlpha = this.IsBlurKeepingSourceAlpha;
 
 			other.IsBluredTextureEnlargedByBlurSize = this.IsBluredTextureEnlargedByBlurSize;
 
@@ -85,6 +87,8 @@ namespace Union.Visuals
 
 			if(other.BlurOverlayColor != this.BlurOverlayColor) return false;
 			if(other.BlurOverlayHSB != this.BlurOverlayHSB) return false;
+			if(other.IsBlurOnHSBColor != this.IsBlurOnHSBColor) return false;
+			if(other.IsBlurKeepingSourceAlpha != this.IsBlurKeepingSourceAlpha) return false;
 
 			if(other.IsBluredTextureEnlargedByBlurSize != this.IsBluredTextureEnlargedByBlurSize) return false;
 
@@ -357,13 +361,13 @@ namespace Union.Visuals
 						int cx = tx + sourceCenterX;
 						int cy = ty + sourceCenterY;
 
-						int sumR = 0;
-						int sumG = 0;
-						int sumB = 0;
-						int sumPower = 0;
-						int sumA = 0;
+						long sumR = 0;
+						long sumG = 0;
+						long sumB = 0;
+						long sumPower = 0;
+						long sumA = 0;
 
-						int sumAlpha;
+						long sumAlpha;
 						if(this.IsBlurKeepingSourceAlpha)
 						{
 							sumAlpha = -1;
@@ -489,13 +493,13 @@ namespace Union.Visuals
 						int cx = tx + sourceCenterX;
 						int cy = ty + sourceCenterY;
 
-						int sumR = 0;
-						int sumG = 0;
-						int sumB = 0;
-						int sumPower = 0;
-						int sumA = 0;
+						long sumR = 0;
+						long sumG = 0;
+						long sumB = 0;
+						long sumPower = 0;
+						long sumA = 0;
 
-						int sumAlpha;
+						long sumAlpha;
 						if(this.IsBlurKeepingSourceAlpha)
 						{
 							sumAlpha = -1;
