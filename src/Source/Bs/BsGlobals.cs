@@ -277,6 +277,8 @@ namespace Bs
 				// The new current listener and new current performance.
 				currentListener = nextListener;
 				CurrentPerformance = NextPerformance;
+				nextListener = null;
+				NextPerformance = PerformanceSettings.NotSelected;
 				
 				// Lets the last current listene r that it was terminated.
 				if (lastListener != null)
