@@ -269,7 +269,7 @@ namespace Union.Visuals
 				shape = mSourceMesh;
 			if(shape != null)
 			{
-				if (Operation == Operations.Bending)
+				if (Operation == Operations.Bending && Shape != Shapes.Box && Shape != Shapes.Sphere)
                 {
                     if(shape == mSourceMesh)
                         shape = Mesh.Instantiate(shape);
@@ -282,7 +282,7 @@ namespace Union.Visuals
                     shape.RecalculateBounds();
 				}
 
-				if(Operation == Operations.UVOnly && UVMapping == UVMappings.Shape)
+				if(Operation == Operations.UVOnly && UVMapping != UVMappings.Shape)
 				{
 					if(shape == mSourceMesh)
 						shape = Mesh.Instantiate(shape);
