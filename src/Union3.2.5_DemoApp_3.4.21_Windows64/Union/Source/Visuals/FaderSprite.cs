@@ -53,12 +53,12 @@ namespace Union.Visuals
         public bool IsFading {
             get {
                 if (mIsFadeIn) {
-                    if (IsFadedIn) {
+                    if (!IsFadedIn) {
                         return true;
                     }
                 }
                 else {
-                    if (IsFadedOut) {
+                    if (!IsFadedOut) {
                         return true;
                     }
                 }
