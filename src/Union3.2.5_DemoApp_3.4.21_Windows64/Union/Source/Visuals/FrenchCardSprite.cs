@@ -82,7 +82,7 @@ namespace Union.Visuals
                 motionRatio = -timeOffset / time;
             } else {
                 motionSpeed = 0F;
-                motionRatio = 0F;
+                motionRatio = 1F;
             }
             
             motionPosStart = posStart;
