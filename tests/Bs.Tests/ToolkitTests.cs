@@ -120,6 +120,8 @@ namespace Bs.Tests
             EngineHost.Step(0.02f);
             Assert.True(arm == null && hand == null);
             Assert.Equal(new[] { copy.transform }, Toolkit.GetDirectChildren<Transform>(root.gameObject));
+            World.Node("off", root).SetActive(false);
+            Assert.Equal(new[] { copy.transform }, Toolkit.GetDirectChildren<Transform>(root.gameObject, false, true));
         }
 
         [Fact]

@@ -356,6 +356,9 @@ namespace Union.Common
                 for (int i = 0; i < l; ++i)
                 {
                     Transform childT = target.transform.GetChild(i);
+                    if (!includeInactives && !childT.gameObject.activeSelf)
+                        continue;
+
                     int index = childT.GetSiblingIndex();
                     orderedTs[index] = childT;
                 }
@@ -872,7 +875,7 @@ namespace Union.Common
         public static T CreateObjectAndReset<T>(T lastC, string name = null, Transform parentT = null) where T : Component
         {
             GameObject obj = CreateObjectAndReset(lastC != null ? lastC.gameObject : null, name, parentT);
-            return (T)obj.AddComponent(typeof(T));
+            return obj.AddOneComponent<T>();
         }
 
         #endregion
@@ -1868,7 +1871,7 @@ namespace Union.Common
         public static float GetLerpOnCurve(float ratioLast, AnimationCurve curve, float curveRatio, float curveOffset, float time, float currentTime, float curveTime, float correctionTime = -1f)
         {
             float t0, t1;
-            if (curveTime > 0 || currentTime >= curveTime)
+            if (curveTime > 0)
             {
                 t0 = currentTime / curveTime;
                 t1 = (currentTime - time) / curveTime;
@@ -1916,7 +1919,7 @@ namespace Union.Common
         public static float GetLerpBySmooth(float ratioLast, float curveRatio, float curveOffset, float time, float currentTime, float curveTime, float correctionTime = -1f)
         {
             float t0, t1;
-            if (curveTime > 0 || currentTime >= curveTime)
+            if (curveTime > 0)
             {
                 t0 = currentTime / curveTime;
                 t1 = (currentTime - time) / curveTime;
@@ -2464,7 +2467,7 @@ namespace Union.Common
                 IConvertible vC = value as IConvertible;
                 if (vC != null)
                 {
-                    value = (T)Convert.ChangeType(vC, typeof(T));
+                    value = (T)Convert.ChangeType(stringValue, typeof(T));
                     return true;
                 }
 
@@ -2534,7 +2537,7 @@ namespace Union.Common
                 IConvertible vC = value as IConvertible;
                 if (vC != null)
                 {
-                    value = Convert.ChangeType(vC, typeT);
+                    value = Convert.ChangeType(stringValue, typeT);
                     return true;
                 }
 
@@ -2621,20 +2624,22 @@ namespace Union.Common
             if (line == null)
                 return null;
 
-            string[] vals = line.Split(SplitChars, StringSplitOptions.RemoveEmptyEntries);
+            string[] vals = line.Split(new[] { SplitCharEnd }, StringSplitOptions.RemoveEmptyEntries);
             var result = new Dictionary<TK, TV>();
 
-            for (var i = 0; i < vals.Length; i += 2)
+            for (var i = 0; i < vals.Length; i++)
             {
-                string sk = vals[i];
-                string sv = vals[i + 1];
+                string entry = vals[i].TrimStart(SplitCharBegin);
+                int sep = entry.IndexOf(SplitCharSeparator);
+                string sk = sep < 0 ? entry : entry.Substring(0, sep);
+                string sv = sep < 0 ? string.Empty : entry.Substring(sep + 1);
 
                 TK k = default(TK);
                 if (!TryParseString(sk, ref k))
                     return null;
 
                 TV v = default(TV);
-                if (!TryParseString(sv, ref v))
+                if (sv.Length > 0 && !TryParseString(sv, ref v))
                     return null;
 
                 result.Add(k, v);
