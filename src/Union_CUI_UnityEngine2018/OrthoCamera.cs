@@ -185,7 +185,7 @@ namespace Union.Visuals
 			{
 				Camera.orthographicSize = mViewScaleToScreen * mViewWidth / (2 * mRenderTextureAspectRatio);
 				float mainCameraRectHeight = mRenderTextureAspectRatio / AspectRatio;
-				Camera.rect = new Rect((1 - mainCameraRectHeight) / 2, 0, mainCameraRectHeight, 1);
+				Camera.rect = new Rect(0, (1 - mainCameraRectHeight) / 2, 1, mainCameraRectHeight);
 				RenderTextureCamera.orthographicSize = RenderTextureRendererSize.y / (2 * AspectRatio);
 			}
 		}
@@ -556,7 +556,7 @@ namespace Union.Visuals
 		/// </summary>
 		public Vector2 ScreenToViewPoint(Vector2 screenPos) {
 			Vector2 screenIndLent = new Vector2(
-				(screenPos.x - PixelWidth/2f) / PixelHeight,
+				(screenPos.x - PixelWidth/2f) / PixelWidth,
 				(screenPos.y - PixelHeight/2f) / PixelHeight
 			);
 			return RelativeToViewPoint(screenIndLent);
@@ -574,7 +574,7 @@ namespace Union.Visuals
 		/// </summary>
 		public Vector3 ViewToScreenPoint(Vector2 viewPos) {
 			return new Vector3(
-				ViewToRelativePoint(viewPos).x * PixelHeight + PixelWidth/2f,
+				ViewToRelativePoint(viewPos).x * PixelWidth + PixelWidth/2f,
 				ViewToRelativePoint(viewPos).y * PixelHeight + PixelHeight/2f,
 				transform.position.z
 			);
@@ -696,12 +696,14 @@ namespace Union.Visuals
 			}
 			else {
 				RenderTexture rt = new RenderTexture(Screen.width, Screen.height, 24);
+				RenderTexture mainTargetTexture = Camera.targetTexture;
 				Texture2D screenShot = new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, false);
 				if (isRenderingOnAllCameras) {
 					foreach (Camera capturingCamera in Camera.allCameras) {
+						RenderTexture capturingTarget = capturingCamera.targetTexture;
 						capturingCamera.targetTexture = rt;
 						capturingCamera.Render();
-						capturingCamera.targetTexture = null;
+						capturingCamera.targetTexture = capturingTarget;
 					}
 				}
 				else {
@@ -710,11 +712,14 @@ namespace Union.Visuals
 				}
 				RenderTexture.active = rt;
 				screenShot.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0);
+				screenShot.Apply();
+				System.IO.File.WriteAllBytes(filePath, screenShot.EncodeToPNG());
 				if (!isRenderingOnAllCameras) {
-					Camera.targetTexture = null;
+					Camera.targetTexture = mainTargetTexture;
 				}
 				RenderTexture.active = null;
 				Destroy(rt);
+				Destroy(screenShot);
 				yield return 0;
 			}
 			yield return 0;

@@ -156,6 +156,7 @@ namespace Bs.Tests
             Near(new Vector2(3f, -2f), (Vector2)camera.TouchToWorldPoint(World.Screen(3f, -2f) / 720f));
             Vector2 view = new Vector2(2.5f, -1f);
             Near(view, camera.ScreenToViewPoint(camera.ViewToScreenPoint(view)));
+            Near(view, camera.ScreenToViewPoint(World.Screen(2.5f, -1f)));
             Near(new Vector2(80f, 160f), camera.ViewToScreenSize(new Vector2(1f, 2f)));
 
             // a 4:3 screen: the camera backs off so that the whole 16 units of the core width stay visible
