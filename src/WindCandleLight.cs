@@ -91,7 +91,7 @@ namespace Union.Effects.Movers {
 				changeRangeToMax *= powerPercent;
 				changeRangeToMin *= powerPercent;
 
-				currentTransparency += UnityEngine.Random.Range(changeRangeToMin, changeRangeToMax) - (changeRangeToMax+changeRangeToMin)/2.0f;
+				currentTransparency += UnityEngine.Random.Range(0, changeRangeToMax+changeRangeToMin) - (changeRangeToMax+changeRangeToMin)/2.0f;
 				if (currentTransparency < baseTransparency-changeRangeToMin) {
 					currentTransparency = baseTransparency-changeRangeToMin;
 				}
