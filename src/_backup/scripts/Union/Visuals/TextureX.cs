@@ -485,8 +485,8 @@ public static class TextureX {
 					var mapStartOffset = GetInpixelMapOffset(ix, iy, expOffset);
 					var sumpf = 0;
 					for(var pixelOffset = 0; pixelOffset < ScaleInpixelForPixelSize; pixelOffset++) {
-						var xs = ((pixelOffset&1)==0) ? ix : ScaleInpixelStep-ix;
-						var ys = ((pixelOffset&2)==0) ? iy : ScaleInpixelStep-iy;
+						var xs = ((pixelOffset&1)==0) ? ScaleInpixelStep-ix : ix;
+						var ys = ((pixelOffset&2)==0) ? ScaleInpixelStep-iy : iy;
 
 						var xrf = (float)Toolkit.ExpRatio(xs/stepF, expRatio);
 						var yrf = (float)Toolkit.ExpRatio(ys/stepF, expRatio);
@@ -1233,13 +1233,13 @@ public static class TextureX {
 		} else if (py < arc.R1*radius) {
 			// arc.C0 --> arc.C1
 			cc = ColorLerp(arc.C0, arc.C1, Mathf.RoundToInt(ScaleInpixelForRatioOne*
-				(float)Toolkit.ExpRatio((py-arc.R0)/(arc.R1-arc.R0), arc.BorderExpRatio)));
+				(float)Toolkit.ExpRatio((py/radius-arc.R0)/(arc.R1-arc.R0), arc.BorderExpRatio)));
 		} else if (py < arc.R2*radius) {
 			// arc.C1 --> arc.C2
-			cc = ColorLerp(arc.C1, arc.C2, Mathf.RoundToInt(ScaleInpixelForRatioOne*(py-arc.R1)/(arc.R2-arc.R1)));
+			cc = ColorLerp(arc.C1, arc.C2, Mathf.RoundToInt(ScaleInpixelForRatioOne*(py/radius-arc.R1)/(arc.R2-arc.R1)));
 		} else if (py < arc.R3*radius) {
 			// arc.C2 --> arc.C3
-			cc = ColorLerp(arc.C2, arc.C3, Mathf.RoundToInt(ScaleInpixelForRatioOne*(1-(float)Toolkit.ExpRatio(1-(py-arc.R2)/(arc.R3-arc.R2), arc.BorderExpRatio))));
+			cc = ColorLerp(arc.C2, arc.C3, Mathf.RoundToInt(ScaleInpixelForRatioOne*(1-(float)Toolkit.ExpRatio(1-(py/radius-arc.R2)/(arc.R3-arc.R2), arc.BorderExpRatio))));
 		} else {
 			cc = arc.C3;
 		}
