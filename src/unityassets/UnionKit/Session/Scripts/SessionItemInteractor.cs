@@ -157,7 +157,7 @@ namespace Union.Session
 
         public override bool OnColliderInteractorIsReleasedOn(Vector3 pos, bool isInside)
         {
-            if (IsTouch1Pressed)
+            if (IsTouch1Released)
             {
                 CurrentInteractions = Interactions.Released;
                 CurrentTouch1Pos = pos;
