@@ -7,8 +7,8 @@ using Xunit;
 
 namespace Bs.Tests
 {
-    /// <summary>The Bs UI widgets (F5): the buttons as the game runs them, the frame layout against the camera's view, and
-    /// the fader (F4).</summary>
+    /// <summary>The Bs UI widgets: the buttons as the game runs them, the frame layout against the camera's view, and
+    /// the fader.</summary>
     public class BsWidgetTests : HostEngine
     {
         // Switches the object on and runs its first frame, as a scene starts it.

@@ -9,7 +9,7 @@ using Platforms = Union.Common.Globals.Platforms;
 
 namespace Bs.Tests
 {
-    /// <summary>Globals and PersistenceGlobals as a scene holds them (jobs.md §1), for the tests of jobs A and B.</summary>
+    /// <summary>Globals and PersistenceGlobals as a scene holds them, for the tests of the globals and of the persistence.</summary>
     public abstract class GlobalsEngine : Engine
     {
         protected const float Frame = 0.05f;
@@ -156,7 +156,7 @@ namespace Bs.Tests
             EngineHost.RegisterResource(path, prefab);
         }
 
-        #region A2 frame-rate arbitration
+        #region frame-rate arbitration
 
         // A party that asks BsGlobals for a performance, as BsGame does: it sets its frame rate when it gets it.
         class Party : BsPerformanceListener

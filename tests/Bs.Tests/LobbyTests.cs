@@ -11,7 +11,7 @@ using LevelStates = Bs.BsLevelInfo.States;
 
 namespace Bs.Tests
 {
-    /// <summary>The game's data as BsPersistenceGlobals holds it: the game info (F1) and the lobby catalogue (F2).</summary>
+    /// <summary>The game's data as BsPersistenceGlobals holds it: the game info and the lobby catalogue.</summary>
     public class LobbyTests : Engine
     {
         GameObject mGlobals, mPersistence;

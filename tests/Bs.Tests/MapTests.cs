@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Bs.Tests
 {
-    /// <summary>The puzzle map (F3) in the game the host builds, with its level prefabs drawn in code.</summary>
+    /// <summary>The puzzle map in the game the host builds, with its level prefabs drawn in code.</summary>
     public class MapTests : HostEngine
     {
         BsGame mGame;
@@ -35,8 +35,7 @@ namespace Bs.Tests
 
         BsMap Map(Func<BsMap, bool> which)
         {
-            int frames;
-            return Map(which, null, out frames);
+            return Map(which, null, out _);
         }
 
         // A frame of the game, then the map's, as BsGame.UpdateCurrentMap runs it.
@@ -144,8 +143,7 @@ namespace Bs.Tests
         [Fact]
         public void MapWithAClearColourButNoClearLayerIsBuilt()
         {
-            int frames;
-            Assert.True(Map(m => m.IsZSliding, m => m.ClearColor = Color.black, out frames).IsBuilt);
+            Assert.True(Map(m => m.IsZSliding, m => m.ClearColor = Color.black, out _).IsBuilt);
         }
     }
 }

@@ -13,7 +13,7 @@ using Platforms = Union.Common.Globals.Platforms;
 
 namespace Bs.Tests
 {
-    /// <summary>The persistence hub (B1), its Bs part (B2) and the prefs it keeps in PlayerPrefs (B3).</summary>
+    /// <summary>The persistence hub, its Bs part and the prefs it keeps in PlayerPrefs.</summary>
     public class PersistenceTests : GlobalsEngine
     {
         static BsPersistenceUserPrefs User
@@ -29,7 +29,7 @@ namespace Bs.Tests
             return (lastEvent, lastError);
         }
 
-        #region B1a prefs access
+        #region prefs access
 
         [Fact]
         public void PrefsStaticsReachTheCurrentUserAndItsLevel()
@@ -53,7 +53,7 @@ namespace Bs.Tests
 
         #endregion
 
-        #region B1b window
+        #region window
 
         [Fact]
         public void AfterHalfASecondTheWindowFitsTheDesktopWithABorderAndIsSaved()
@@ -96,7 +96,7 @@ namespace Bs.Tests
 
         #endregion
 
-        #region B1c scene switching
+        #region scene switching
 
         [Fact]
         public void NextSceneIsLoadedAndTheSceneCopyOfThePersistenceIsDropped()
@@ -158,7 +158,7 @@ namespace Bs.Tests
 
         #endregion
 
-        #region B1d localisation
+        #region localisation
 
         [Fact]
         public void TermsAreReadInTheCurrentLanguage()
@@ -206,7 +206,7 @@ namespace Bs.Tests
 
         #endregion
 
-        #region B1e music
+        #region music
 
         // A music resource: an object with a looping AudioSource (or without one).
         static void MusicResource(string name, bool hasAudio = true)
@@ -309,7 +309,7 @@ namespace Bs.Tests
 
         #endregion
 
-        #region B1f purchases, B2 unlocks
+        #region purchases, unlocks
 
         static BsPersistenceGlobals BootWithProducts(bool hasPurchaser)
         {
@@ -415,7 +415,7 @@ namespace Bs.Tests
 
         #endregion
 
-        #region B1g review
+        #region review
 
         [Fact]
         public void RatingEndsTheReviewingAndSavesItButRemindLaterKeepsIt()
@@ -436,7 +436,7 @@ namespace Bs.Tests
 
         #endregion
 
-        #region B3 prefs model
+        #region prefs model
 
         [Fact]
         public void SavedPrefsAreFoundByTheNextRun()

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Bs.Tests
 {
-    /// <summary>The title (E1): BsTitle loads "main.v04.1" in the background and lets it in when its show is over.</summary>
+    /// <summary>The title: BsTitle loads "main.v04.1" in the background and lets it in when its show is over.</summary>
     public class TitleTests : Engine
     {
         BsTitle mTitle;
@@ -98,7 +98,7 @@ namespace Bs.Tests
         }
     }
 
-    /// <summary>The menu screens (E2..E8), each placed in a menu scene the way the editor would hold it.</summary>
+    /// <summary>The menu screens, each placed in a menu scene the way the editor would hold it.</summary>
     public class ScreenTests : MenuWorld
     {
         PersistenceUserPrefs User

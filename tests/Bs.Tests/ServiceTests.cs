@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Bs.Tests
 {
-    /// <summary>The outside services (C1..C6): stubs by design, tested for exactly what they do and nothing more.</summary>
+    /// <summary>The outside services: stubs by design, tested for exactly what they do and nothing more.</summary>
     public class ServiceTests : MenuWorld
     {
         class AdResults : AdvertiserListener

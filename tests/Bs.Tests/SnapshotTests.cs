@@ -5,7 +5,7 @@ using Types = Union.Common.SnapshotPoint.Types;
 
 namespace Bs.Tests
 {
-    /// <summary>Snapshots (B4): points of a user's level, encoded as "[ | ]" text in its PlayerPrefs.</summary>
+    /// <summary>Snapshots: points of a user's level, encoded as "[ | ]" text in its PlayerPrefs.</summary>
     public class SnapshotTests : GlobalsEngine
     {
         static PersistenceUserLevelPrefs Level(int index)
