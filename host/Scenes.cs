@@ -152,8 +152,7 @@ namespace Bs.Host
 			titleObject.tag = "SceneLoader";
 			var title = Add<BsTitle>(titleObject);
 			title.Random = Add<RandomList>(titleObject);
-			var logoMesh = Node("logo-mesh", titleObject.transform, Vector3.zero);
-			title.LogoMesh = Add<MeshSprite>(logoMesh);
+			title.LogoMesh = Add<MeshSprite>(Node("logo-mesh", titleObject.transform, Vector3.zero));
 			title.LogoSprite = Picture("logo", titleObject.transform, Vector3.zero, Sprite("logo", () => Pictures.Disc("logo", 300, new Color(0.95f, 0.55f, 0.2f, 1f))));
 
 			globals.SetActive(true);
@@ -197,8 +196,7 @@ namespace Bs.Host
 			phone.Platform = Globals.Platforms.Phone;
 			phone.MainCamera = orthoCamera;
 
-			var eventSystemObject = Node("EventSystem", root.transform, Vector3.zero);
-			var eventSystem = eventSystemObject.AddComponent<EventSystem>();
+			var eventSystem = Node("EventSystem", root.transform, Vector3.zero).AddComponent<EventSystem>();
 
 			globals.GlobalCamera = orthoCamera;
 			globals.EventSystem = eventSystem;
@@ -403,8 +401,7 @@ namespace Bs.Host
 			BuildMobileSettings(properties);
 
 			////-- the cheat input, which BsGame shows after the key sequence; ending its edit calls BsGame.OnCheatIsEntered
-			var cheat = Node("CheatInput", ui, new Vector3(0f, 0f, -3f));
-			properties.CheatInputField = cheat.AddComponent<TMPro.TMP_InputField>();
+			properties.CheatInputField = Node("CheatInput", ui, new Vector3(0f, 0f, -3f)).AddComponent<TMPro.TMP_InputField>();
 			return properties;
 		}
 

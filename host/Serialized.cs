@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Reflection;
 
 namespace Bs.Host
@@ -68,7 +67,7 @@ namespace Bs.Host
 			}
 			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>))
 			{
-				return (IList)Activator.CreateInstance(type);
+				return Activator.CreateInstance(type);
 			}
 			if (IsSerializableClass(type) && depth < DepthLimit)
 			{

@@ -193,8 +193,7 @@ namespace Bs.Tests
             EngineHost.RegisterScene("game", () =>
             {
                 var globals = NewGlobals(Globals.Platforms.Desktop);
-                MenuTransition fade;
-                game = BuildMenus(out fade);
+                game = BuildMenus(out _);
                 game.FirstMenu = Add<Menu>("Start", game.transform);
                 hud = Add<Menu>("Hud", game.transform);
                 globals.TransitionMenuControl = game;

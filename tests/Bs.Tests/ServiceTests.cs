@@ -47,9 +47,7 @@ namespace Bs.Tests
             Assert.False(purchaser.RestorePurchaseManually(replay));
             purchaser.RestorePurchases();
             Step(1f, 0.1f);
-            Purchaser.PurchaseEvents purchaseEvent;
-            Purchaser.PurchaseErrors purchaseError;
-            Assert.False(Persistence.TakeLastEventAndError(out purchaseEvent, out purchaseError));
+            Assert.False(Persistence.TakeLastEventAndError(out _, out _));
             Assert.False(((BsPersistenceUserPrefs)User).IsReplay);
             Assert.Equal(0, Persistence.PurchaserRequestCounter);
             AssertNoException();
