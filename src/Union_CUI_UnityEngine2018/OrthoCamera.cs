@@ -505,7 +505,7 @@ namespace Union.Visuals
 		/// <returns>The to view point.</returns>
 		/// <param name="relativePos">Relative position.</param>
 		public Vector2 RelativeToViewPoint(Vector2 relativePos) {
-			Vector2 relativePointInMetre = (Vector2)transform.InverseTransformVector((Vector2)relativePos);
+			Vector2 relativePointInMetre = (Vector2)transform.InverseTransformVector(relativePos);
 			return Vector2.Scale(relativePointInMetre, new Vector2(mViewWidth, mViewHeight));
 		}
 
@@ -516,7 +516,7 @@ namespace Union.Visuals
 		/// <param name="viewPos">View position.</param>
 		public Vector2 ViewToRelativePoint(Vector2 viewPos) {
 			Vector2 relativePoint = Vector2.Scale(viewPos, new Vector2(1.0f/mViewWidth, 1.0f/mViewHeight));
-			return (Vector2)transform.TransformVector((Vector2)relativePoint);
+			return (Vector2)transform.TransformVector(relativePoint);
 		}
 
 		/// <summary>
@@ -548,7 +548,7 @@ namespace Union.Visuals
 		/// Touch to view size.
 		/// </summary>
 		public Vector2 TouchToViewSize(Vector2 touchSize) {
-			return (Vector2)ScreenToViewSize(TouchToScreenSize(touchSize));
+			return ScreenToViewSize(TouchToScreenSize(touchSize));
 		}
 
 		/// <summary>

@@ -206,7 +206,7 @@ namespace Bs
 		}
 		
 		// Detection of when button finished its collision check to determine its state is over or not.
-		public virtual void OnButtonIsBsterOverChecking(BsInteractor interactor)
+		public virtual void OnButtonIsAfterOverChecking(BsInteractor interactor)
 		{
 
 		}

@@ -124,7 +124,7 @@ namespace Bs
 		{
 			if (Scene != null)
 			{
-				Scene.OnButtonIsBsterOverChecking(this);
+				Scene.OnButtonIsAfterOverChecking(this);
 			}
 
 			base.OnColliderInteractorIsAfterOverChecking();

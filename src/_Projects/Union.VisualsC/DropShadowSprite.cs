@@ -42,8 +42,7 @@ namespace Union.Visuals {
       if (Sprite != null) {
         distance = distance / Sprite.pixelsPerUnit;
       }
-      var anyPosition = new Vector3(anySprite.transform.position.x, anySprite.transform.position.y, anySprite.transform.position.z);
-      transform.position = Light.ProjectShadow(anyPosition, distance);
+      transform.position = Light.ProjectShadow(anySprite.transform.position, distance);
       transform.localScale = new Vector3(ShadowScale / GeneratedBlurScale.x, ShadowScale / GeneratedBlurScale.y, 1f);
       this.LocalTransparency = Light.ShadowTransparency;
     }

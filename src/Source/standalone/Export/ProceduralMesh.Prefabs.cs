@@ -412,7 +412,7 @@ namespace Union.Visuals
 				if(!meshPath.EndsWith(".asset"))
 					meshPath += ".asset";
 				
-				var targetMesh = Toolkit.CreateOrReplaceAsset(mResultMesh, meshPath) as Mesh;
+				var targetMesh = Toolkit.CreateOrReplaceAsset(mResultMesh, meshPath);
 				if(targetMesh == null)
 					throw new UnityException("Mesh was not saved! The path was:" + meshPath);
 				mResultMesh = targetMesh;
@@ -652,25 +652,25 @@ namespace Union.Visuals
 			if(ve > vertices.Length - 1)
 				ve = vertices.Length - 1;
 
-			Vector3 min;
+			Vector3 size;
 			Vector3 max = Vector3.zero;
-			Vector3 min2 = Vector3.one;
+			Vector3 min = Vector3.one;
 			for(int i = v0; i <= ve; ++i)
 			{
 				var v = vertices[i];
 				if(i == v0)
-					max = min2 = v;
+					max = min = v;
 				else
 				{
-					if(v.x < min2.x)	min2.x = v.x;
-					if(v.y < min2.y)	min2.y = v.y;
-					if(v.z < min2.z)	min2.z = v.z;
+					if(v.x < min.x)	min.x = v.x;
+					if(v.y < min.y)	min.y = v.y;
+					if(v.z < min.z)	min.z = v.z;
 					if(v.x > max.x)	max.x = v.x;
 					if(v.y > max.y)	max.y = v.y;
 					if(v.z > max.z)	max.z = v.z;
 				}
 			}
-			min = max - min2;
+			size = max - min;
 
 			for(int i = v0; i <= ve; ++i)
 			{
@@ -678,18 +678,18 @@ namespace Union.Visuals
 				
 				if(uvIsLocal)
 				{
-					v -= min2;
+					v -= min;
 					
-					if(min.x > 0)
-                        v.x /= min.x;
+					if(size.x > 0)
+                        v.x /= size.x;
 					else
 						v.x = 0;
-					if (min.y > 0)
-						v.y /= min.y;
+					if (size.y > 0)
+						v.y /= size.y;
 					else 
 						v.y = 0;
-					if (min.z > 0)
-						v.z /= min.z;
+					if (size.z > 0)
+						v.z /= size.z;
 					else
 						v.z = 0;
 				}

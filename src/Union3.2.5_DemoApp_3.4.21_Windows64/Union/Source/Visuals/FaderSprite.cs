@@ -122,15 +122,15 @@ namespace Union.Visuals
 
             if (mFadeValue != r) {
             
-                float fps = Time.deltaTime;
+                float dt = Time.deltaTime;
                 // слишком долгие тики пропускать не нужно
-                if (fps >= 0.1F) {
-                    fps = 0.1F;
+                if (dt >= 0.1F) {
+                    dt = 0.1F;
                 }
 
                 if (mFadeValue < r) {
                     if (FadeInTime > 0F) {
-                        mFadeValue += fps / FadeInTime;
+                        mFadeValue += dt / FadeInTime;
                     }
                     else {
                         mFadeValue = r;
@@ -143,7 +143,7 @@ namespace Union.Visuals
 
                 else {
                     if (FadeOutTime > 0F) {
-                        mFadeValue -= fps / FadeOutTime;
+                        mFadeValue -= dt / FadeOutTime;
                     }
                     else {
                         mFadeValue = r;

@@ -2265,9 +2265,9 @@ namespace Union.Common
         public static Vector2 GetDirection(float angle)
         {
             float radians = angle * Mathf.PI / 180f;
-            float result0 = Mathf.Sin(radians);
-            float result1 = Mathf.Cos(radians);
-            return new Vector2(result1, result0);
+            float sin = Mathf.Sin(radians);
+            float cos = Mathf.Cos(radians);
+            return new Vector2(cos, sin);
         }
 
         /// <summary> Rotates specified vector2 direction. </summary>
@@ -2276,11 +2276,11 @@ namespace Union.Common
         /// <param name="p">Direction vector.</param>
         public static Vector2 Rotate2D(float angle, Vector2 p)
         {
-            float c = angle * Mathf.PI / 180f;
-            float s = Mathf.Sin(c);
-            float t = Mathf.Cos(c);
+            float radians = angle * Mathf.PI / 180f;
+            float s = Mathf.Sin(radians);
+            float cos = Mathf.Cos(radians);
 
-            return new Vector2(p.x * t - p.y * s, p.x * s + p.y * t);
+            return new Vector2(p.x * cos - p.y * s, p.x * s + p.y * cos);
         }
 
         /// <summary> Gets the angle 360 which is between 0-360. </summary>
@@ -3341,7 +3341,7 @@ namespace Union.Common
                     string numberFromTag = null;
                     bool isDigitModifier = tag.StartsWith(TagPrefix_DigitsNumber);
                     bool isDecimalModifier = tag.StartsWith(TagPrefix_FloatNumber);
-                    bool isComparisonModifier = tag.StartsWith(TagPrefix_IndexNumber);
+                    bool isIndexModifier = tag.StartsWith(TagPrefix_IndexNumber);
                     if (isDigitModifier)
                     {
                         numberFromTag = tag.Substring(TagPrefix_DigitsNumber.Length);
@@ -3350,7 +3350,7 @@ namespace Union.Common
                     {
                         numberFromTag = tag.Substring(TagPrefix_FloatNumber.Length);
                     }
-                    else if (isComparisonModifier)
+                    else if (isIndexModifier)
                     {
                         numberFromTag = tag.Substring(TagPrefix_IndexNumber.Length);
                     }
@@ -3408,7 +3408,7 @@ namespace Union.Common
                         continue;
                     }
 
-                    if (isComparisonModifier)
+                    if (isIndexModifier)
                     {
                         int indL = (int)number;
 
@@ -3427,7 +3427,7 @@ namespace Union.Common
                             if (!string.IsNullOrEmpty(indText))
                             {
                                 // Has index style language
-                                numbersById[TagNumberId_Index] = (int)indL;
+                                numbersById[TagNumberId_Index] = indL;
 
                                 sourceTextLoops.Push(loop);
                                 loop = new ParseTagsLoop(indText);
@@ -3453,7 +3453,7 @@ namespace Union.Common
                         string millionText = GetLanguageValue(TagNumberText_Million, million);
                         if (!string.IsNullOrEmpty(millionText))
                         {
-                            numbersById[TagNumberId_Million] = (int)million;
+                            numbersById[TagNumberId_Million] = million;
 
                             sourceTextLoops.Push(loop);
                             loop = new ParseTagsLoop(millionText);
@@ -3469,7 +3469,7 @@ namespace Union.Common
                         string thousandText = GetLanguageValue(TagNumberText_Thousand, thousand);
                         if (!string.IsNullOrEmpty(thousandText))
                         {
-                            numbersById[TagNumberId_Thousand] = (int)thousand;
+                            numbersById[TagNumberId_Thousand] = thousand;
 
                             sourceTextLoops.Push(loop);
                             loop = new ParseTagsLoop(thousandText);
@@ -3675,7 +3675,7 @@ namespace Union.Common
 
                     // Char classification
                     var wc = char.IsWhiteSpace(c);
-                    var num = c == '\n' || c == '\r';
+                    var lineBreak = c == '\n' || c == '\r';
                     var letter = char.IsLetter(c);
                     var digit = char.IsDigit(c);
 
@@ -3684,7 +3684,7 @@ namespace Union.Common
                     {
                         if (wc)
                         {
-                            if (newSpace && !num)
+                            if (newSpace && !lineBreak)
                             {
                                 sb2.Remove(i, 1);
                                 continue;
@@ -4026,10 +4026,10 @@ namespace Union.Common
             }
 
             Dictionary<string, float> numbersById = new Dictionary<string, float>();
-            numbersById.Add(TimeDaysValue, (int)days);
-            numbersById.Add(TimeHoursValue, (int)hours);
-            numbersById.Add(TimeMinutesValue, (int)minutes);
-            numbersById.Add(TimeSecondsValue, (int)sec);
+            numbersById.Add(TimeDaysValue, days);
+            numbersById.Add(TimeHoursValue, hours);
+            numbersById.Add(TimeMinutesValue, minutes);
+            numbersById.Add(TimeSecondsValue, sec);
 
             string timeString = FormatWithTags(string.Empty + SplitCharBegin + TagPrefix_Language + longKey + SplitCharEnd, null, numbersById, string.Empty);
 

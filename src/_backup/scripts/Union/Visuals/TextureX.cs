@@ -192,20 +192,20 @@ public static class TextureX {
 			texture, textureRect,
 			minSaturationPercent);
 
-		int hueTotal = hueCounts[0];
-		int hueTotalMax = hueTotal;
-		int hueTotalMax0 = 0;
+		int hueTotalMin = hueCounts[0];
+		int hueTotalMax = hueTotalMin;
+		int hueTotalMaxIndex = 0;
 		for(int i = 1; i < hueCounts.Length; i++) {
 			int c = hueCounts[i];
-			if (c < hueTotal) {
-				hueTotal = c;
+			if (c < hueTotalMin) {
+				hueTotalMin = c;
 			} else if (c > hueTotalMax) {
 				hueTotalMax = c;
-				hueTotalMax0 = i;
+				hueTotalMaxIndex = i;
 			}
 		}
 
-		var hueTotalLimit = Mathf.FloorToInt((hueTotalMax - hueTotal) * topRangePercent / 100.0f) + hueTotal;
+		var hueTotalLimit = Mathf.FloorToInt((hueTotalMax - hueTotalMin) * topRangePercent / 100.0f) + hueTotalMin;
 
 		float hmin = -1.0f;
 		float hmax = -1.0f;
@@ -244,7 +244,7 @@ public static class TextureX {
 		float hdiff = hmax-hmin;
 		float hdiffOpposite = hmaxOpposite-hminOpposite;
 
-		float hvTotalMax = (float)hueTotalMax0 / (float)hueResolution;
+		float hvTotalMax = (float)hueTotalMaxIndex / (float)hueResolution;
 
 		// Get opposite hue value: azimuth clockwise 0 degree is hue 0.0
 		float hvTotalMaxOpposite = (hvTotalMax<0.5f) ? hvTotalMax+0.5f : hvTotalMax-0.5f;
