@@ -69,7 +69,7 @@ namespace Bs
             if (width < image.width || height < image.height) { TextureScale.Bilinear(image, width, height); }
             Color32[] pixels = image.GetPixels32();
             ////-- find color that is richest in saturated pixels
-            const int showComponentCount = 3;
+            const int showComponentCount = BsGame.MyPhotosThumbnailDominantColorBits;
             const int showComponentShift = 8 - showComponentCount;
             const int showComponentMask = (1 << showComponentCount) - 1;
             const int showComponentTripleMask = (1 << (showComponentCount + showComponentCount + showComponentCount)) - 1;
@@ -280,14 +280,14 @@ namespace Bs
         {
             if (this.IsMyPhotos == false) { return; }
             BinaryFormatter binaryFormatter = new BinaryFormatter();
-            FileStream fileStream = File.Create(Application.persistentDataPath + "/myphotos.dat");
+            FileStream fileStream = File.Create(Application.persistentDataPath + "/" + BsGame.MyPhotosDataFileName);
             binaryFormatter.Serialize(fileStream, this.myPhotosData);
             fileStream.Close();
         }
         public void LoadMyPhotosData()
         {
             if (this.IsMyPhotos == false) { return; }
-            string fileName = Application.persistentDataPath + "/myphotos.dat";
+            string fileName = Application.persistentDataPath + "/" + BsGame.MyPhotosDataFileName;
             try
             {
                 if (File.Exists(fileName))

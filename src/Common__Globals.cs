@@ -217,8 +217,8 @@ namespace Union.Common
                     LoadComponent();
                 if (mPlatformGlobals != null) // platform
                 {
-                    DropShadowLight pc = mPlatformGlobals.ShadowerLight;
-                    if (pc != null) return pc;
+                    DropShadowLight shadowerLight = mPlatformGlobals.ShadowerLight;
+                    if (shadowerLight != null) return shadowerLight;
                 }
                 // global fallback
                 return GlobalShadowerLight;
@@ -312,12 +312,12 @@ namespace Union.Common
             String[] qSets = QualitySettings.names;
 
             Debug.Log("Globals: Quality infos: sys:" + qSys + ", vid:" + qVid + ", res:" + qResX + "x" + qResY + ", quality sets:" + qSets);
-            int qName = -1;
-            int qNameOrder = -1;
+            int qOrder = -1;
+            int qLevel = -1;
             for (int i = 0; i < mPlatformGlobals.Qualities.Length; i++)
             {
                 PlatformGlobalsQuality pq = mPlatformGlobals.Qualities[i];
-                if (qName >= 0 && pq.Order < qName) continue;
+                if (qOrder >= 0 && pq.Order < qOrder) continue;
                 bool isThis=false; while (true)
                 {
                     if (String.IsNullOrEmpty(pq.QualityName)) break;
@@ -340,13 +340,13 @@ namespace Union.Common
                 }
                 if (qSel < 0) continue;
                 mPlatformQuality = pq;
-                qName = pq.Order;
-                qNameOrder = qSel;
+                qOrder = pq.Order;
+                qLevel = qSel;
             }
             if (mPlatformQuality != null)
             {
                 Debug.Log("Globals: SET new quality:" + mPlatformQuality.QualityName + ", limits sys:" + mPlatformQuality.SystemMemoryMinimum + ", vid:" + mPlatformQuality.VideoMemoryMinimum + ", res:" + mPlatformQuality.ScreenWidth + "x" + mPlatformQuality.ScreenHeight);
-                QualitySettings.SetQualityLevel(qNameOrder);
+                QualitySettings.SetQualityLevel(qLevel);
             }
 
             // - after platform defined

@@ -11,24 +11,24 @@ namespace Bs
     {
         private void ProcessTrophies(TrophiesActions newAction, float time = 0.0f)
         {
-            var xTime = time;
+            var deltaTime = time;
 
             trophiesFinishScreenTimeoutTimer += time;
 
-            var xAction = trophiesAction;
+            var lastAction = trophiesAction;
             trophiesAction = newAction;
 
             while (true)
             {
-                var xIsChanged = false;
-                if (xAction != trophiesAction)
+                var actionIsNew = false;
+                if (lastAction != trophiesAction)
                 {
-                    xAction = trophiesAction;
+                    lastAction = trophiesAction;
 
                     trophiesActionTimer = 0;
 
                     time = 0;
-                    xIsChanged = true;
+                    actionIsNew = true;
                 }
                 trophiesActionTimer += time;
 
@@ -42,7 +42,7 @@ namespace Bs
                         }
                     case TrophiesActions.Off:
                         {
-                            if (xIsChanged)
+                            if (actionIsNew)
                             {
                                 ClearTrophies();
 
@@ -77,7 +77,7 @@ namespace Bs
                         {
                             if (trophiesAreAllCollected) StopIdle();
 
-                            if (xIsChanged)
+                            if (actionIsNew)
                             {
                                 ClearUIInteractions();
 
@@ -164,7 +164,7 @@ namespace Bs
                         {
                             StopIdle();
 
-                            if (xIsChanged)
+                            if (actionIsNew)
                             {
                                 DisableUIInteractions();
                             }
@@ -175,7 +175,7 @@ namespace Bs
                         }
                     case TrophiesActions.Finished:
                         {
-                            if (xIsChanged)
+                            if (actionIsNew)
                             {
                             }
 
@@ -187,7 +187,7 @@ namespace Bs
                             {
                                 StopIdle();
 
-                                if (xIsChanged)
+                                if (actionIsNew)
                                 {
                                     Fader.TimeScale = 0.5f;
                                     Fader.Color = Color.black;
@@ -215,7 +215,7 @@ namespace Bs
                             {
                                 StopIdle();
 
-                                if (xIsChanged)
+                                if (actionIsNew)
                                 {
                                     Fader.TimeScale = 0.5f;
                                     Fader.Color = Color.black;
@@ -230,41 +230,41 @@ namespace Bs
                         }
                     case TrophiesActions.ChilloutLoadNext:
                         {
-                            if (xIsChanged)
+                            if (actionIsNew)
                             {
                                 DeleteFinishedMapColorsSprite();
 
                                 FlushAllAndGC();
                             }
 
-                            var xTry = 20;
-                            while (xTry > 0)
+                            var triesLeft = 20;
+                            while (triesLeft > 0)
                             {
-                                xTry--;
+                                triesLeft--;
 
-                                var xMyPackage = Random.Range<BsPackageInfo>(LobbyInfo.Packages);
-                                if (xMyPackage.Type == BsPackageInfo.Types.MyPhotos
-                                    || xMyPackage.Type == BsPackageInfo.Types.Subscription)
+                                var package = Random.Range<BsPackageInfo>(LobbyInfo.Packages);
+                                if (package.Type == BsPackageInfo.Types.MyPhotos
+                                    || package.Type == BsPackageInfo.Types.Subscription)
                                 {
                                     continue;
                                 }
-                                if (xMyPackage.State != BsPackageInfo.States.Completed)
-                                {
-                                    continue;
-                                }
-
-                                var xMyLevel = Random.Range<BsLevelInfo>(xMyPackage.Levels);
-                                if (xMyLevel.State != BsLevelInfo.States.Completed)
+                                if (package.State != BsPackageInfo.States.Completed)
                                 {
                                     continue;
                                 }
 
-                                if (!xMyLevel.MapPrefab)
+                                var level = Random.Range<BsLevelInfo>(package.Levels);
+                                if (level.State != BsLevelInfo.States.Completed)
                                 {
                                     continue;
                                 }
 
-                                CurrentLevel = xMyLevel;
+                                if (!level.MapPrefab)
+                                {
+                                    continue;
+                                }
+
+                                CurrentLevel = level;
                                 LoadCurrentMap();
 
                                 if (!CurrentMap)
@@ -303,7 +303,7 @@ namespace Bs
                             {
                                 StopIdle();
 
-                                if (xIsChanged)
+                                if (actionIsNew)
                                 {
                                     Fader.TimeScale = 0.4f;
                                     Fader.Color = Color.black;
@@ -346,7 +346,7 @@ namespace Bs
                             {
                                 StopIdle();
 
-                                if (xIsChanged)
+                                if (actionIsNew)
                                 {
                                     Fader.TimeScale = 1.0f;
                                     Fader.Color = Color.black;
@@ -365,7 +365,7 @@ namespace Bs
                         }
                     case TrophiesActions.ChilloutFinished:
                         {
-                            if (xIsChanged && Fader != null)
+                            if (actionIsNew && Fader != null)
                             {
                                 Fader.TimeScale = 1.0f;
                             }
@@ -374,7 +374,7 @@ namespace Bs
                         }
                 }
 
-                if (xAction == trophiesAction) break;
+                if (lastAction == trophiesAction) break;
 
                 time = 0;
             }
@@ -383,15 +383,15 @@ namespace Bs
                 || trophiesAction == TrophiesActions.ChilloutFadeOut
                 || trophiesAction == TrophiesActions.ChilloutWait)
             {
-                var xTimeForeZoom = trophiesActionTime;
+                var zoomTime = trophiesActionTime;
                 if (Fader != null)
                 {
-                    xTimeForeZoom += 2 * Fader.DefaultTime / Fader.TimeScale;
+                    zoomTime += 2 * Fader.DefaultTime / Fader.TimeScale;
                 }
 
                 if (trophiesFinishZoomDirection > 0)
                 {
-                    trophiesFinishZoomRatio += xTime / xTimeForeZoom;
+                    trophiesFinishZoomRatio += deltaTime / zoomTime;
                     if (trophiesFinishZoomRatio >= 1)
                     {
                         trophiesFinishZoomRatio = 1;
@@ -399,7 +399,7 @@ namespace Bs
                 }
                 else
                 {
-                    trophiesFinishZoomRatio -= xTime / xTimeForeZoom;
+                    trophiesFinishZoomRatio -= deltaTime / zoomTime;
                     if (trophiesFinishZoomRatio <= 0)
                     {
                         trophiesFinishZoomRatio = 0;
@@ -409,7 +409,7 @@ namespace Bs
                 ProcessFinishedMapZoom(trophiesFinishZoomRatio);
             }
 
-            ProcessInteractionsOnPackagesAndLevels(xTime);
+            ProcessInteractionsOnPackagesAndLevels(deltaTime);
 
             RefreshTrophies();
         }
@@ -439,37 +439,37 @@ namespace Bs
 
             trophiesAreAllCollected = true;
 
-            foreach (var xPlace in trophyPlaces)
+            foreach (var place in trophyPlaces)
             {
-                if (String.IsNullOrEmpty(xPlace.PackageID)) continue;
-                if (!xPlace.Sprite) continue;
+                if (String.IsNullOrEmpty(place.PackageID)) continue;
+                if (!place.Sprite) continue;
 
-                var xPackage = LobbyInfo.GetPackage(xPlace.PackageID);
-                if (!xPackage) continue;
-                if (!xPackage.Trophy) continue;
+                var package = LobbyInfo.GetPackage(place.PackageID);
+                if (!package) continue;
+                if (!package.Trophy) continue;
 
-                if (!xPackage.Trophy.ContainerSprite) continue;
+                if (!package.Trophy.ContainerSprite) continue;
 
-                var xIsCollected = xPackage.State == BsPackageInfo.States.Completed;
-                if (!xIsCollected) trophiesAreAllCollected = false;
+                var isCollected = package.State == BsPackageInfo.States.Completed;
+                if (!isCollected) trophiesAreAllCollected = false;
 
-                xPlace.ContainerSprite = xPackage.Trophy.ContainerSprite.InstantiateAndLoad<AnySprite>(xPlace.Sprite.transform, false, false);
-                if (xPackage.Trophy.BaseSprite)
+                place.ContainerSprite = package.Trophy.ContainerSprite.InstantiateAndLoad<AnySprite>(place.Sprite.transform, false, false);
+                if (package.Trophy.BaseSprite)
                 {
-                    xPlace.BaseSprite = xPlace.ContainerSprite.transform.FindChild<AnySprite>(xPackage.Trophy.BaseSprite.name, true, false);
-                    xPlace.BaseSprite.gameObject.SetActive(xIsCollected);
+                    place.BaseSprite = place.ContainerSprite.transform.FindChild<AnySprite>(package.Trophy.BaseSprite.name, true, false);
+                    place.BaseSprite.gameObject.SetActive(isCollected);
                 }
-                if (xPackage.Trophy.ShadowSprite)
+                if (package.Trophy.ShadowSprite)
                 {
-                    xPlace.ShadowSprite = xPlace.ContainerSprite.transform.FindChild<AnySprite>(xPackage.Trophy.ShadowSprite.name, true, false);
-                    xPlace.ShadowSprite.gameObject.SetActive(xIsCollected);
-                    xPlace.ShadowSprite.Color = GameInfo.TrophiesShadowColor;
+                    place.ShadowSprite = place.ContainerSprite.transform.FindChild<AnySprite>(package.Trophy.ShadowSprite.name, true, false);
+                    place.ShadowSprite.gameObject.SetActive(isCollected);
+                    place.ShadowSprite.Color = GameInfo.TrophiesShadowColor;
                 }
-                if (xPackage.Trophy.EmptySprite)
+                if (package.Trophy.EmptySprite)
                 {
-                    xPlace.EmptySprite = xPlace.ContainerSprite.transform.FindChild<AnySprite>(xPackage.Trophy.EmptySprite.name, true, false);
-                    xPlace.EmptySprite.gameObject.SetActive(!xIsCollected);
-                    xPlace.EmptySprite.Color = GameInfo.TrophiesEmptyColor;
+                    place.EmptySprite = place.ContainerSprite.transform.FindChild<AnySprite>(package.Trophy.EmptySprite.name, true, false);
+                    place.EmptySprite.gameObject.SetActive(!isCollected);
+                    place.EmptySprite.Color = GameInfo.TrophiesEmptyColor;
                 }
             }
 
@@ -477,24 +477,24 @@ namespace Bs
             {
                 Trophies.FinishCompletePx.gameObject.SetActive(true);
 
-                var xCamera = BsGlobals.Current.MainCamera as OrthoCamera;
-                if (xCamera)
+                var cam = BsGlobals.Current.MainCamera as OrthoCamera;
+                if (cam)
                 {
-                    var xRect = xCamera.GetViewRectOfFullScreen();
+                    var viewRect = cam.GetViewRectOfFullScreen();
 
-                    foreach (var xPx in trophiesFinishEffectPxs)
+                    foreach (var px in trophiesFinishEffectPxs)
                     {
-                        var xShape = xPx.Particle.shape;
+                        var shape = px.Particle.shape;
 
-                        if (     xShape.shapeType == ParticleSystemShapeType.Box
-                                 || xShape.shapeType == ParticleSystemShapeType.Rectangle
-                                 || xShape.shapeType == ParticleSystemShapeType.MeshRenderer
-                                 || xShape.shapeType == ParticleSystemShapeType.SkinnedMeshRenderer
+                        if (     shape.shapeType == ParticleSystemShapeType.Box
+                                 || shape.shapeType == ParticleSystemShapeType.Rectangle
+                                 || shape.shapeType == ParticleSystemShapeType.MeshRenderer
+                                 || shape.shapeType == ParticleSystemShapeType.SkinnedMeshRenderer
                             )
                         {
-                            xShape.scale = new Vector3(xRect.width - Lobby.PackageComplete.EffectBorderToScreen,
-                                xRect.height - Lobby.PackageComplete.EffectBorderToScreen,
-                                xShape.scale.z);
+                            shape.scale = new Vector3(viewRect.width - Lobby.PackageComplete.EffectBorderToScreen,
+                                viewRect.height - Lobby.PackageComplete.EffectBorderToScreen,
+                                shape.scale.z);
                         }
                     }
                 }
@@ -509,15 +509,15 @@ namespace Bs
 
             trophiesAreAllCollected = false;
 
-            foreach (var xPlace in trophyPlaces)
+            foreach (var place in trophyPlaces)
             {
-                if (xPlace.ContainerSprite)
+                if (place.ContainerSprite)
                 {
-                    xPlace.ContainerSprite = Toolkit.Destroy<AnySprite>(xPlace.ContainerSprite);
+                    place.ContainerSprite = Toolkit.Destroy<AnySprite>(place.ContainerSprite);
 
-                    xPlace.BaseSprite = null;
-                    xPlace.ShadowSprite = null;
-                    xPlace.EmptySprite = null;
+                    place.BaseSprite = null;
+                    place.ShadowSprite = null;
+                    place.EmptySprite = null;
                 }
             }
 
@@ -540,12 +540,11 @@ namespace Bs
 
             if (Trophies.FinishCompletePx)
             {
-                foreach (var xPx in trophiesFinishEffectPxs)
+                foreach (var px in trophiesFinishEffectPxs)
                 {
-                    var xColor = xPx.Particle.colorBySpeed;
-                    var xWhite = new Color(1f, 1f, 1f, 1f);
+                    var colorBySpeed = px.Particle.colorBySpeed;
 
-                    xColor.color = new ParticleSystem.MinMaxGradient(xWhite);
+                    colorBySpeed.color = new ParticleSystem.MinMaxGradient(Color.white);
                 }
             }
 
@@ -579,26 +578,26 @@ namespace Bs
                 xPrintLog(xLogs.Control, "ClearUIInteractions").xPrintLn();
             }
 
-            var xCamera = Globals.Current.MainCamera as OrthoCamera;
-            if (!xCamera) return;
+            var cam = Globals.Current.MainCamera as OrthoCamera;
+            if (!cam) return;
 
-            uiTouch1IsDown = uiTouch1WasDown = xCamera.Touch1IsDown;
-            uiTouch1Pos = uiTouch1LastPos = (Vector2) xCamera.TouchToWorldPoint(xCamera.Touch1Pos);
-            if (Globals.IsMobile && !xCamera.Touch1IsDown)
+            uiTouch1IsDown = uiTouch1WasDown = cam.Touch1IsDown;
+            uiTouch1Pos = uiTouch1LastPos = (Vector2) cam.TouchToWorldPoint(cam.Touch1Pos);
+            if (Globals.IsMobile && !cam.Touch1IsDown)
             {
                 uiTouch1Pos = uiTouch1LastPos = GameInfo.Mobile_TouchPosWhileUp;
             }
             uiTouch1WasPressedDownInDragRect = false;
             uiTouch1IsOnScreen = false;
 
-            uiTouch2IsDown = uiTouch2WasDown = xCamera.Touch2IsDown;
-            uiTouch2Pos = uiTouch2LastPos = (Vector2) xCamera.TouchToWorldPoint(xCamera.Touch2Pos);
-            if (Globals.IsMobile && !xCamera.Touch2IsDown)
+            uiTouch2IsDown = uiTouch2WasDown = cam.Touch2IsDown;
+            uiTouch2Pos = uiTouch2LastPos = (Vector2) cam.TouchToWorldPoint(cam.Touch2Pos);
+            if (Globals.IsMobile && !cam.Touch2IsDown)
             {
                 uiTouch2Pos = uiTouch2LastPos = GameInfo.Mobile_TouchPosWhileUp;
             }
 
-            uiDragRect = xCamera.GetViewRectOfSafeArea();
+            uiDragRect = cam.GetViewRectOfSafeArea();
             if (GameInfo.UIDragRectBorderToScreen > 0)
             {
                 uiDragRect.x += GameInfo.UIDragRectBorderToScreen;
@@ -620,9 +619,9 @@ namespace Bs
         }
         private void ClearUIButtonInteractions()
         {
-            foreach (var xButton in mButtons)
+            foreach (var button in mButtons)
             {
-                ClearButtonInteractedOnce(xButton);
+                ClearButtonInteractedOnce(button);
             }
         }
         public bool IsUIInteractions
@@ -739,16 +738,16 @@ namespace Bs
             button.SetColor(uiButtonNormalColor, uiButtonMaterial);
             button.SetShadowColor(uiButtonShadowColor);
 
-            if (button is BsTextButton xTextButton)
+            if (button is BsTextButton textButton)
             {
-                xTextButton.SetTextColor(uiButtonTextColor, uiButtonTextBGColor);
+                textButton.SetTextColor(uiButtonTextColor, uiButtonTextBGColor);
             }
         }
         private void RefreshUIColors()
         {
-            foreach (var xButton in mButtons)
+            foreach (var button in mButtons)
             {
-                RefreshUIColors(xButton);
+                RefreshUIColors(button);
             }
         }
         private void AddButtonToUI(BsButton button, bool isGameButton = false)

@@ -176,7 +176,7 @@ namespace Union.Scatter
         scatter = LoadComponent<ScScatter>(ScatterObject);
         if (scatter == null)
         {
-          throw new UnityException("Defined Scatter object is not a ScScatter implementation:" + (object)ScatterObject);
+          throw new UnityException("Defined Scatter object is not a ScScatter implementation:" + ScatterObject);
         }
       }
       else
@@ -222,12 +222,12 @@ namespace Union.Scatter
 
       if (mIsPlacedInScatter)
       {
-        throw new UnityException("Placed Unit can't be removed from Scatter but:" + (object)this);
+        throw new UnityException("Placed Unit can't be removed from Scatter but:" + this);
       }
 
       DeleteMap();
       ScScatter scScatter = mScatter;
-      mScatter = (ScScatter)null;
+      mScatter = null;
       scScatter.OnUnitIsRemoved(this);
     }
 
@@ -252,15 +252,15 @@ namespace Union.Scatter
         return false;
       }
 
-      int num1 = Mathf.FloorToInt(place.x / copiedUnitMapSize.x);
-      int num2 = Mathf.FloorToInt(place.y / copiedUnitMapSize.y);
-      for (int index1 = num2 - copiedUnitMapDivider; index1 <= num2 + copiedUnitMapDivider; ++index1)
+      int cellX = Mathf.FloorToInt(place.x / copiedUnitMapSize.x);
+      int cellY = Mathf.FloorToInt(place.y / copiedUnitMapSize.y);
+      for (int y = cellY - copiedUnitMapDivider; y <= cellY + copiedUnitMapDivider; ++y)
       {
-        if (index1 >= 0 && index1 < copiedUnitMapHeight)
+        if (y >= 0 && y < copiedUnitMapHeight)
         {
-          for (int index2 = num1 - copiedUnitMapDivider; index2 <= num1 + copiedUnitMapDivider; ++index2)
+          for (int x = cellX - copiedUnitMapDivider; x <= cellX + copiedUnitMapDivider; ++x)
           {
-            if (index2 >= 0 && index2 < copiedUnitMapWidth && copiedUnitMap[index2 + index1 * copiedUnitMapWidth])
+            if (x >= 0 && x < copiedUnitMapWidth && copiedUnitMap[x + y * copiedUnitMapWidth])
             {
               return true;
             }
@@ -278,19 +278,19 @@ namespace Union.Scatter
         return;
       }
 
-      int num1 = Mathf.FloorToInt(copiedPlace.x / copiedUnitMapSize.x);
-      int num2 = Mathf.FloorToInt(copiedPlace.y / copiedUnitMapSize.y);
-      if (num1 < 0 || num1 >= copiedUnitMapWidth)
+      int cellX = Mathf.FloorToInt(copiedPlace.x / copiedUnitMapSize.x);
+      int cellY = Mathf.FloorToInt(copiedPlace.y / copiedUnitMapSize.y);
+      if (cellX < 0 || cellX >= copiedUnitMapWidth)
       {
         return;
       }
 
-      if (num2 < 0 || num2 >= copiedUnitMapHeight)
+      if (cellY < 0 || cellY >= copiedUnitMapHeight)
       {
         return;
       }
 
-      copiedUnitMap[num1 + num2 * copiedUnitMapWidth] = true;
+      copiedUnitMap[cellX + cellY * copiedUnitMapWidth] = true;
     }
 
     public virtual void OnUnitWillBePlaced()
@@ -344,7 +344,7 @@ namespace Union.Scatter
         return;
       }
       mMap.DeleteMaps();
-      mMap = (ScMap)null;
+      mMap = null;
     }
 
     public void ClearContainerData()
@@ -356,7 +356,7 @@ namespace Union.Scatter
       mBorderOnScatter = 0f;
       mContainerSizeOnScatter = Vector2.zero;
       mRadiusOnPlane = 0f;
-      mTextureOnScatter = (Texture2D)null;
+      mTextureOnScatter = null;
       mTextureRect = new Rect();
     }
 
@@ -369,17 +369,17 @@ namespace Union.Scatter
       }
 
       isMapDirty = true;
-      float num = BorderOnFine;
-      if (num < 0.0 || mScatter.BorderOnFine > (double)num)
+      float border = BorderOnFine;
+      if (border < 0.0 || mScatter.BorderOnFine > border)
       {
-        num = mScatter.BorderOnFine;
+        border = mScatter.BorderOnFine;
       }
 
-      mBorderOnScatter = num * mScatter.FineUnit;
+      mBorderOnScatter = border * mScatter.FineUnit;
       mCenterOnScatter = mScatter.ConvertWorldOffsetToPlane(transform.position);
       mSizeOnScatter = mScatter.ConvertWorldOffsetToPlane(transform.lossyScale);
       mRotationOnScatter = mScatter.ConvertWorldAngleToPlane(transform.localEulerAngles);
-      mTextureOnScatter = (Texture2D)null;
+      mTextureOnScatter = null;
       mTextureRect = new Rect();
       mContainerSizeOnScatter = Vector2.zero;
       if (Form == Forms.CubeOne || Form == Forms.Texture)
@@ -398,13 +398,13 @@ namespace Union.Scatter
       if (Form == Forms.SphereOne)
       {
         mRotationOnScatter = 0f;
-        float num2 = mSizeOnScatter.x;
-        if (num2 < mSizeOnScatter.y)
+        float diameter = mSizeOnScatter.x;
+        if (diameter < mSizeOnScatter.y)
         {
-          num2 = mSizeOnScatter.y;
+          diameter = mSizeOnScatter.y;
         }
 
-        mRadiusOnPlane = num2 / 2f;
+        mRadiusOnPlane = diameter / 2f;
         if (mMap == null)
         {
           mMap = new ScMap(mScatter);
@@ -419,16 +419,16 @@ namespace Union.Scatter
         }
         if (FormSprite == null)
         {
-          throw new UnityException("There is no sprite component on this Unit:" + (object)this);
+          throw new UnityException("There is no sprite component on this Unit:" + this);
         }
-        mFormSprite = ((Component)FormSprite).GetComponent<AnySprite>();
+        mFormSprite = FormSprite.GetComponent<AnySprite>();
         if (FormSprite.sprite == null)
         {
-          throw new UnityException("There is no sprite component on this Unit:" + (object)this);
+          throw new UnityException("There is no sprite component on this Unit:" + this);
         }
         if (FormSprite.sprite.texture == null)
         {
-          throw new UnityException("There is no texture on sprite component on this Unit:" + (object)this);
+          throw new UnityException("There is no texture on sprite component on this Unit:" + this);
         }
         mTextureOnScatter = FormSprite.sprite.texture;
         if (UsedRectOnSource.width > 0.0)
@@ -455,11 +455,11 @@ namespace Union.Scatter
         {
           mTextureRect = new Rect(FormSprite.sprite.rect.x, FormSprite.sprite.rect.y, FormSprite.sprite.rect.width, FormSprite.sprite.rect.height);
         }
-        mSizeOnScatter.x *= (float)mTextureRect.width / FormSprite.sprite.pixelsPerUnit;
-        mSizeOnScatter.y *= (float)mTextureRect.height / FormSprite.sprite.pixelsPerUnit;
-        Vector2 vector2 = new Vector2(-mSizeOnScatter.x * ((FormSprite.sprite.pivot.x + FormSprite.sprite.rect.x - mTextureRect.x) / mTextureRect.width - 0.5f), -mSizeOnScatter.y * ((FormSprite.sprite.pivot.y + FormSprite.sprite.rect.y - mTextureRect.y) / mTextureRect.height - 0.5f));
-        vector2 = (Vector2)(Quaternion.Euler(new Vector3(0.0f, 0.0f, mRotationOnScatter)) * vector2);
-        mCenterOnScatter += vector2;
+        mSizeOnScatter.x *= mTextureRect.width / FormSprite.sprite.pixelsPerUnit;
+        mSizeOnScatter.y *= mTextureRect.height / FormSprite.sprite.pixelsPerUnit;
+        Vector2 pivotOffset = new Vector2(-mSizeOnScatter.x * ((FormSprite.sprite.pivot.x + FormSprite.sprite.rect.x - mTextureRect.x) / mTextureRect.width - 0.5f), -mSizeOnScatter.y * ((FormSprite.sprite.pivot.y + FormSprite.sprite.rect.y - mTextureRect.y) / mTextureRect.height - 0.5f));
+        pivotOffset = (Vector2)(Quaternion.Euler(new Vector3(0.0f, 0.0f, mRotationOnScatter)) * pivotOffset);
+        mCenterOnScatter += pivotOffset;
         if (mMap == null)
         {
           mMap = new ScMap(mScatter);
@@ -553,17 +553,17 @@ namespace Union.Scatter
       {
         return -1;
       }
-      float num = AdvanceCheckingSize;
+      float checkingSize = AdvanceCheckingSize;
       if (mSizeOnScatter.x < mSizeOnScatter.y)
       {
-        num *= mSizeOnScatter.x;
+        checkingSize *= mSizeOnScatter.x;
       }
       else
       {
-        num *= mSizeOnScatter.y;
+        checkingSize *= mSizeOnScatter.y;
       }
 
-      return Scatter.GetDividingIndexForSize(num);
+      return Scatter.GetDividingIndexForSize(checkingSize);
     }
 
     public void RefreshFilterColorBySource()
@@ -574,9 +574,9 @@ namespace Union.Scatter
       }
       float h1 = 0.0f;
       float h2 = 1f;
-      float num1 = 0.0f;
-      AnySprite anySprite = (AnySprite)null;
-      Texture2D texture = (Texture2D)null;
+      float saturation = 0.0f;
+      AnySprite anySprite = null;
+      Texture2D texture = null;
       Rect rect = new Rect();
       if (Form == Forms.Texture)
       {
@@ -599,7 +599,7 @@ namespace Union.Scatter
       }
       if (texture != null)
       {
-        TextureX.CalculateTopRangeOfHueOnTexture(out h1, out h2, out num1, texture, rect, 360, FilterColorBySource, FilterColorSaturationMin);
+        TextureX.CalculateTopRangeOfHueOnTexture(out h1, out h2, out saturation, texture, rect, 360, FilterColorBySource, FilterColorSaturationMin);
       }
       else
       {
@@ -609,7 +609,7 @@ namespace Union.Scatter
           var hsbColor = new HSBColor(renderer.sharedMaterial.color);
           h1 = hsbColor.h;
           h2 = h1;
-          num1 = hsbColor.s;
+          saturation = hsbColor.s;
         }
       }
       if (FilterColorHueBorder > 0.0)
@@ -651,15 +651,15 @@ namespace Union.Scatter
       Color color2 = colorKeys[1].color;
       if (anySprite != null && (anySprite.ShaderType == AnySprite.ShaderTypes.HSB || anySprite.ShaderType == AnySprite.ShaderTypes.HSBShadow))
       {
-        Color color3 = new HSBColor(h1, num1, 1f).ToColor();
-        Color color4 = new HSBColor(h2, num1, 1f).ToColor();
+        Color color3 = new HSBColor(h1, saturation, 1f).ToColor();
+        Color color4 = new HSBColor(h2, saturation, 1f).ToColor();
         Color hsbSpritePixel1 = anySprite.GetHSBSpritePixel(color3);
         Color hsbSpritePixel2 = anySprite.GetHSBSpritePixel(color4);
         var hsbColor1 = new HSBColor(hsbSpritePixel1);
         var hsbColor2 = new HSBColor(hsbSpritePixel2);
         h1 = hsbColor1.h;
         h2 = hsbColor2.h;
-        num1 = (float)((hsbColor1.s + (double)hsbColor2.s) / 2f);
+        saturation = (float)((hsbColor1.s + (double)hsbColor2.s) / 2f);
       }
       var hsbColor3 = new HSBColor(color1);
       var hsbColor4 = new HSBColor(color2);
@@ -670,16 +670,16 @@ namespace Union.Scatter
       }
       if (FilterColorSet == FilterColorSettings.SaturationFixed || FilterColorSet == FilterColorSettings.AllFixed)
       {
-        num1 = (float)((hsbColor3.s + (double)hsbColor4.s) / 2f);
+        saturation = (float)((hsbColor3.s + (double)hsbColor4.s) / 2f);
       }
-      colorKeys[0].color = new HSBColor(h1, num1, 1f).ToColor();
-      colorKeys[1].color = new HSBColor(h2, num1, 1f).ToColor();
+      colorKeys[0].color = new HSBColor(h1, saturation, 1f).ToColor();
+      colorKeys[1].color = new HSBColor(h2, saturation, 1f).ToColor();
       FilterColor.SetKeys(colorKeys, alphaKeys);
     }
 
     public void RefreshUsedRectOnSource()
     {
-      Texture2D texture = (Texture2D)null;
+      Texture2D texture = null;
       Rect rect = new Rect();
       if (Form == Forms.Texture)
       {
@@ -711,7 +711,7 @@ namespace Union.Scatter
 
     public void RefreshAlphaMapOnSource()
     {
-      Texture2D texture = (Texture2D)null;
+      Texture2D texture = null;
       Rect sourceRect = new Rect();
       if (Form == Forms.Texture)
       {
@@ -760,7 +760,7 @@ namespace Union.Scatter
       }
       else
       {
-        AlphaMap = (int[])null;
+        AlphaMap = null;
         AlphaMapWidth = 0;
         AlphaMapHeight = 0;
       }
@@ -780,15 +780,15 @@ namespace Union.Scatter
 
     public void xAwakeEditorScattering()
     {
-      copiedUnitMap = (bool[])null;
+      copiedUnitMap = null;
       copiedUnitMapWidth = 0;
       copiedUnitMapHeight = 0;
       copiedUnitCounter = 0;
       mIsPlacedInScatter = false;
-      mScatter = (ScScatter)null;
+      mScatter = null;
       if (mMap != null)
       {
-        mMap = (ScMap)null;
+        mMap = null;
       }
       AwakeMap();
       StartScatter();

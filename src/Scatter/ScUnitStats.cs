@@ -11,88 +11,88 @@ namespace Union.Scatter
 
     public void PrintStats()
     {
-      int[] numArray;
-      float[] numArray1;
-      int length1;
+      int[] unitCounts;
+      float[] sizeBounds;
+      int rangesNumber;
       if (PixelDensityForSize.Length > 0)
       {
-        length1 = PixelDensityForSize.Length + 1;
-        numArray1 = new float[length1 + 1];
-        numArray = new int[length1];
-        for (int index = 0; index < numArray.Length; ++index)
+        rangesNumber = PixelDensityForSize.Length + 1;
+        sizeBounds = new float[rangesNumber + 1];
+        unitCounts = new int[rangesNumber];
+        for (int index = 0; index < unitCounts.Length; ++index)
         {
           if (index == 0)
           {
-            numArray1[index] = 0.0f;
+            sizeBounds[index] = 0.0f;
           }
           else
           {
-            numArray1[index] = PixelDensityForSize[index - 1];
+            sizeBounds[index] = PixelDensityForSize[index - 1];
           }
-          numArray[index] = 0;
+          unitCounts[index] = 0;
         }
       }
       else
       {
-        length1 = 1;
-        for (float pixelDensityMinForSize = PixelDensityMinForSize; pixelDensityMinForSize <= (double)PixelDensityMaxForSize; pixelDensityMinForSize *= PixelDensityStepForSize)
+        rangesNumber = 1;
+        for (float density = PixelDensityMinForSize; density <= PixelDensityMaxForSize; density *= PixelDensityStepForSize)
         {
-          ++length1;
+          ++rangesNumber;
         }
 
-        numArray = new int[length1];
-        numArray1 = new float[length1 + 1];
-        float pixelDensityMinForSize1 = PixelDensityMinForSize;
-        for (int index = 0; index < length1; ++index)
+        unitCounts = new int[rangesNumber];
+        sizeBounds = new float[rangesNumber + 1];
+        float bound = PixelDensityMinForSize;
+        for (int index = 0; index < rangesNumber; ++index)
         {
           if (index == 0)
           {
-            numArray1[index] = 0.0f;
+            sizeBounds[index] = 0.0f;
           }
           else
           {
-            numArray1[index] = pixelDensityMinForSize1;
+            sizeBounds[index] = bound;
           }
 
-          numArray[index] = 0;
-          pixelDensityMinForSize1 *= PixelDensityStepForSize;
+          unitCounts[index] = 0;
+          bound *= PixelDensityStepForSize;
         }
       }
-      numArray1[length1] = PixelDensityMaxForSize * 100f;
-      ScUnit[] componentsInChildren = GetComponentsInChildren<ScUnit>(true);
-      foreach (ScUnit scUnit in componentsInChildren)
+      sizeBounds[rangesNumber] = PixelDensityMaxForSize * 100f;
+      ScUnit[] units = GetComponentsInChildren<ScUnit>(true);
+      foreach (ScUnit unit in units)
       {
-        float alphaMapWidth = scUnit.AlphaMapWidth;
-        float alphaMapHeight = scUnit.AlphaMapHeight;
+        float alphaMapWidth = unit.AlphaMapWidth;
+        float alphaMapHeight = unit.AlphaMapHeight;
         if (alphaMapWidth <= 0.0 && alphaMapHeight <= 0.0)
         {
           continue;
         }
-        float num2 = alphaMapWidth > alphaMapHeight ? alphaMapWidth : alphaMapHeight;
-        if (scUnit.AlphaMapDivider > 1)
+        float unitSize = alphaMapWidth > alphaMapHeight ? alphaMapWidth : alphaMapHeight;
+        if (unit.AlphaMapDivider > 1)
         {
-          num2 *= scUnit.AlphaMapDivider;
+          unitSize *= unit.AlphaMapDivider;
         }
-        float num3 = numArray1[0];
-        for (int index = 0; index < length1; ++index)
+        float lowerBound = sizeBounds[0];
+        for (int index = 0; index < rangesNumber; ++index)
         {
-          float num4 = numArray1[index + 1];
-          if (num2 >= num3 && num2 < num4)
+          float upperBound = sizeBounds[index + 1];
+          if (unitSize >= lowerBound && unitSize < upperBound)
           {
-            ++numArray[index];
+            ++unitCounts[index];
           }
-          num3 = num4;
+          lowerBound = upperBound;
         }
       }
-      Debug.Log(("Size ranges of units:" + componentsInChildren.Length));
-      float num5 = numArray1[0];
-      for (int index = 0; index < length1; ++index)
+      Debug.Log(("Size ranges of units:" + units.Length));
+      float lastBound = sizeBounds[0];
+      for (int index = 0; index < rangesNumber; ++index)
       {
-        float num4 = numArray1[index + 1];
-        int num6 = numArray[index];
-        int percent = componentsInChildren.Length > 0 ? num6 * 100 / componentsInChildren.Length : 0;
-        Debug.Log((object)("S:" + (int)num5 + " - " + (int)num4 + ": " + num6 + " > " + (object)percent + "%"));
-        num5 = num4;
+        float upperBound = sizeBounds[index + 1];
+        int unitCount = unitCounts[index];
+        int percent = units.Length > 0 ? unitCount * 100 / units.Length : 0;
+        Debug.Log("S:" + (int)lastBound + " - " + (int)upperBound + ": " + unitCount + " > " + percent + "%");
+        lastBound = upperBound;
       }
     }
   }

@@ -1,12 +1,3 @@
-#define Union_Addin_Team
-#define Union_Addin_Brick_Texts
-#define Union_Addin_Brick_Motion
-#define Union_Addin_Weather
-#define Union_Addin_Stage_Places
-#define Union_Addin_OfflineStages
-#define Union_Addin_Story
-#define Union_Addin_Debug
-
 using System;
 using System.IO;
 using UnityEngine;
@@ -14,18 +5,6 @@ using Random = UnityEngine.Random;
 using Application = UnityEngine.Application;
 
 using Union.Common;
-#if Union_Addin_Team && (Union_Addin_Brick_Texts || Union_Addin_Brick_Motion)
-#endif
-#if Union_Addin_Brick_Texts
-#endif
-#if Union_Addin_Brick_Motion
-#endif
-#if Union_Addin_Weather || Union_Addin_Stage_Places
-#endif
-#if Union_Addin_OfflineStages
-#endif
-#if Union_Addin_Story
-#endif
 
 namespace Bs
 {

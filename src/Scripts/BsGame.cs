@@ -17,7 +17,6 @@ namespace Bs
         //--- Member stuff: Settings ---------
         private void ProcessSettings(SettingsActions newAction, float time = 0f)
         {
-            bool it = true;
             float inputTime = time;
             SettingsActions oldAction = settingsAction;
             settingsAction = newAction;
@@ -171,7 +170,7 @@ namespace Bs
                             {
                                 ClearButtonInteractedOnce(Settings.EcoButton);
                                 StopIdle();
-                                userPrefs.EcoMode ^= it;
+                                userPrefs.EcoMode = !userPrefs.EcoMode;
                                 prefs.SetDirty();
                                 userPrefs.OnRefreshingAsCurrentUser();
                                 RefreshBGColor();
@@ -184,7 +183,7 @@ namespace Bs
                             {
                                 ClearButtonInteractedOnce(Settings.TapFreeButton);
                                 StopIdle();
-                                IsTapFree ^= it;
+                                IsTapFree = !IsTapFree;
                                 RetreiveSettings();
                                 CheatCounting('t');
                             }
@@ -193,7 +192,7 @@ namespace Bs
                             {
                                 ClearButtonInteractedOnce(Settings.FullscreenButton);
                                 StopIdle();
-                                settingsIsFullscreen = Settings.FullscreenButton.IsOn ^ it;
+                                settingsIsFullscreen = !Settings.FullscreenButton.IsOn;
                                 if (Union.Common.PersistenceGlobals.IsFullscreen == settingsIsFullscreen)
                                 { return; }
                                 BsGlobals.PersistenceGlobals.IsFullscreenSet = (settingsIsFullscreen) ? (1) : (0);

@@ -28,7 +28,7 @@ namespace Union.Visuals
 			Transform junkT = Toolkit.FindChild(this.transform, junkLayerName, true, false);
 			if(junkT == null)
 			{
-				junkLayer = new GameObject("_junk");
+				junkLayer = new GameObject(junkLayerName);
 				junkLayer.transform.parent = transform;
 
 				junkLayer.SetActive(false);

@@ -66,20 +66,20 @@ namespace Bs
 				{
 					Vector2 pos;
 					bool isInScreen;
-					bool isUp;
+					bool isDown;
 					bool isInBorders;
 					{
 						Vector2 touch = cam.Touch1Pos;
 						Rect screenRect = cam.TouchScreenRect;
 						isInScreen = screenRect.Contains(touch);
 						pos = cam.TouchToWorldPoint(touch);
-						isUp = cam.Touch1IsDown;
+						isDown = cam.Touch1IsDown;
 						float borderRatio = GameInfo.DesktopTouchBorderRatio;
 						isInBorders = (touch.x < screenRect.x + screenRect.width * borderRatio) || (touch.y < screenRect.y + screenRect.height * borderRatio) || (touch.x > screenRect.x + screenRect.width * (1f - borderRatio)) || (touch.y > screenRect.y + screenRect.height * (1f - borderRatio));
 					}
 					controlTouch1WasDown = controlTouch1IsDown;
 					controlTouch1LastPos = controlTouch1Pos;
-					controlTouch1IsDown = isUp && (isInScreen || Globals.IsDesktop);
+					controlTouch1IsDown = isDown && (isInScreen || Globals.IsDesktop);
 					controlTouch1Pos = pos;
 					if (Globals.IsDesktop)
 					{
@@ -212,16 +212,16 @@ namespace Bs
 					// TOUCH 2:
 
 					Vector2 pos2;
-					bool isUp2;
+					bool isDown2;
 					{
 						Vector2 touch = cam.Touch2Pos;
 						pos2 = cam.TouchToWorldPoint(touch);
-						isUp2 = cam.Touch2IsDown;
+						isDown2 = cam.Touch2IsDown;
 					}
 
 					controlTouch2WasDown = controlTouch2IsDown;
 					controlTouch2LastPos = controlTouch2Pos;
-					controlTouch2IsDown = isUp2 && isInScreen;
+					controlTouch2IsDown = isDown2 && isInScreen;
 					controlTouch2Pos = pos2;
 					if (Globals.IsMobile && !controlTouch2WasDown)
 					{
@@ -650,7 +650,7 @@ namespace Bs
 			{
 				foreach (BsGameLayerSelector sel in controlMLLayerSelectors)
 				{
-					if ((object)sel != (object)minSelector)
+					if (sel != minSelector)
 					{
 						sel.ControlDragSpeed *= Mathf.Clamp01(1f - PerformanceTime / GameInfo.ControlDragCoolDownTime);
 						if (sel.ControlDragSpeed.magnitude <= GameInfo.ControlDragCoolDownLimit)
@@ -672,10 +672,10 @@ namespace Bs
 			{
 				foreach (BsGameLayerSelector sel in controlMLLayerSelectors)
 				{
-					Vector2 but = (object)sel == (object)minSelector ? controlDragLastMovement : (sel.ControlDragSpeed * PerformanceTime);
-					Vector2 drag = but * GameInfo.ControlMLYDragRatioByMovement;
+					Vector2 movement = sel == minSelector ? controlDragLastMovement : (sel.ControlDragSpeed * PerformanceTime);
+					Vector2 drag = movement * GameInfo.ControlMLYDragRatioByMovement;
 					CurrentMap.SlideLayers(sel.LayerIndex - 1, drag);
-					CurrentMap.SetClearTransparencyBySlidingMovement(but * GameInfo.ControlMLYClearRatioByMovement);
+					CurrentMap.SetClearTransparencyBySlidingMovement(movement * GameInfo.ControlMLYClearRatioByMovement);
 				}
 				CurrentMap.FitLayers(minIndex, (IsControlInteracting && (controlTouch1IsDown || controlLeaningIsSpeeding) && minSelector != null) || isControlHintTypeOfMoving, controlDragLastMovement * GameInfo.ControlMLYDragRatioByMovement, true);
 			}

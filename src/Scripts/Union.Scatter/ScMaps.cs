@@ -138,8 +138,8 @@ namespace Union.Scatter
             }
             ScScatter.Dividings dividing = Scatter.GetDivindingsInOrder(map.dividingIndex);
             int div = Scatter.GetDividerToFine(dividing);
-            int x = (int)(fineX / div) - map.posX;
-            int y = (int)(fineY / div) - map.posY;
+            int x = fineX / div - map.posX;
+            int y = fineY / div - map.posY;
             if (x < 0 || y < 0 || x >= map.width || y >= map.height)
             {
                 return Fields.Empty;
@@ -295,8 +295,8 @@ namespace Union.Scatter
             float angleSin = 0f, angleCos = 0f;
             if (angle != 0f)
             {
-                angleSin = -Mathf.Sin(0.017453292f * angle);
-                angleCos = Mathf.Cos(0.017453292f * angle);
+                angleSin = -Mathf.Sin(Mathf.Deg2Rad * angle);
+                angleCos = Mathf.Cos(Mathf.Deg2Rad * angle);
                 Vector2 box1Size = new Vector2(size.x * angleCos - size.y * angleSin, size.y * angleCos + size.x * angleSin);
                 Vector2 box2Size = new Vector2(size.x * angleCos - (-size.y) * angleSin, (-size.y) * angleCos + size.x * angleSin);
                 if (box1Size.x < 0.0f) box1Size.x = -box1Size.x;
@@ -336,8 +336,8 @@ namespace Union.Scatter
                 float angleSin = 0f, angleCos = 0f;
                 if (angle != 0f)
                 {
-                    angleSin = -Mathf.Sin(0.017453292f * angle);
-                    angleCos = Mathf.Cos(0.017453292f * angle);
+                    angleSin = -Mathf.Sin(Mathf.Deg2Rad * angle);
+                    angleCos = Mathf.Cos(Mathf.Deg2Rad * angle);
                 }
                 if (alphaMap != null
                     && alphaMap.Length <= 0)
@@ -761,7 +761,7 @@ namespace Union.Scatter
             if (Scatter.ScatteringBorderForUnits > -1f)
             {
                 float borFromOne = 1f - (Scatter.ScatteringBorderForUnits + 1f) / 2f;
-                float enoughForBorFromOne = (float)1f / (float)oddsMaxInChunk;
+                float enoughForBorFromOne = 1f / oddsMaxInChunk;
                 if (borFromOne <= enoughForBorFromOne)
                 {
                     step = oddsMaxInChunk * 100;
@@ -1061,8 +1061,8 @@ namespace Union.Scatter
             }
             ScOneMap map = GetOneMap(oddsDividingIndex);
             int div = Scatter.GetDividerToFine(oddsDividing);
-            fineX = (int)(fineX / div) - map.posX;
-            fineY = (int)(fineY / div) - map.posY;
+            fineX = fineX / div - map.posX;
+            fineY = fineY / div - map.posY;
             if (fineX < 0 || fineY < 0)
             {
                 return;

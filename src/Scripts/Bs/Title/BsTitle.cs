@@ -512,9 +512,9 @@ namespace Bs
 			mMoveEffectsSlideYByAlpha = move.y;
 
 			LogoMesh.SetColor(Color);
-			var pakageProps = new Vector4(mColorEffectsLerpAlpha, mColorEffectsLerpColor, mColorEffectsAlphaOffset + mBlobsTransparencyOffset, 0);
+			var colorProps = new Vector4(mColorEffectsLerpAlpha, mColorEffectsLerpColor, mColorEffectsAlphaOffset + mBlobsTransparencyOffset, 0);
 			var moveProps = new Vector4(mMoveEffectsSlideXByAlpha, mMoveEffectsSlideYByAlpha, mMoveEffectsScale, 0);
-			SetEffectProps(pakageProps, moveProps);
+			SetEffectProps(colorProps, moveProps);
 
 			//---
 			if (mClearTransparency < MapClearTransparencyMax)

@@ -241,8 +241,8 @@ namespace Bs
                 var myOldScale = Sprite.transform.localScale;
                 Sprite.transform.localScale = Vector3.one;
 
-                var cameraTransform = (OrthoCamera)BsGlobals.Current.GlobalCamera;
-                var viewRect = cameraTransform.GetViewRectOfFullScreen();
+                var orthoCamera = (OrthoCamera)BsGlobals.Current.GlobalCamera;
+                var viewRect = orthoCamera.GetViewRectOfFullScreen();
 
                 Vector3 newLocalPosition = new Vector3(0, 0, Sprite.transform.localPosition.z);
 

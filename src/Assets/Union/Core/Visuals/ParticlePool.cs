@@ -52,9 +52,9 @@ namespace Union.Visuals
       for (int index = this.allPxs.Length - 1; index >= 0; --index)
       {
         ParticleSystem allPx = this.allPxs[index];
-        if (!((Object) allPx == (Object) null))
+        if (!(allPx == null))
         {
-          this.allPxs[index] = (ParticleSystem) null;
+          this.allPxs[index] = null;
           allPx.transform.position = ParticlePool.notUsedPosition;
           allPx.Stop();
           allPx.Clear();
@@ -69,7 +69,7 @@ namespace Union.Visuals
       for (int index = this.reusingPxs.Count - 1; index >= 0; --index)
       {
         ParticleSystem reusingPx = this.reusingPxs[index];
-        if (!((Object) reusingPx == (Object) null) && !reusingPx.IsAlive())
+        if (!(reusingPx == null) && !reusingPx.IsAlive())
         {
           this.reusingPxs.RemoveAt(index);
           this.freePxs.Add(reusingPx);
@@ -84,7 +84,7 @@ namespace Union.Visuals
     private ParticleSystem NewPxInner()
     {
       if (this.freePxs.Count <= 0)
-        return (ParticleSystem) null;
+        return null;
       int index = this.freePxs.Count - 1;
       ParticleSystem freePx = this.freePxs[index];
       this.freePxs.RemoveAt(index);
@@ -95,7 +95,7 @@ namespace Union.Visuals
 
     public void DeletePx(ParticleSystem px, bool isStopping = true, bool isKeepingInParentTillActive = false)
     {
-      if ((Object) px == (Object) null)
+      if (px == null)
         return;
       if (!this.usedPxs.Contains(px))
         throw new UnityException("This particle is not allocated here!");
@@ -111,12 +111,12 @@ namespace Union.Visuals
     public ParticleSystem NewPx(Transform parentT = null, Vector3 offset = default (Vector3), float zoom = 1f, Quaternion rotation = default (Quaternion))
     {
       ParticleSystem px = this.NewPxInner();
-      if ((Object) px == (Object) null)
+      if (px == null)
       {
-        Debug.Log((object) ("There is no free particle:" + (object) this + ", reused:" + (object) this.reusingPxs.Count + ", used:" + (object) this.usedPxs.Count));
-        return (ParticleSystem) null;
+        Debug.Log("There is no free particle:" + this + ", reused:" + this.reusingPxs.Count + ", used:" + this.usedPxs.Count);
+        return null;
       }
-      if ((Object) parentT != (Object) null)
+      if (parentT != null)
         px.transform.SetParent(parentT);
       px.transform.localPosition = offset + this.Offset;
       px.transform.localRotation = rotation;
@@ -127,10 +127,10 @@ namespace Union.Visuals
     public ParticleSystem NewPx(Vector3 position, Vector3 scale = default (Vector3), Quaternion rotation = default (Quaternion))
     {
       ParticleSystem px = this.NewPxInner();
-      if ((Object) px == (Object) null)
+      if (px == null)
       {
-        Debug.Log((object) ("There is no free particle:" + (object) this + ", reused:" + (object) this.reusingPxs.Count + ", used:" + (object) this.usedPxs.Count));
-        return (ParticleSystem) null;
+        Debug.Log("There is no free particle:" + this + ", reused:" + this.reusingPxs.Count + ", used:" + this.usedPxs.Count);
+        return null;
       }
       px.transform.position = position + this.Offset;
       px.transform.rotation = rotation;
@@ -144,7 +144,7 @@ namespace Union.Visuals
     public void FlashPx(Transform parentT = null, Vector3 offset = default (Vector3), float zoom = 1f, Quaternion rotation = default (Quaternion))
     {
       ParticleSystem px = this.NewPx(parentT, offset, zoom, rotation);
-      if ((Object) px == (Object) null)
+      if (px == null)
         return;
       px.Play();
       this.DeletePx(px, false, false);
@@ -153,7 +153,7 @@ namespace Union.Visuals
     public void FlashPx(Vector3 position, Vector3 scale = default (Vector3), Quaternion rotation = default (Quaternion))
     {
       ParticleSystem px = this.NewPx(position, scale, rotation);
-      if ((Object) px == (Object) null)
+      if (px == null)
         return;
       px.Play();
       this.DeletePx(px, false, false);

@@ -18,7 +18,7 @@ namespace Union.Visuals
     {
       get
       {
-        if ((UnityEngine.Object) this.mParticle == (UnityEngine.Object) null)
+        if (this.mParticle == null)
           this.mParticle = this.GetComponent<ParticleSystem>();
         return this.mParticle;
       }
@@ -26,7 +26,7 @@ namespace Union.Visuals
 
     private void LoadParticle()
     {
-      if ((UnityEngine.Object) this.Particle == (UnityEngine.Object) null)
+      if (this.Particle == null)
         return;
       if (this.Particle.main.startColor.mode == ParticleSystemGradientMode.Color)
       {
@@ -45,30 +45,30 @@ namespace Union.Visuals
     public override void OnAnySpriteIsChangedTransparency()
     {
       base.OnAnySpriteIsChangedTransparency();
-      if ((UnityEngine.Object) this.Particle == (UnityEngine.Object) null || this.TransparencyConnection == ParticleSprite.TransparencyConnections.Nothing)
+      if (this.Particle == null || this.TransparencyConnection == ParticleSprite.TransparencyConnections.Nothing)
         return;
       if ((this.TransparencyConnection & ParticleSprite.TransparencyConnections.StartColorAndTransparency) != ParticleSprite.TransparencyConnections.Nothing)
       {
-        UnityEngine.Color white = UnityEngine.Color.white;
+        UnityEngine.Color newStartColor = UnityEngine.Color.white;
         if ((this.TransparencyConnection & ParticleSprite.TransparencyConnections.StartColor) != ParticleSprite.TransparencyConnections.Nothing)
         {
           UnityEngine.Color color = UnityEngine.Color.Lerp(this.startColor, this.Color, this.Transparency);
-          white.r = color.r;
-          white.g = color.g;
-          white.b = color.b;
+          newStartColor.r = color.r;
+          newStartColor.g = color.g;
+          newStartColor.b = color.b;
         }
         else
         {
-          white.r = this.startColor.r;
-          white.g = this.startColor.g;
-          white.b = this.startColor.b;
+          newStartColor.r = this.startColor.r;
+          newStartColor.g = this.startColor.g;
+          newStartColor.b = this.startColor.b;
         }
         if ((this.TransparencyConnection & ParticleSprite.TransparencyConnections.StartTransparency) != ParticleSprite.TransparencyConnections.Nothing)
-          white.a = this.startColor.a * this.Transparency;
+          newStartColor.a = this.startColor.a * this.Transparency;
         else
-          white.a = this.startColor.a;
+          newStartColor.a = this.startColor.a;
         ParticleSystem.MainModule main = this.Particle.main;
-        main.startColor = new ParticleSystem.MinMaxGradient(white);
+        main.startColor = new ParticleSystem.MinMaxGradient(newStartColor);
       }
       if ((this.TransparencyConnection & ParticleSprite.TransparencyConnections.EmissionRate) == ParticleSprite.TransparencyConnections.Nothing)
         return;

@@ -12,13 +12,13 @@ namespace Union.Visuals
     protected override void OnComponentIsLoading()
     {
       base.OnComponentIsLoading();
-      if ((Object) this.ParticleSystem == (Object) null)
+      if (this.ParticleSystem == null)
         this.ParticleSystem = this.GetComponent<ParticleSystem>();
     }
 
     protected virtual void Update()
     {
-      if (!((Object) this.ParticleSystem != (Object) null) || !this.IsAutoDestroying || this.ParticleSystem.IsAlive())
+      if (!(this.ParticleSystem != null) || !this.IsAutoDestroying || this.ParticleSystem.IsAlive())
         return;
       Toolkit.Destroy(this.gameObject);
     }

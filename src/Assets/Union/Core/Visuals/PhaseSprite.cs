@@ -57,7 +57,7 @@ namespace Union.Visuals
       }
       set
       {
-        this.SetPhase((float) value);
+        this.SetPhase(value);
       }
     }
 
@@ -72,16 +72,16 @@ namespace Union.Visuals
     private void LoadPhase()
     {
       this.mPhaseNumber = 0;
-      if ((Object) this.PhasesObject != (Object) null)
+      if (this.PhasesObject != null)
       {
         this.phases = LoadableComponent.LoadComponent<PhaseSpritePhases>(this.PhasesObject);
-        if ((Object) this.phases == (Object) null)
+        if (this.phases == null)
           throw new UnityException("There is no phases defined for this phase sprite!");
         this.phases.RefreshPhases(this);
         this.mPhaseNumber = this.phases.PhaseRenderers.Length;
       }
       this.mPhase = this.PhaseFirst;
-      this.mPhaseMax = (float) this.mPhaseNumber;
+      this.mPhaseMax = this.mPhaseNumber;
       this.mPhaseIndex = -1;
       this.mLoadedPhaseAIndex = -1;
       this.mLoadedPhaseBIndex = -1;
@@ -101,11 +101,11 @@ namespace Union.Visuals
 
     public void SetPhase(float phase)
     {
-      if ((double) phase < 0.0)
+      if (phase < 0.0)
         phase = 0.0f;
-      else if ((double) phase >= (double) this.mPhaseMax)
+      else if (phase >= this.mPhaseMax)
         phase = this.mPhaseMax;
-      if ((double) phase == (double) this.mPhase && this.mPhaseIndex >= 0)
+      if (phase == this.mPhase && this.mPhaseIndex >= 0)
         return;
       this.mPhase = phase;
       this.RefreshPhase(false);
@@ -129,18 +129,17 @@ namespace Union.Visuals
       if (phaseIndex == this.mLoadedPhaseBIndex)
         this.mLoadedPhaseBIndex = -1;
       PhaseRenderer phaseRenderer = this.mPhaseRenderers[phaseIndex];
-      if ((Object) phaseRenderer == (Object) null)
+      if (phaseRenderer == null)
         return;
       Recycler phaseRecycler = this.mPhaseRecyclers[phaseIndex];
-      if ((Object) phaseRecycler != (Object) null)
+      if (phaseRecycler != null)
       {
         phaseRecycler.RecycleInstance(phaseRenderer.tcPhaseRecycler);
-        this.mPhaseRenderers[phaseIndex] = (PhaseRenderer) null;
+        this.mPhaseRenderers[phaseIndex] = null;
       }
       else
       {
-        GameObject gameObject = ((Component) phaseRenderer).gameObject;
-        gameObject.SetActive(false);
+        phaseRenderer.gameObject.SetActive(false);
       }
     }
 
@@ -154,19 +153,19 @@ namespace Union.Visuals
       else if (this.mLoadedPhaseBIndex == phaseIndex)
         return;
       PhaseRenderer component = this.mPhaseRenderers[phaseIndex];
-      if ((Object) component == (Object) null)
+      if (component == null)
       {
         Recycler phaseRecycler = this.mPhaseRecyclers[phaseIndex];
-        if ((Object) phaseRecycler == (Object) null)
+        if (phaseRecycler == null)
           return;
-        GameObject gameObject = ((Component) phaseRecycler.ReuseInstance()).gameObject;
+        GameObject gameObject = phaseRecycler.ReuseInstance().gameObject;
         component = LoadableComponent.LoadComponent<PhaseRenderer>(gameObject);
         this.mPhaseRenderers[phaseIndex] = component;
         component.RefreshComponents();
         gameObject.SetActive(false);
         component.transform.parent = this.transform;
         gameObject.SetActive(true);
-        if ((Object) component.tcAnySprite != (Object) null)
+        if (component.tcAnySprite != null)
           component.tcAnySprite.ResetTransparency();
       }
       component.gameObject.SetActive(true);
@@ -185,20 +184,20 @@ namespace Union.Visuals
         for (int index = 0; index < this.mPhaseNumber; ++index)
         {
           PhaseRenderer phaseRenderer = this.phases.PhaseRenderers[index];
-          if (!((Object) phaseRenderer == (Object) null))
+          if (!(phaseRenderer == null))
           {
             phaseRenderer.RefreshComponents();
-            if ((Object) phaseRenderer.tcPhaseRecycler != (Object) null && phaseRenderer.tcPhaseRecycler.IsRecycling)
+            if (phaseRenderer.tcPhaseRecycler != null && phaseRenderer.tcPhaseRecycler.IsRecycling)
             {
               this.mPhaseRecyclers[index] = phaseRenderer.tcPhaseRecycler;
             }
             else
             {
-              string name = ((Object) phaseRenderer).name;
+              string name = phaseRenderer.name;
               phaseRenderer = Object.Instantiate<GameObject>(phaseRenderer.gameObject).GetComponent<PhaseRenderer>().LoadIt<PhaseRenderer>();
               this.mPhaseRenderers[index] = phaseRenderer;
               phaseRenderer.RefreshComponents();
-              ((Object) phaseRenderer).name = name + " (of " + this.name + ")";
+              phaseRenderer.name = name + " (of " + this.name + ")";
               phaseRenderer.transform.parent = this.transform;
               phaseRenderer.gameObject.SetActive(false);
             }
@@ -238,22 +237,22 @@ namespace Union.Visuals
           this.LoadPhaseRenderer(phaseBIndex, false);
       }
       this.mPhaseIndex = this.mLoadedPhaseAIndex;
-      PhaseRenderer rendererA = (PhaseRenderer) null;
+      PhaseRenderer rendererA = null;
       if (this.mLoadedPhaseAIndex >= 0)
         rendererA = this.mPhaseRenderers[this.mLoadedPhaseAIndex];
-      PhaseRenderer rendererB = (PhaseRenderer) null;
+      PhaseRenderer rendererB = null;
       if (this.mLoadedPhaseBIndex >= 0)
         rendererB = this.mPhaseRenderers[this.mLoadedPhaseBIndex];
-      if ((Object) rendererA != (Object) null && this.mLoadedPhaseAIndex != previousAIndex)
+      if (rendererA != null && this.mLoadedPhaseAIndex != previousAIndex)
       {
         rendererA.transform.localPosition = this.PhaseAOffset;
-        if ((Object) rendererA.tcAnySprite != (Object) null)
+        if (rendererA.tcAnySprite != null)
           rendererA.tcAnySprite.UpdateCamera();
       }
-      if ((Object) rendererB != (Object) null && this.mLoadedPhaseBIndex != previousBIndex)
+      if (rendererB != null && this.mLoadedPhaseBIndex != previousBIndex)
       {
         rendererB.transform.localPosition = this.PhaseBOffset;
-        if ((Object) rendererB.tcAnySprite != (Object) null)
+        if (rendererB.tcAnySprite != null)
           rendererB.tcAnySprite.UpdateCamera();
       }
       this.RefreshFade();
@@ -261,7 +260,7 @@ namespace Union.Visuals
 
     private int GetPhaseIndex(bool isPhaseA)
     {
-      if ((double) this.mPhase <= 0.0)
+      if (this.mPhase <= 0.0)
         return isPhaseA && this.mPhaseNumber > 0 ? 0 : -1;
       int index;
       if (this.PhaseTerminalsAreNotBlended)
@@ -279,7 +278,7 @@ namespace Union.Visuals
 
     private float GetPhaseFade()
     {
-      if ((double) this.mPhase <= 0.0)
+      if (this.mPhase <= 0.0)
         return 0.0f;
       int index;
       if (this.PhaseTerminalsAreNotBlended)
@@ -293,42 +292,42 @@ namespace Union.Visuals
     {
       if (this.mPhaseRenderers == null)
         return;
-      PhaseRenderer rendererA = (PhaseRenderer) null;
+      PhaseRenderer rendererA = null;
       if (this.mLoadedPhaseAIndex >= 0)
         rendererA = this.mPhaseRenderers[this.mLoadedPhaseAIndex];
-      PhaseRenderer rendererB = (PhaseRenderer) null;
+      PhaseRenderer rendererB = null;
       if (this.mLoadedPhaseBIndex >= 0)
         rendererB = this.mPhaseRenderers[this.mLoadedPhaseBIndex];
       float fade = this.GetPhaseFade();
-      if ((double) fade < 0.0)
+      if (fade < 0.0)
         fade = 0.0f;
-      else if ((double) fade >= 1.0)
+      else if (fade >= 1.0)
         fade = 1f;
-      if ((Object) rendererA != (Object) null)
+      if (rendererA != null)
       {
-        if ((double) fade >= (double) this.PhaseAFade0)
+        if (fade >= this.PhaseAFade0)
         {
           rendererA.gameObject.SetActive(false);
         }
         else
         {
           rendererA.gameObject.SetActive(true);
-          if ((double) fade <= (double) this.PhaseAFade1)
+          if (fade <= this.PhaseAFade1)
             this.SetPhaseFade(true, rendererA, 1f);
           else
             this.SetPhaseFade(true, rendererA, 1f - (float) (((double) fade - (double) this.PhaseAFade1) / ((double) this.PhaseAFade0 - (double) this.PhaseAFade1)));
         }
       }
-      if (!((Object) rendererB != (Object) null))
+      if (!(rendererB != null))
         return;
-      if ((double) fade <= (double) this.PhaseBFade0)
+      if (fade <= this.PhaseBFade0)
       {
         rendererB.gameObject.SetActive(false);
       }
       else
       {
         rendererB.gameObject.SetActive(true);
-        if ((double) fade >= (double) this.PhaseBFade1)
+        if (fade >= this.PhaseBFade1)
           this.SetPhaseFade(false, rendererB, 1f);
         else
           this.SetPhaseFade(false, rendererB, (float) (((double) fade - (double) this.PhaseBFade0) / ((double) this.PhaseBFade1 - (double) this.PhaseBFade0)));
@@ -345,7 +344,7 @@ namespace Union.Visuals
       }
       else
       {
-        if (!((Object) renderer.tcAnySprite != (Object) null))
+        if (!(renderer.tcAnySprite != null))
           return;
         renderer.tcAnySprite.SetLocalTransparency(fade);
       }
@@ -360,14 +359,14 @@ namespace Union.Visuals
     protected override void OnAnySpriteIsFadingToBlur(float fadeValue)
     {
       base.OnAnySpriteIsFadingToBlur(fadeValue);
-      if ((double) fadeValue <= 0.0)
+      if (fadeValue <= 0.0)
         this.Phase = 0.0f;
-      else if ((double) fadeValue >= 1.0)
-        this.Phase = (float) (this.mPhaseNumber - 1);
+      else if (fadeValue >= 1.0)
+        this.Phase = this.mPhaseNumber - 1;
       else if (this.PhaseTerminalsAreNotBlended)
-        this.Phase = (float) (this.mPhaseNumber - 1) * fadeValue;
+        this.Phase = (this.mPhaseNumber - 1) * fadeValue;
       else
-        this.Phase = (float) this.mPhaseNumber * fadeValue;
+        this.Phase = this.mPhaseNumber * fadeValue;
     }
 
     public override void OnAnySpriteIsChangedTransparency()
@@ -398,16 +397,16 @@ namespace Union.Visuals
 
     protected virtual void Update()
     {
-      if ((double) this.PhaseSpeed != 0.0)
+      if (this.PhaseSpeed != 0.0)
       {
         float phase = this.mPhase + this.PhaseSpeed * Time.deltaTime;
-        float maxPhase = (float) this.mPhaseNumber - 0.6f;
-        if ((double) phase >= (double) maxPhase)
+        float maxPhase = this.mPhaseNumber - 0.6f;
+        if (phase >= maxPhase)
         {
           phase = maxPhase;
           this.PhaseSpeed = -this.PhaseSpeed;
         }
-        else if ((double) phase < 0.0)
+        else if (phase < 0.0)
         {
           phase = 0.0f;
           this.PhaseSpeed = -this.PhaseSpeed;
@@ -416,7 +415,7 @@ namespace Union.Visuals
       }
       else
       {
-        if ((double) this.PhaseFirst <= 0.0)
+        if (this.PhaseFirst <= 0.0)
           return;
         this.Phase = this.PhaseFirst;
       }

@@ -27,10 +27,10 @@ namespace Union.Visuals
       for (int index = 0; index < length; ++index)
       {
         GameObject phaseObject = this.PhaseObjects[index];
-        if (!((Object) phaseObject == (Object) null))
+        if (!(phaseObject == null))
         {
           PhaseRenderer phaseRenderer = LoadableComponent.LoadComponent<PhaseRenderer>(phaseObject);
-          if ((Object) phaseRenderer == (Object) null)
+          if (phaseRenderer == null)
             phaseRenderer = phaseObject.AddComponent<PhaseRenderer>().LoadIt<PhaseRenderer>();
           phaseRenderer.RefreshComponents();
           this.PhaseRenderers[index] = phaseRenderer;

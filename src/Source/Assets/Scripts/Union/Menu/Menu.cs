@@ -346,10 +346,10 @@ namespace Union.Menu
 				return;
 
 			wasInteractable = isNewInteractable;
-			var earray = GetComponentsInChildren<UnityEngine.UI.Selectable>(true);
-			foreach (var e in earray)
+			var selectables = GetComponentsInChildren<UnityEngine.UI.Selectable>(true);
+			foreach (var selectable in selectables)
 			{
-				e.interactable = isNewInteractable;
+				selectable.interactable = isNewInteractable;
 			}
 
 			OnInteractionIsRefreshed();
@@ -476,16 +476,16 @@ namespace Union.Menu
 		{
 			if (tcMenuItems != null)
 				return;
-			var sourcemenuitemarray = LoadChildren<MenuItem>();
-			var resultarraylist = new System.Collections.Generic.List<MenuItem>();
-			foreach (MenuItem m in sourcemenuitemarray)
+			var children = LoadChildren<MenuItem>();
+			var listedItems = new System.Collections.Generic.List<MenuItem>();
+			foreach (MenuItem menuItem in children)
 			{
-				if (!m.OnMenuIsListingThisItem(this))
+				if (!menuItem.OnMenuIsListingThisItem(this))
 					continue;
-				resultarraylist.Add(m);
+				listedItems.Add(menuItem);
 			}
 
-			tcMenuItems = resultarraylist.ToArray();
+			tcMenuItems = listedItems.ToArray();
 		}
 
 		public virtual void OnMenuItemIsAdded(MenuItem menuItem)

@@ -15,7 +15,6 @@ namespace Bs
         private void ProcessControl(ControlActions newControlAction, float time = 0f)
         {
             // Prelude
-            var isTapFreeSwitched = true;
             var lastControlAction = controlAction;
             controlAction = newControlAction;
             var deltaTime = time;
@@ -97,7 +96,7 @@ namespace Bs
                                 else if (IsButtonReleasedOnce(Game.TapFreeButton))
                                 {
                                     ClearButtonInteractedOnce(Game.TapFreeButton);
-                                    IsTapFree ^= isTapFreeSwitched;
+                                    IsTapFree = !IsTapFree;
                                     SetCheckbox(Game.TapFreeButton, IsTapFree);
                                     CallibrateLeaning();
                                 }
@@ -172,7 +171,7 @@ namespace Bs
                             else if (IsButtonReleasedOnce(Game.TapFreeButton))
                             {
                                 ClearButtonInteractedOnce(Game.TapFreeButton);
-                                IsTapFree ^= isTapFreeSwitched;
+                                IsTapFree = !IsTapFree;
                                 SetCheckbox(Game.TapFreeButton, IsTapFree);
                                 CallibrateLeaning();
                             }
@@ -398,11 +397,11 @@ namespace Bs
                             break;
 
                         case ControlActions.MLYFirstWaiting:
-                            var ffwaitTime = GameInfo.IsHelp(BsGameInfo.HelpMasks.ControlMultiLayerYLockedTutorial) ?
+                            var firstWaitTime = GameInfo.IsHelp(BsGameInfo.HelpMasks.ControlMultiLayerYLockedTutorial) ?
                                 GameInfo.ControlMLYButtonWaitBeforeAppearOnHelp : GameInfo.ControlMLYButtonWaitBeforeAppear;
                             if (CurrentMap != null && CurrentMap.Layers.Length <= 1)
                             {
-                                ffwaitTime = GameInfo.IsHelp(BsGameInfo.HelpMasks.ControlOneLayerYLockedTutorial) ? 
+                                firstWaitTime = GameInfo.IsHelp(BsGameInfo.HelpMasks.ControlOneLayerYLockedTutorial) ? 
                                     GameInfo.ControlMLYButtonWaitBeforeAppearOnHelp : GameInfo.ControlMLYButtonWaitBeforeAppear;
                             }
                             if (controlTouch1IsDown || uiTouch1IsDown ||
@@ -410,7 +409,7 @@ namespace Bs
                             {
                                 controlAction = ControlActions.MLYAppear;
                             }
-                            else if (controlTimer >= ffwaitTime)
+                            else if (controlTimer >= firstWaitTime)
                             {
                                 controlAction = ControlActions.MLYAppear;
                             }
