@@ -1626,8 +1626,8 @@ namespace Bs
 		private float buildHardChunkSize = buildHardChunkSizeMin;
 		private float buildSoftChunkSize = buildSoftChunkSizeMin;
 
-		private static float[] depthColoringZOffsetByColor = new float[256];
-		private static float[] depthColoringZRatioByColor = new float[256];
+		private static float[] depthColoringZOffsetByColor = new float[deptColoringColorNumber];
+		private static float[] depthColoringZRatioByColor = new float[deptColoringColorNumber];
 		private const int deptColoringColorNumber = 256;
 
 		private const float buildHardChunkSizeMin = 2500;
@@ -2169,7 +2169,7 @@ namespace Bs
 					float pixelVal = Mathf.Clamp01((float)(color.r + color.g + color.b)/((float)(deptColoringColorNumber*3)));
 					float pixelTrn = Mathf.Clamp01(color.a/(float)deptColoringColorNumber);
 
-					int colorNum = Mathf.FloorToInt(pixelVal*256f);
+					int colorNum = Mathf.FloorToInt(pixelVal*deptColoringColorNumber);
 					if (colorNum < 0) {
 						colorNum = 0;
 					} else if (colorNum >= deptColoringColorNumber) {
@@ -2257,7 +2257,7 @@ namespace Bs
 		private Vector3 colorsViewPos = new Vector3();
 		private Vector3 colorsViewSize = new Vector3();
 
-		private Vector2 colorsMoveViewSize = (Vector2)Vector3.zero;
+		private Vector2 colorsMoveViewSize = Vector2.zero;
 		private Vector2 colorsMirroringViewBorder = new Vector2();
 
 		private float colorsFitScale = 1f;
@@ -2910,9 +2910,9 @@ namespace Bs
 				Color startPoint = layerPixels.IsValid ? BuildMap_GetPixelColor(layerPixels, screenPos) : color;
 
 				if (IsZSliding && Game.IsDepthColoring) {
-					float pkcTmp = Mathf.Clamp01((float)(color.r + color.g + color.b)/3f);
+					float pkcTmp = Mathf.Clamp01((color.r + color.g + color.b)/3f);
 
-					int colorNum = Mathf.FloorToInt(pkcTmp*256f);
+					int colorNum = Mathf.FloorToInt(pkcTmp*deptColoringColorNumber);
 					if (colorNum < 0) {
 						colorNum = 0;
 					} else if (colorNum >= deptColoringColorNumber) {

@@ -11,8 +11,6 @@ namespace Bs
         {
             var lastControlTutorialAction = controlTutorialAction;
             controlTutorialAction = newControlTutorialAction;
-            var lastTime = time;
-            var tempControlTutorialMovement = controlTutorialMovement;
 
             while (true)
             {

@@ -478,8 +478,7 @@ namespace Bs
                 {
                     var rect = orthoCamera.GetViewRectOfFullScreen();
 
-                    var particleSprites = completeEffectPxs;
-                    foreach (var particleSprite in particleSprites)
+                    foreach (var particleSprite in completeEffectPxs)
                     {
                         var particleShape = particleSprite.Particle.shape;
                         if (particleShape.shapeType == ParticleSystemShapeType.Rectangle
@@ -529,12 +528,11 @@ namespace Bs
 
             if (Lobby.PackageComplete.EffectPx != null)
             {
-                var particleSprites = completeEffectPxs;
-                foreach (var particleSprite in particleSprites)
+                foreach (var particleSprite in completeEffectPxs)
                 {
-                    var particleShape = particleSprite.Particle.colorBySpeed;
-                    var particleShapeColor = new Color(1, 1, 1, completeAppearance);
-                    particleShape.color = new ParticleSystem.MinMaxGradient(particleShapeColor);
+                    var colorBySpeed = particleSprite.Particle.colorBySpeed;
+                    var particleColor = new Color(1, 1, 1, completeAppearance);
+                    colorBySpeed.color = new ParticleSystem.MinMaxGradient(particleColor);
                 }
             }
         }

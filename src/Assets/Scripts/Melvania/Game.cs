@@ -510,7 +510,7 @@ namespace Bs
 				bool isInteractionStarted = IsUIInteractions && button.IsInteractive && !( button.Action == BsButton.Actions.NotUI || button.Action == BsButton.Actions.Off || button.Action == BsButton.Actions.Disappearing );
 				bool isOver = false;
 				bool isJustPressed = false;
-				bool isJustReleased = false;
+				bool isHeldDown = false;
 				bool isPressedByKey = false;
 				if ( isInteractionStarted )
 				{
@@ -522,7 +522,7 @@ namespace Bs
 							if ( xIsLog && ( xLog & xLogs.Control ) != 0 && !uiTouch1WasDown )
 								xPrintLog( xLogs.Control, "ProcessButton" ).xPrintLog( "just pressed in action:" ).xPrintLog( button ).xPrintLog( ", new action:" ).xPrintLog( button.Action ).xPrintLog( ", time:" ).xPrintLog( button.ActionTimer ).xPrintLn();
 
-							isJustReleased = true;
+							isHeldDown = true;
 
 							isJustPressed = !uiTouch1WasDown;
 						}
@@ -751,7 +751,7 @@ namespace Bs
 
 					if ( button.Action == BsButton.Actions.Pressed && !isOver )
 						button.Action = BsButton.Actions.StandBy;
-					else if ( !isJustReleased && !isPressedByKey || GameInfo.UIButtonPressedKeepTime >= 0f && button.ActionTimer >= button.ActionTime + GameInfo.UIButtonPressedKeepTime )
+					else if ( !isHeldDown && !isPressedByKey || GameInfo.UIButtonPressedKeepTime >= 0f && button.ActionTimer >= button.ActionTime + GameInfo.UIButtonPressedKeepTime )
 						button.Action = button.Action == BsButton.Actions.Pressed ? BsButton.Actions.Released : BsButton.Actions.ReleasedByKey;
 					else
 						break;

@@ -465,12 +465,10 @@ namespace Union.Scatter
 				return;
 			
 			Texture2D filterColorTexture = FilterColorSprite.sprite.texture;
-			int fcdwidth = filterColorTexture.width;
-			int fcdheight = filterColorTexture.height;
 			filterColorMap = filterColorTexture.GetPixels();
 			
-			int hueAndSatMapWidth = fcdwidth;
-			int hueAndSatMapHeight = fcdheight;
+			int hueAndSatMapWidth = filterColorTexture.width;
+			int hueAndSatMapHeight = filterColorTexture.height;
 			filterColorHueAndSatMap = new int[hueAndSatMapWidth * hueAndSatMapHeight];
 			
 			filterColorHueAndSatMapWidth = hueAndSatMapWidth;
@@ -723,18 +721,18 @@ namespace Union.Scatter
 						float hue = (float)x / (FilterColorHueMapResolution - 1);
 						for (int y = 0; y < FilterColorSaturationMapResolution; y++) {
 							float sat = (float)y / (FilterColorSaturationMapResolution - 1);
-							float maxDist = 2f;
-							Color maxColor = Color.white;
+							float nearestDist = 2f;
+							Color nearestColor = Color.white;
 							for (int i = 0; i < ScatteringColorsNumber; i++) {
 								float hueColor = hueColors[i];
 								float satColor = satColors[i];
 								float dist = Mathf.Abs(hueColor - hue) * HueToSat + Mathf.Abs(satColor - sat);
-								if (dist < maxDist) {
-									maxDist = dist;
-									maxColor = ScatteringColors[i + ScatteringColorsFirst];
+								if (dist < nearestDist) {
+									nearestDist = dist;
+									nearestColor = ScatteringColors[i + ScatteringColorsFirst];
 								}
 							}
-							unitHueAndSatColorStandards[x * FilterColorSaturationMapResolution + y] = maxColor;
+							unitHueAndSatColorStandards[x * FilterColorSaturationMapResolution + y] = nearestColor;
 						}
 					}
 					
@@ -793,10 +791,10 @@ namespace Union.Scatter
 			if (xDebugLevel > 0)
 				Debug.Log("ScatterAllSources: Sorting units by steps, hue and sat values.");
 			
-            float unitSizeMin = -1f;
-            float unitSizeMax = -1f;
             float unitWidthMin = -1f;
             float unitWidthMax = -1f;
+            float unitHeightMin = -1f;
+            float unitHeightMax = -1f;
             float unitWidth = -1f;
             float unitWidth2 = -1f;
             float unitHeight = -1f;
@@ -837,14 +835,14 @@ namespace Union.Scatter
 					}
 				}
 				
-                if (unitSizeMin < 0f || unitWidth < unitSizeMin)
-                    unitSizeMin = unitWidth;
-                if (unitSizeMax < 0f || unitWidth2 > unitSizeMax)
-                    unitSizeMax = unitWidth2;
-                if (unitWidthMin < 0f || unitHeight < unitWidthMin)
-					unitWidthMin = unitHeight;
-                if (unitWidthMax < 0f || unitHeight2 > unitWidthMax)
-					unitWidthMax = unitHeight2;
+                if (unitWidthMin < 0f || unitWidth < unitWidthMin)
+                    unitWidthMin = unitWidth;
+                if (unitWidthMax < 0f || unitWidth2 > unitWidthMax)
+                    unitWidthMax = unitWidth2;
+                if (unitHeightMin < 0f || unitHeight < unitHeightMin)
+					unitHeightMin = unitHeight;
+                if (unitHeightMax < 0f || unitHeight2 > unitHeightMax)
+					unitHeightMax = unitHeight2;
 
 				int stepMin, stepMax;
 				int minStepPos, maxStepPos;
@@ -1057,7 +1055,7 @@ namespace Union.Scatter
 			if (xDebugLevel > 0)
 				Debug.Log("ScatterAllSources: Preparing is ready.");
 			
-			Debug.Log("Unit size range compared to steps:" + scatteringSizeMin + "," + scatteringSizeMax + ", total size: (" + unitSizeMin + "," + unitWidthMin + ") - (" + unitSizeMax + "," + unitWidthMax + ")");
+			Debug.Log("Unit size range compared to steps:" + scatteringSizeMin + "," + scatteringSizeMax + ", total size: (" + unitWidthMin + "," + unitHeightMin + ") - (" + unitWidthMax + "," + unitHeightMax + ")");
 			
 			if (xDebugLevel > 0)
 				Debug.Log("ScatterAllSources: Scattering...");
@@ -1154,17 +1152,13 @@ namespace Union.Scatter
 					ConvertPlanePosToFilterColorMap(out colorMapX, out colorMapY, nextPlace);
 					
 					int hueAndSat = FilterColorMapEmpty;
-					int hue;
-					int sat;
 					if (colorMapX >= 0 && colorMapY >= 0) {
 						hueAndSat = filterColorHueAndSatMap[colorMapX + colorMapY * filterColorHueAndSatMapWidth];
 					}
 					
 					if (hueAndSat != FilterColorMapEmpty) {
-					    hue = hueAndSat / FilterColorSaturationMapResolution;
-						sat = hueAndSat % FilterColorSaturationMapResolution;
-                        hueIndex = hue;
-						satIndex = sat;
+					    hueIndex = hueAndSat / FilterColorSaturationMapResolution;
+						satIndex = hueAndSat % FilterColorSaturationMapResolution;
 						
 						scatteringColorDivNumberPrev = scatteringDivIndex;
                         usedUnits = sourcesBySteps[scatteringColorDivNumberPrev * unitColorDividingsNumber + hueIndex * unitColorMapHeightMax + satIndex];
@@ -1231,16 +1225,12 @@ namespace Union.Scatter
 					if (takenUnit.CopyingUnitNumberMaximum > 0)
 						repeatingUnitCopyCountMax = takenUnit.CopyingUnitNumberMaximum;
 					else {
-	                    int repeatingUnitCopyCountMin;
-	                    int copyingUnitNumberMaximum;
-						repeatingUnitCopyCountMin = CopyingUnitNumberMinimum;
-						copyingUnitNumberMaximum = CopyingUnitNumberMaximum;
-						repeatingUnitCopyCountMax = repeatingUnitCopyCountMin;
+						repeatingUnitCopyCountMax = CopyingUnitNumberMinimum;
 						if (CopyingUnitNumberReciprocRatioBySize > 0f && unitSizeOnScatter0 > 0f) {
 							repeatingUnitCopyCountMax += Mathf.FloorToInt(CopyingUnitNumberReciprocRatioBySize * (1f / unitSizeOnScatter0));
 						}
-						if (copyingUnitNumberMaximum > 0 && repeatingUnitCopyCountMax > copyingUnitNumberMaximum)
-							repeatingUnitCopyCountMax = copyingUnitNumberMaximum;
+						if (CopyingUnitNumberMaximum > 0 && repeatingUnitCopyCountMax > CopyingUnitNumberMaximum)
+							repeatingUnitCopyCountMax = CopyingUnitNumberMaximum;
 					}
 					
 					if (takenUnit.CopyingUnitCounter >= repeatingUnitCopyCountMax) {
@@ -1263,7 +1253,7 @@ namespace Union.Scatter
 						map.CreateOdds(-1);
 				}
 				
-				float scatteringDivIndexForStep = linearPos - hardSteps;
+				float nextLinearPos = linearPos - hardSteps;
 				ScUnit unit = null;
 				bool isNewlyPlaced = false;
 				while (true) {
@@ -1333,9 +1323,9 @@ namespace Union.Scatter
 					
 					if (unit.SetupContainerData() == false)
 						break;
-					float containerMinSize = sizeOnPlane.x + unit.ContainerSizeOnScatter.x * ScatteringBorderForUnits;
-					float containerMaxSize = sizeOnPlane.y + unit.ContainerSizeOnScatter.y * ScatteringBorderForUnits;
-					if (containerMinSize < 0f || containerMaxSize < 0f)
+					float containerWidth = sizeOnPlane.x + unit.ContainerSizeOnScatter.x * ScatteringBorderForUnits;
+					float containerHeight = sizeOnPlane.y + unit.ContainerSizeOnScatter.y * ScatteringBorderForUnits;
+					if (containerWidth < 0f || containerHeight < 0f)
 						break;
 						
 					++scatteringProcessUnits;
@@ -1355,7 +1345,7 @@ namespace Union.Scatter
 				}
 				
 				if (isNewlyPlaced == true) {
-					linearPos = scatteringDivIndexForStep;
+					linearPos = nextLinearPos;
 					scatteringOddsDivNumber++;
 					scatteringOddsTotalArea += unit.SizeOnScatter.x * unit.SizeOnScatter.y;
 				} 
@@ -1367,7 +1357,6 @@ namespace Union.Scatter
 					break;
 					
 				double curRealTime = Time.realtimeSinceStartup;
-				double rtUseTime = curRealTime - lastRealTime;
 				lastRealTime = curRealTime;
 				
 				if (isNewlyPlaced == true) {
@@ -1444,9 +1433,7 @@ namespace Union.Scatter
 			
 			foreach (ScUnit unit in sources.ToArray()) {
 				if (unit.CopyingUnitCounter <= 0) {
-					ScUnit u = unit as ScUnit;
-					GameObject g = u.gameObject;
-					Debug.Log("Not dealt:" + g);
+					Debug.Log("Not dealt:" + unit.gameObject);
 				}
 			}
 

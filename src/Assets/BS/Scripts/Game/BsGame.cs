@@ -234,7 +234,6 @@ namespace Bs {
                     }
                     var borderSize = min2 - zoom;
                     if (borderSize <= 0.1f) continue;
-                    var imageBorderSize = borderSize / zoomScale;
                     var shaderBorderSize = 0f;
                     if (distance2 < zoom) {
                         shaderBorderSize = zoom - distance2;
@@ -243,10 +242,8 @@ namespace Bs {
                     var shaderOffset = shaderBorderSize / original;
                     var shaderSizeY = shaderOffset * GameInfo.PixelPerUnit;
                     borderSize += shaderOffset * zoomScale;
-                    imageBorderSize += shaderOffset;
 
-                    var originalWidth1 = borderSize;
-                    var originalWidth = originalWidth1 / zoomScale;
+                    var originalWidth = borderSize / zoomScale;
                     if (originalWidth > Game.BorderShaderMaximumSize) originalWidth = Game.BorderShaderMaximumSize;
                     var center = distance / 2f - shaderOffset;
                     var center2 = center + originalWidth / 2;
@@ -490,10 +487,10 @@ namespace Bs {
             result.Apply();
 
             if (height > GameInfo.ShareOptimalHeight * 130 / 100) {
-                var tempWidthHeight = GameInfo.ShareOptimalHeight;
-                var tempWidthWidth = width * tempWidthHeight / height;
+                var scaledHeight = GameInfo.ShareOptimalHeight;
+                var scaledWidth = width * scaledHeight / height;
 
-                TextureScale.Bilinear(result, tempWidthWidth, tempWidthHeight);
+                TextureScale.Bilinear(result, scaledWidth, scaledHeight);
             }
             Toolkit.DestroyObject(result);
         }

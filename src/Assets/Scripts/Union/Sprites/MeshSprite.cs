@@ -213,8 +213,8 @@ namespace Union.Visuals
 		/// <param name="uvSize">the value to set.</param>
 		public void CreateCircleOrBand(int resolution, float firstAngle, float lastAngle, Vector3 texelSizeRatio, Vector2 texelOffsetRatio, Vector2 uvOffset, Vector2 uvSize)
 		{
-			var topVertices = new List<Vector2>();
-			var bottomVertices = new List<Vector2>();
+			var texels = new List<Vector2>();
+			var uvs = new List<Vector2>();
 			var scale = new Vector2(texelSizeRatio.x * TextureSizeForTexels.x / 2, texelSizeRatio.y * TextureSizeForTexels.y / 2);
 			var offset = new Vector2(texelOffsetRatio.x * TextureSizeForTexels.x, texelOffsetRatio.y * TextureSizeForTexels.y);
 			float innerRadius = texelSizeRatio.z * TextureSizeForTexels.x;
@@ -222,44 +222,44 @@ namespace Union.Visuals
 
 			if (resolution == 2)
 			{
-				topVertices.Add(new Vector2(offset.x - scale.x, offset.y - scale.y));
+				texels.Add(new Vector2(offset.x - scale.x, offset.y - scale.y));
 				if (FaceType == FaceTypes.Band)
 				{
-					topVertices.Add(new Vector2(offset.x - innerScale.x, offset.y - innerScale.y));
+					texels.Add(new Vector2(offset.x - innerScale.x, offset.y - innerScale.y));
 				}
 
-				topVertices.Add(new Vector2(offset.x + scale.x, offset.y - scale.y));
+				texels.Add(new Vector2(offset.x + scale.x, offset.y - scale.y));
 				if (FaceType == FaceTypes.Band)
 				{
-					topVertices.Add(new Vector2(offset.x + innerScale.x, offset.y - innerScale.y));
+					texels.Add(new Vector2(offset.x + innerScale.x, offset.y - innerScale.y));
 				}
 
-				topVertices.Add(new Vector2(offset.x + scale.x, offset.y + scale.y));
+				texels.Add(new Vector2(offset.x + scale.x, offset.y + scale.y));
 				if (FaceType == FaceTypes.Band)
 				{
-					topVertices.Add(new Vector2(offset.x + innerScale.x, offset.y + innerScale.y));
+					texels.Add(new Vector2(offset.x + innerScale.x, offset.y + innerScale.y));
 				}
 
-				topVertices.Add(new Vector2(offset.x - scale.x, offset.y + scale.y));
+				texels.Add(new Vector2(offset.x - scale.x, offset.y + scale.y));
 				if (FaceType == FaceTypes.Band)
 				{
-					topVertices.Add(new Vector2(offset.x - innerScale.x, offset.y + innerScale.y));
-					topVertices.Add(new Vector2(offset.x - scale.x, offset.y - scale.y));
-					topVertices.Add(new Vector2(offset.x - innerScale.x, offset.y - innerScale.y));
+					texels.Add(new Vector2(offset.x - innerScale.x, offset.y + innerScale.y));
+					texels.Add(new Vector2(offset.x - scale.x, offset.y - scale.y));
+					texels.Add(new Vector2(offset.x - innerScale.x, offset.y - innerScale.y));
 				}
 
 				if (FaceType == FaceTypes.Band)
 				{
-					bottomVertices.Add(new Vector2(uvOffset.x, uvOffset.y));
-					bottomVertices.Add(new Vector2(uvOffset.x + uvSize.x, uvOffset.y));
-					bottomVertices.Add(new Vector2(uvOffset.x, uvOffset.y + uvSize.y * 1f / 4));
-					bottomVertices.Add(new Vector2(uvOffset.x + uvSize.x, uvOffset.y + uvSize.y * 1f / 4));
-					bottomVertices.Add(new Vector2(uvOffset.x, uvOffset.y + uvSize.y * 2f / 4));
-					bottomVertices.Add(new Vector2(uvOffset.x + uvSize.x, uvOffset.y + uvSize.y * 2f / 4));
-					bottomVertices.Add(new Vector2(uvOffset.x, uvOffset.y + uvSize.y * 3f / 4));
-					bottomVertices.Add(new Vector2(uvOffset.x + uvSize.x, uvOffset.y + uvSize.y * 3f / 4));
-					bottomVertices.Add(new Vector2(uvOffset.x, uvOffset.y + uvSize.y));
-					bottomVertices.Add(new Vector2(uvOffset.x + uvSize.x, uvOffset.y + uvSize.y));
+					uvs.Add(new Vector2(uvOffset.x, uvOffset.y));
+					uvs.Add(new Vector2(uvOffset.x + uvSize.x, uvOffset.y));
+					uvs.Add(new Vector2(uvOffset.x, uvOffset.y + uvSize.y * 1f / 4));
+					uvs.Add(new Vector2(uvOffset.x + uvSize.x, uvOffset.y + uvSize.y * 1f / 4));
+					uvs.Add(new Vector2(uvOffset.x, uvOffset.y + uvSize.y * 2f / 4));
+					uvs.Add(new Vector2(uvOffset.x + uvSize.x, uvOffset.y + uvSize.y * 2f / 4));
+					uvs.Add(new Vector2(uvOffset.x, uvOffset.y + uvSize.y * 3f / 4));
+					uvs.Add(new Vector2(uvOffset.x + uvSize.x, uvOffset.y + uvSize.y * 3f / 4));
+					uvs.Add(new Vector2(uvOffset.x, uvOffset.y + uvSize.y));
+					uvs.Add(new Vector2(uvOffset.x + uvSize.x, uvOffset.y + uvSize.y));
 				}
 			}
 			else
@@ -278,22 +278,22 @@ namespace Union.Visuals
 				{
 					float angle = (totalAngle / resolution * i + firstAngle) * (Mathf.PI / 180.0f);
 					var rot = new Vector2(-Mathf.Cos(angle), Mathf.Sin(angle));
-					topVertices.Add(Vector2.Scale(rot, scale) + offset);
+					texels.Add(Vector2.Scale(rot, scale) + offset);
 
 					if (FaceType == FaceTypes.Band)
 					{
-						topVertices.Add(Vector2.Scale(rot, innerScale) + offset);
+						texels.Add(Vector2.Scale(rot, innerScale) + offset);
 					}
 
 					if (FaceType == FaceTypes.Band)
 					{
-						bottomVertices.Add(new Vector2(uvOffset.x, uvOffset.y + uvSize.y * (float)i / resolution));
-						bottomVertices.Add(new Vector2(uvOffset.x + uvSize.x, uvOffset.y + uvSize.y * (float)i / resolution));
+						uvs.Add(new Vector2(uvOffset.x, uvOffset.y + uvSize.y * (float)i / resolution));
+						uvs.Add(new Vector2(uvOffset.x + uvSize.x, uvOffset.y + uvSize.y * (float)i / resolution));
 					}
 				}
 			}
-			Texels = topVertices.ToArray();
-			UVs = bottomVertices.ToArray();
+			Texels = texels.ToArray();
+			UVs = uvs.ToArray();
 			CreateMesh();
 		}
 

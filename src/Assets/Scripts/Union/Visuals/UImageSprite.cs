@@ -23,7 +23,7 @@ public Image Image
 
 public RectTransform RectTransform  { get { return Image.rectTransform; } }
 
-private void AwakeText()
+private void AwakeImage()
   {
   if ( mImage == null )
     {
@@ -44,7 +44,7 @@ public override void OnAnySpriteIsChangedTransparency()
 protected override void OnComponentIsAwaking()
   {
   base.OnComponentIsAwaking();
-  AwakeText();
+  AwakeImage();
   }
 }
 }

@@ -430,8 +430,8 @@ namespace Union.Session
                 Debug.Log("SNAPSHOT::MakeSnapshotOnAllSessions: " + type);
             }
 
-            var mSessions = FindObjectsOfType<Session>();
-            foreach (var session in mSessions)
+            var sessions = FindObjectsOfType<Session>();
+            foreach (var session in sessions)
             {
                 if (xLogSnapshotStatic) {
                     Debug.Log("SNAPSHOT::MakeSnapshotOnAllSessions: Inspect session to make snapshot:" + session.HierarchyPath);
@@ -456,7 +456,7 @@ namespace Union.Session
             }
 
             bool r = true;
-            foreach (var session in mSessions)
+            foreach (var session in sessions)
             {
                 if (session.OnSessionIsSkippingToMakeSnapshot()) {
                     continue;
@@ -2601,7 +2601,7 @@ namespace Union.Session
                 filters = new List<SessionFilter>();
             }
 
-            var opts = Globals.Current;
+            var globals = Globals.Current;
             if (filterOperands == FilterOperands.New)
             {
                 filters.Clear();
@@ -2609,7 +2609,7 @@ namespace Union.Session
                 var filtersByName = GetFiltersByName(filters);
                 foreach (var filter in sourceFilters)
                 {
-                    if (opts.HasLanguage(filter.Name) && !filtersByName.ContainsKey(filter.Name))
+                    if (globals.HasLanguage(filter.Name) && !filtersByName.ContainsKey(filter.Name))
                     {
                         filters.Add(filter);
                         filtersByName[filter.Name] = filter;
@@ -2621,7 +2621,7 @@ namespace Union.Session
                 var filtersByName = GetFiltersByName(filters);
                 foreach (var filter in sourceFilters)
                 {
-                    if (opts.HasLanguage(filter.Name) && !filtersByName.ContainsKey(filter.Name))
+                    if (globals.HasLanguage(filter.Name) && !filtersByName.ContainsKey(filter.Name))
                     {
                         filters.Add(filter);
                         filtersByName[filter.Name] = filter;
@@ -2633,7 +2633,7 @@ namespace Union.Session
                 var filtersByName = GetFiltersByName(filters);
                 foreach (var filter in sourceFilters)
                 {
-                    if (!opts.HasLanguage(filter.Name) && !filtersByName.ContainsKey(filter.Name))
+                    if (!globals.HasLanguage(filter.Name) && !filtersByName.ContainsKey(filter.Name))
                     {
                         filters.Add(filter);
                         filtersByName[filter.Name] = filter;

@@ -80,7 +80,7 @@ namespace Bs
 			levelsCollection.CopyTo(mLevels, 0);
 
 
-            // Have to disaster-proof the Redmine's NO.95 issue:  Trophy to bonus re-calc 
+            // Have to disaster-proof: trophy to bonus re-calc 
             foreach (var package in Packages)
             {
                 foreach (var level in package.Levels)

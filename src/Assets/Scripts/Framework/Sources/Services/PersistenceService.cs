@@ -300,10 +300,10 @@ namespace Union.Common
 
             for (int i = oldValues.Length; i < newValues.Length; ++i)
             {
-                PersistenceUserPrefs level = (PersistenceUserPrefs)DefaultUser.Clone();
-                level.Index = i;
+                PersistenceUserPrefs user = (PersistenceUserPrefs)DefaultUser.Clone();
+                user.Index = i;
 
-                Users[i] = level;
+                Users[i] = user;
             }
 
             SetDirty();
