@@ -147,7 +147,7 @@ namespace Bs.Tests
         }
 
         [Fact]
-        public void ExportDataReadsNamedBranchesAndTheirValues()
+        public async System.Threading.Tasks.Task ExportDataReadsNamedBranchesAndTheirValues()
         {
             var branches = Toolkit.LoadExportData(
                 "[@image=\"sky [blue]\"\n" +
@@ -165,8 +165,8 @@ namespace Bs.Tests
             Assert.Equal(2, root.Children.Count);
             Assert.Null(Toolkit.LoadExportData(""));
             var cut = System.Threading.Tasks.Task.Run(() => Toolkit.LoadExportData("[@cut [w=1]"));
-            Assert.True(cut.Wait(2000));
-            Assert.Equal("1", cut.Result["@cut"].ChildrenByName["w"].Text.Trim());
+            Assert.Same(cut, await System.Threading.Tasks.Task.WhenAny(cut, System.Threading.Tasks.Task.Delay(2000)));
+            Assert.Equal("1", (await cut)["@cut"].ChildrenByName["w"].Text.Trim());
         }
 
         [Fact]
