@@ -263,6 +263,7 @@ namespace UnityEngine
 		private Material[] mSharedMaterials = new Material[0];
 
 		public bool enabled { get; set; } = true;
+		public int sortingOrder { get; set; }
 
 		public Material sharedMaterial
 		{

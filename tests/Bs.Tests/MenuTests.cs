@@ -225,10 +225,18 @@ namespace Bs.Tests
             Control.FirstMenu = Add<Menu>("Main");
             Target("first", sceneName: "<FirstLevel>");
             Target("second", sceneName: "<Level.2>");
+            Target("last", sceneName: "<LastPlayedLevel>");
             Run();
 
             Assert.True(Control.TransitionTo("first"));
             Assert.Equal("intro", Control.NextScene);
+            Control.CancelTransition();
+            Assert.True(Control.TransitionTo("last")); // none played yet: the first level
+            Assert.Equal("intro", Control.NextScene);
+            Control.CancelTransition();
+            Persistence.Prefs.CurrentUser.LastPlayedLevelIndex = 2;
+            Assert.True(Control.TransitionTo("last"));
+            Assert.Equal("forest", Control.NextScene);
             Control.CancelTransition();
             Assert.True(Control.TransitionTo("second"));
             Assert.Equal("forest", Control.NextScene);

@@ -428,6 +428,41 @@ namespace Bs.Tests
             Assert.Equal(180f, card.RotationAngle);
         }
 
+        [Fact]
+        public void FrenchCardSourceMakesACardOnItsOwnBaseWhenTheTemplateHasNone()
+        {
+            EngineHost.DefineTags("Globals");
+            var source = Make<FrenchCardSource>();
+            source.CardSource = Make<FrenchCardSprite>("Template");
+            source.BaseSprite = Make<AnySprite>("Base");
+            source.BackSprites = new[] { Make<AnySprite>("Back") };
+            source.Hearts = new FrenchCardKindSource { Sign = Make<AnySprite>("Heart") };
+            source.N2SignPlaces = new[] { new GameObject("Places") };
+            Make<AnySprite>("Place").transform.parent = source.N2SignPlaces[0].transform;
+            var card = source.CreateCard(FrenchCardSource.Kinds.Hearts, FrenchCardSource.Letters.N2);
+            Assert.Equal("Base(Clone)", card.BaseSprite.name);
+            Assert.Same(card.BaseSprite.transform, card.BackSprite.transform.parent);
+            Assert.Same(card.BaseSprite.transform, Assert.Single(card.SignSprites).transform.parent);
+        }
+
+        [Fact]
+        public void ImportedRootGivesItsSpritesTheDepthAndDrawOrderOfTheirNames()
+        {
+            World.Globals();
+            var root = Node("Imported", null).AddComponent<ImportedRoot>();
+            var back = Node("Back", root.transform).AddComponent<SpriteRenderer>();
+            var hills = Node("Hills-z5", root.transform);
+            var hill = Node("Hill", hills.transform).AddComponent<SpriteRenderer>();
+            var tree = Node("Tree", hills.transform).AddComponent<SpriteRenderer>();
+            var front = Node("Front", root.transform).AddComponent<SpriteRenderer>();
+            root.gameObject.SetActive(true);
+            EngineHost.Step(0.02f);
+            var sprites = new[] { back, hill, tree, front };
+            Assert.Equal(new[] { 0f, 5f, 5f, 5f }, sprites.Select(sprite => sprite.transform.position.z));
+            Assert.Equal(new[] { 0, -1, -2, -3 }, sprites.Select(sprite => sprite.sortingOrder));
+            Assert.All(sprites, sprite => Assert.Same(root.transform, sprite.transform.parent));
+        }
+
         #endregion
 
         [Fact]

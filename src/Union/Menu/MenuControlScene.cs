@@ -651,6 +651,8 @@ namespace Union.Menu {
 					level = Union.Common.Globals.Current.GetLevel(Prefs.FirstLevelIndex);
 
 					var user = Union.Common.Globals.Prefs.CurrentUser;
+
+					level = Union.Common.Globals.Current.GetLevel(user.LastPlayedLevelIndex) ?? level;
 				}
 
 				// <Level.[index]> Suffix

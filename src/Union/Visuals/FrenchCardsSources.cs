@@ -173,15 +173,15 @@ namespace Union.Visuals
 
             card.Source = this;
 
-            Transform tt = card.ForwardContainer != null ? card.ForwardContainer.transform : card.BaseSprite.transform;
-            Transform ttb = card.BackwardContainer != null ? card.BackwardContainer.transform : card.BaseSprite.transform;
-
             // base
             if (card.BaseSprite == null && BaseSprite != null) {
                 var spriteObj = GameObject.Instantiate(BaseSprite.gameObject, card.transform, false);
                 spriteObj.SetActive(true);
                 card.BaseSprite = LoadComponent<AnySprite>(spriteObj);
             }
+
+            Transform tt = card.ForwardContainer != null ? card.ForwardContainer.transform : card.BaseSprite.transform;
+            Transform ttb = card.BackwardContainer != null ? card.BackwardContainer.transform : card.BaseSprite.transform;
 
             if (card.BaseShadowSprite == null && BaseShadowSprite != null) {
                 var spriteObj = GameObject.Instantiate(BaseShadowSprite.gameObject, card.transform, false);

@@ -132,8 +132,10 @@ namespace Union.Visuals
 					else
 					{
 						Vector3 pos = tr.position;
+						pos.z = currentZ;
 						tr.parent = this.transform;
 						tr.position = pos;
+						sprite.sortingOrder = Mathf.RoundToInt(currentOrder);
 
 						if(importedSprite == null)
 						{
